@@ -132,7 +132,7 @@ public class CharacterControl : Photon.PunBehaviour
                 CharacterTeam charTeam = charState.GetComponent<CharacterTeam>();
                 // Teammates are skipped, unless our team is NONE, in which case every other living
                 // character counts as an enemy.
-                if (characterTeam.Team != charTeam.Team || characterTeam.Team == TeamType.NONE)
+                if (characterTeam.Team != charTeam.Team || characterTeam.Team == CharacterTeamType.NONE)
                 {
                     float curDist = Vector3.Distance(transform.position, charState.transform.position);
                     if (curDist < nearest)

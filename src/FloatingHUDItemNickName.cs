@@ -77,11 +77,11 @@ public class FloatingHUDItemNickName : MonoBehaviour {
         if (local0thCharacterTeam == null) local0thCharacterTeam = ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>();
 
 
-        // In team modes colouring waits until both teams are known and not Unspecified, then
+        // In team modes colouring waits until both teams are known and not NONE, then
         // repeats every frame.
         if (RealtimeNetworkManager.Instance.GameplayMode == GameplayModeType.TEAM_DEATHMATCH || RealtimeNetworkManager.Instance.GameplayMode == GameplayModeType.TEAM_ARENA)
         {
-            if (targetCharacterTeam != null && targetCharacterTeam.Team != CharacterTeamType.Unspecified && local0thCharacterTeam != null && local0thCharacterTeam.Team != CharacterTeamType.Unspecified)
+            if (targetCharacterTeam != null && targetCharacterTeam.Team != CharacterTeamType.NONE && local0thCharacterTeam != null && local0thCharacterTeam.Team != CharacterTeamType.NONE)
             {
                 isColorAssigned = true;
                 if (local0thCharacterTeam.Team == targetCharacterTeam.Team)

@@ -26,8 +26,8 @@ public class FollowingHUDTeamGuideLine : MonoBehaviour {
 
 
 		if (RealtimeNetworkManager.Instance.GameplayMode == GameplayModeType.TEAM_DEATHMATCH || RealtimeNetworkManager.Instance.GameplayMode == GameplayModeType.TEAM_ARENA) {
-			// Both teams must be known and not Unspecified before any marker is chosen.
-			if (targetCharacterTeam != null && targetCharacterTeam.Team != CharacterTeamType.Unspecified && local0thCharacterTeam != null && local0thCharacterTeam.Team != CharacterTeamType.Unspecified){
+			// Both teams must be known and not NONE before any marker is chosen.
+			if (targetCharacterTeam != null && targetCharacterTeam.Team != CharacterTeamType.NONE && local0thCharacterTeam != null && local0thCharacterTeam.Team != CharacterTeamType.NONE){
                 isColorAssigned = true;
 
 

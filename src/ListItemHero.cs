@@ -458,7 +458,7 @@ public class ListItemHero : MonoBehaviour {
                 return;
             }
 
-            FindObjectOfType<OutgameController>().PurchaseItem(target.id);
+            FindObjectOfType<OutgameController>().PurchaseItem(target.id, false);
         } else if (referencedHero.HeroIsSkin) {
             // int.Parse throws if BuyTypeValue is not a whole number.
             if (referencedHero.BuyTypeKey == 2 && ServerNetworkManager.Instance.Coin < int.Parse(referencedHero.BuyTypeValue)) {
@@ -481,7 +481,7 @@ public class ListItemHero : MonoBehaviour {
             RefreshButton();
             UIManager.Instance.HideCanvas("Loading Canvas");
             UIManager.Instance.ShowAlert(LanguageManager.Instance.GetTextValue("UI.Message.ObtainNewHero") + " " + heroNameText.text, null, null);
-            ServerNetworkManager.Instance.GetInventory(FindObjectOfType<UIViewOutgameMain>().Refresh);
+            ServerNetworkManager.Instance.GetInventory(FindObjectOfType<UIViewOutgameMain>().Refresh, null);
         }, (string error) => {
             UIManager.Instance.HideCanvas("Loading Canvas");
             UIManager.Instance.ShowAlert(error, null, null);

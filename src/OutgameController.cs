@@ -524,7 +524,7 @@ public class OutgameController : MonoBehaviour
         }
 
         LoadSelectedHero();
-        ServerNetworkManager.Instance.RequestAllMails(FindObjectOfType<UIViewOutgameMain>().RefreshBottombar);
+        ServerNetworkManager.Instance.RequestAllMails(FindObjectOfType<UIViewOutgameMain>().RefreshBottombar, null);
 
         if (ServerNetworkManager.Instance.inTutorial)
         {
@@ -574,7 +574,7 @@ public class OutgameController : MonoBehaviour
                {
                    uiPopupNotice.OpenNoticePopupWithoutRequest();
                }
-           });
+           }, null);
 
             RenvevoStatisticsUtil.Instance.PostAction(RenvevoStatisticsAction.cw_login, string.Empty);
             ServerNetworkManager.Instance.IsFirstTimeLogin = false;

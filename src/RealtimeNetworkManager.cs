@@ -28,7 +28,7 @@ public class RealtimeNetworkManager : Photon.PunBehaviour {
     int joinRoomAttemptCount = 0;
     string currentRoomName;
     [SerializeField]
-    GameplayModeType gameplayMode = GameplayModeType.INDIVIDUAL;
+    GameplayModeType gameplayMode = GameplayModeType.F4A_DEATHMATCH;
 
     bool isReturningToOutgame = false;
 
@@ -120,7 +120,7 @@ public class RealtimeNetworkManager : Photon.PunBehaviour {
         // setting besides the default also skips the connect call here.
         if (ServerNetworkManager.Instance.IsInReview || ServerNetworkManager.Instance.inTutorial) {
             PhotonNetwork.offlineMode = true;
-        } else if (OptionManager.Instance.Server == default(ServerType)) {
+        } else if (OptionManager.Instance.Server == default(OptionManager.ServerModeType)) {
             PhotonNetwork.ConnectUsingSettings(version.ToString());
         }
     }

@@ -6,6 +6,8 @@
 using UnityEngine;
 
 public class SkillModel {
+    public enum SkillGroupType { ACTIVE = 1 }
+
     public int SkillId;
     public string SkillNameForUse;  // ex: HealCure , ForceField , BasicTrap1 , BasicTrap2
     public string SkillName;

@@ -7,8 +7,6 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-using SLPunExtension;
-using SLPunExtension.Dictionary;
 
 public class SpawnController : MonoBehaviour
 {

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 
-using SLPunExtension;
-using SLPunExtension.Dictionary;
 
 public class TeamController : Photon.PunBehaviour
 {

@@ -8,7 +8,7 @@ using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
 /// the master client writes them; every client derives the countdown from them.
 /// </summary>
 public class TimeController : Photon.PunBehaviour {
-	public enum TimerModeType {NONE, WAITING_OTHERS, READY_FOR_FIGHT, FIGHTING, ENDING};
+	public enum TimerModeType {NONE, WAITING_OTHERS, READY_FOR_FIGHT, FIGHTING, ENDING, PAUSE};
 	public TimerModeType timerMode;
 
 	public const string startTimeKey = "start_time";

@@ -99,7 +99,7 @@ public class UIPopupLoginReward : UIPopup
             RefreshAllWidgets();
             HideLoading();
             UIManager.Instance.ShowAlert(string.Format(LanguageManager.Instance.GetTextValue("UI.Message.Mail_Reward"), rewardItemWidgets[_index].textName.text));
-            ServerNetworkManager.Instance.GetInventory(FindObjectOfType<UIViewOutgameMain>().Refresh);
+            ServerNetworkManager.Instance.GetInventory(FindObjectOfType<UIViewOutgameMain>().Refresh, null);
         }, delegate (string error)
         {
             HideLoading();

@@ -170,7 +170,7 @@ public class UIPopupResult : UIPopup
     public void OnClickBtnPlayAgain()
     {
         // With no recorded mode, there is nothing to start again.
-        if (playMode == GameplayModeType.MODE_NONE) return;
+        if (playMode == GameplayModeType.UNSET) return;
         string buttonID = String.Empty;
         if (playMode == GameplayModeType.F4A_DEATHMATCH)
             buttonID = RenvevoStatisticsDataType.JoinRumbleBattle.ToString();

@@ -174,7 +174,7 @@ public class UIPopupShop : UIPopup
         if (span.TotalMilliseconds > 1000)
         {
             lastTimeClickBtnCoin = DateTime.Now;
-            FindObjectOfType<OutgameController>().PurchaseItem(id);
+            FindObjectOfType<OutgameController>().PurchaseItem(id, false);
         }
     }
 

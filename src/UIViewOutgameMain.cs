@@ -1,6 +1,5 @@
 using DG.Tweening;
 using LitJson;
-using OneSDK;
 using SmartLocalization;
 using System;
 using System.Collections.Generic;

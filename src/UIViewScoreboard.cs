@@ -72,7 +72,7 @@ public class UIViewScoreboard : Photon.PunBehaviour
             // Check if "Me"
             bool isMe = (scoreItem == ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterScore>());
             // Is Teammate?
-            bool isTeammate = (((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team != TeamType.NONE && ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team == scoreItem.GetComponent<CharacterTeam>().Team);
+            bool isTeammate = (((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team != CharacterTeamType.NONE && ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team == scoreItem.GetComponent<CharacterTeam>().Team);
             // Update user data
             kdaItemList[i].UpdateEntity(
                 scoreItem.GetComponent<CharacterName>().NickName,

@@ -41,7 +41,7 @@ public class WeaponGuided : Weapon
                 {
                     if (tmpChar != OwnerInventory)
                     {
-                        if (ownerTeam.Team != TeamType.NEUTRAL && ownerTeam.Team == tmpChar.GetComponent<CharacterTeam>().Team)
+                        if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == tmpChar.GetComponent<CharacterTeam>().Team)
                             continue;
 
                         float currentDistance = Vector3.Distance(tmp.position, tmpChar.transform.position);
@@ -88,7 +88,7 @@ public class WeaponGuided : Weapon
             if (healthComp != null)
             {
                 CharacterTeam team = detonatedChar.GetComponent<CharacterTeam>();
-                if (ownerTeam.Team != TeamType.NEUTRAL && ownerTeam.Team == team.Team)
+                if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == team.Team)
                     continue;
 				if (isKnockbackWeapon)
 				{

@@ -39,7 +39,7 @@ public class WeaponMelee : Weapon
             if (healthComp != null)
             {
                 CharacterTeam team = detonatedChar.GetComponent<CharacterTeam>();
-                if (ownerTeam.Team != TeamType.NEUTRAL && ownerTeam.Team == team.Team)
+                if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == team.Team)
                     continue;
                 if (isKnockbackWeapon)
                 {

@@ -61,7 +61,7 @@ public class WeaponMine : Weapon
             if (healthComp != null)
             {
                 CharacterTeam team = detonatedChar.GetComponent<CharacterTeam>();
-                if (ownerTeam.Team != TeamType.NEUTRAL && ownerTeam.Team == team.Team)
+                if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == team.Team)
                     continue;
                 if (isKnockbackWeapon)
                 {

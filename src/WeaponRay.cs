@@ -18,7 +18,7 @@ public class WeaponRay : Weapon{
 					CharacterTeam targetTeam = hit.transform.GetComponent<CharacterTeam> ();
 					// Same-team targets are skipped only when the owner has a team; NoTeam owners
 					// hit everyone.
-					if (ownerTeam.Team != Team.NoTeam && ownerTeam.Team == targetTeam.Team) {
+					if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == targetTeam.Team) {
 						continue;
 					}
 

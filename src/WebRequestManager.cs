@@ -943,7 +943,7 @@ public class WebRequestManager : MonoBehaviour
             {
                 OutLog.LogNormal("Verify purchase receipt succeed.");
                 JsonData _responseDataJson = JsonMapper.ToObject(_request.downloadHandler.text);
-                if (!_responseDataJson.Contains("pid") || !_responseDataJson.Contains("coins"))
+                if (!_responseDataJson.ContainsKey("pid") || !_responseDataJson.ContainsKey("coins"))
                 {
                     if (onFailure != null) onFailure(_responseData.message);
                 }
@@ -1018,7 +1018,7 @@ public class WebRequestManager : MonoBehaviour
             {
                 OutLog.LogNormal("Verify purchase receipt succeed.");
                 JsonData _responseDataJson = JsonMapper.ToObject(_request.downloadHandler.text);
-                if (!_responseDataJson.Contains("pid") || !_responseDataJson.Contains("coins"))
+                if (!_responseDataJson.ContainsKey("pid") || !_responseDataJson.ContainsKey("coins"))
                 {
                     if (!retryVerifyPurchaseAndroid)
                         StartCoroutine(RetryVerifyPurchaseAndroid(_purchaseData, onSuccess, onFailure));
@@ -1270,11 +1270,11 @@ public class WebRequestManager : MonoBehaviour
 
                 JsonData _responseDataJson = JsonMapper.ToObject(_request.downloadHandler.text);
                 if (onSuccess != null &&
-                    _responseDataJson.Contains("prevLevel") &&
-                    _responseDataJson.Contains("currLevel") &&
-                    _responseDataJson.Contains("currExp") &&
-                    _responseDataJson.Contains("nextExp") &&
-                    _responseDataJson.Contains("rewardExp"))
+                    _responseDataJson.ContainsKey("prevLevel") &&
+                    _responseDataJson.ContainsKey("currLevel") &&
+                    _responseDataJson.ContainsKey("currExp") &&
+                    _responseDataJson.ContainsKey("nextExp") &&
+                    _responseDataJson.ContainsKey("rewardExp"))
                 {
                     OutgameController.GameCompleteResultData _gameCompleteResultData = new OutgameController.GameCompleteResultData();
                     _gameCompleteResultData.previousLevel = (int)_responseDataJson["prevLevel"];
@@ -1282,7 +1282,7 @@ public class WebRequestManager : MonoBehaviour
                     _gameCompleteResultData.currentEXP = (int)_responseDataJson["currExp"];
                     _gameCompleteResultData.requiredEXP = (int)_responseDataJson["nextExp"];
                     _gameCompleteResultData.rewardExp = (int)_responseDataJson["rewardExp"];
-                    if (_responseDataJson.Contains("rewardCoins"))
+                    if (_responseDataJson.ContainsKey("rewardCoins"))
                         _gameCompleteResultData.rewardCoin = (int)_responseDataJson["rewardCoins"];
                     onSuccess(_gameCompleteResultData);
                 }
@@ -2182,7 +2182,7 @@ public class WebRequestManager : MonoBehaviour
             {
                 JsonData _rootJson = JsonMapper.ToObject(_request.downloadHandler.text);
                 bool _enable = true;
-                if (_rootJson.Contains("enable"))
+                if (_rootJson.ContainsKey("enable"))
                     _enable = bool.Parse(_rootJson["enable"].ToString());
 
                 if (onSuccess != null) onSuccess(_responseData.data, _enable);
@@ -2454,7 +2454,7 @@ public class WebRequestManager : MonoBehaviour
         ResponseData _responseData = new ResponseData();
         _responseData.status = (int)_responseJson["status"];
         _responseData.message = _responseJson["message"].ToString();
-        if (_responseJson.Contains("data"))
+        if (_responseJson.ContainsKey("data"))
         {
             _responseData.data = _responseJson["data"];
         }
@@ -2481,7 +2481,7 @@ public class WebRequestManager : MonoBehaviour
         PlayerProfileInfo _playerProfileInfo = new PlayerProfileInfo();
         _playerProfileInfo.id = (int)_data["id"];
         _playerProfileInfo.uuid = _data["uuid"].ToString();
-        if (_data.Contains("nickname"))
+        if (_data.ContainsKey("nickname"))
         {
             _playerProfileInfo.nickname = _data["nickname"].ToString();
         }
@@ -2491,7 +2491,7 @@ public class WebRequestManager : MonoBehaviour
         }
         _playerProfileInfo.level = (int)_data["level"];
         _playerProfileInfo.experiences = (int)_data["experiences"];
-        if (_data.Contains("maxExp"))
+        if (_data.ContainsKey("maxExp"))
         {
             _playerProfileInfo.maxExp = (int)_data["maxExp"];
         }
@@ -2501,7 +2501,7 @@ public class WebRequestManager : MonoBehaviour
         }
         _playerProfileInfo.coins = (int)_data["coins"];
         _playerProfileInfo.boxes = (int)_data["boxes"];
-        if (_data.Contains("adCount"))
+        if (_data.ContainsKey("adCount"))
         {
             _playerProfileInfo.adCount = (int)_data["adCount"];
         }

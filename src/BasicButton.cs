@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A plain button; only its GameObject is used.
+/// </summary>
+public class BasicButton : MonoBehaviour
+{
+}

@@ -1,0 +1,71 @@
+// Stand-in for the SmartLocalization package: a LanguageManager singleton GameObject reading the language files
+// src/Resources/Languages/<code>.json (flat key/text objects) for the languages there are.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using LitJson;
+using UnityEngine;
+
+namespace SmartLocalization
+{
+	public class SmartCultureInfo
+	{
+		public string languageCode, englishName, nativeName;
+		public bool isRightToLeft;
+		public SmartCultureInfo(string languageCode, string englishName, string nativeName, bool isRightToLeft)
+		{
+			this.languageCode = languageCode; this.englishName = englishName; this.nativeName = nativeName; this.isRightToLeft = isRightToLeft;
+		}
+	}
+
+	public delegate void ChangeLanguageEventHandler(LanguageManager languageManager);
+
+	public class LanguageManager : MonoBehaviour
+	{
+		static LanguageManager instance;
+		Dictionary<string, string> texts = new Dictionary<string, string>();
+		public SmartCultureInfo CurrentlyLoadedCulture { get; private set; }
+		public event ChangeLanguageEventHandler OnChangeLanguage;
+
+		/// <summary>Found in the scene, or made on first use, as the package does.</summary>
+		public static LanguageManager Instance
+		{
+			get
+			{
+				if (instance == null) instance = FindObjectOfType<LanguageManager>() ?? new GameObject("LanguageManager").AddComponent<LanguageManager>();
+				return instance;
+			}
+		}
+		public static bool HasInstance { get { return instance != null; } }
+
+		static string Folder { get { return Path.Combine(Resources.folder, "Languages"); } }
+		public List<SmartCultureInfo> GetSupportedLanguages()
+		{
+			return Directory.GetFiles(Folder, "*.json").Select(f => Path.GetFileNameWithoutExtension(f)).Select(c => new SmartCultureInfo(c, c, c, false)).ToList();
+		}
+		public bool IsLanguageSupported(string code) { return File.Exists(Path.Combine(Folder, code + ".json")); }
+
+		/// <summary>The device's language when there is a file for it (the stand-in device speaks Application.systemLanguage).</summary>
+		public SmartCultureInfo GetDeviceCultureIfSupported()
+		{
+			string code = Application.systemLanguage == SystemLanguage.Korean ? "ko"
+				: Application.systemLanguage == SystemLanguage.ChineseSimplified ? "zh-CHS"
+				: Application.systemLanguage == SystemLanguage.English ? "en" : null;
+			return code != null && IsLanguageSupported(code) ? new SmartCultureInfo(code, Application.systemLanguage.ToString(), code, false) : null;
+		}
+
+		public void ChangeLanguage(string code)
+		{
+			if (!IsLanguageSupported(code)) { Debug.LogError("LanguageManager: language not supported: " + code); return; }
+			JsonData json = JsonMapper.ToObject(File.ReadAllText(Path.Combine(Folder, code + ".json")));
+			texts = ((IDictionary<string, JsonData>)json).ToDictionary(kv => kv.Key, kv => (string)kv.Value);
+			CurrentlyLoadedCulture = new SmartCultureInfo(code, code, code, false);
+			if (OnChangeLanguage != null) OnChangeLanguage(this);
+		}
+		public void ChangeLanguage(SmartCultureInfo culture) { ChangeLanguage(culture.languageCode); }
+
+		public string GetTextValue(string key) { string v; return texts.TryGetValue(key, out v) ? v : null; }
+		public bool HasKey(string key) { return texts.ContainsKey(key); }
+		public List<string> GetKeysWithinCategory(string category) { return texts.Keys.Where(k => k.StartsWith(category)).ToList(); }
+	}
+}
