@@ -19,7 +19,7 @@ public class RenvevoStatisticsUtil
     private static RenvevoStatisticsUtil instance = null;
     private RenvevoStatisticsData renvevoStatistics;
 
-    private string url = "http://state.renvevo.com/bilog";
+    public static string url = "http://state.renvevo.com/bilog";
 
     public static RenvevoStatisticsUtil Instance
     {

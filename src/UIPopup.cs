@@ -25,6 +25,14 @@ public class UIPopup : MonoBehaviour
     
     public virtual void Open()
     {
+        // Opening again while closing stops the close, which would otherwise hide the pop-up at its end.
+        if (isClosing)
+        {
+            StopAllCoroutines();
+            isClosing = false;
+            if (background != null) Destroy(background);
+        }
+
         if (showBackground)
         {
             // The backdrop is added before activation so it sits just under the pop-up in the

@@ -58,7 +58,7 @@ namespace SmartLocalization
 		{
 			if (!IsLanguageSupported(code)) { Debug.LogError("LanguageManager: language not supported: " + code); return; }
 			JsonData json = JsonMapper.ToObject(File.ReadAllText(Path.Combine(Folder, code + ".json")));
-			texts = ((IDictionary<string, JsonData>)json).ToDictionary(kv => kv.Key, kv => (string)kv.Value);
+			texts = json.Keys.ToDictionary(k => k, k => (string)json[k]);
 			CurrentlyLoadedCulture = new SmartCultureInfo(code, code, code, false);
 			if (OnChangeLanguage != null) OnChangeLanguage(this);
 		}

@@ -43,7 +43,7 @@ namespace UnityEngine
 			if (typeof(GameObject).IsAssignableFrom(type)) return AllGameObjects().Where(g => g.activeInHierarchy).Cast<Object>();
 			return AllGameObjects().Where(g => g.activeInHierarchy)
 				.SelectMany(g => g.components)
-				.Where(c => !c.destroyed && type.IsInstanceOfType(c) && (!(c is Behaviour) || ((Behaviour)c).enabled || true))
+				.Where(c => !c.destroyed && type.IsInstanceOfType(c))
 				.Cast<Object>().ToList();
 		}
 
@@ -337,6 +337,10 @@ namespace UnityEngine
 				for (int i = 0; i < a.Length; i++) a.SetValue(Remap(a.GetValue(i), map), i);
 				return a;
 			}
+			// A UnityEvent's runtime listeners stay with the original.
+			for (Type t = value == null ? null : value.GetType(); t != null; t = t.BaseType)
+				if (t == typeof(Events.UnityEvent) || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Events.UnityEvent<>))
+					return Activator.CreateInstance(value.GetType());
 			if (value is IList && value.GetType().IsGenericType)
 			{
 				IList l = (IList)Activator.CreateInstance(value.GetType());
@@ -380,6 +384,23 @@ namespace UnityEngine
 		internal static bool IsInvoking(MonoBehaviour target, string method)
 		{
 			return invokes.Any(e => e.target == (object)target && e.method == method);
+		}
+
+		// ---- prefabs ----
+		static Transform prefabs;
+		/// <summary>Makes a prefab asset: kept out of the scene under an inactive holder (no Awake, not found), copied by Instantiate.</summary>
+		public static GameObject NewPrefab(string name)
+		{
+			if (prefabs == null)
+			{
+				GameObject holder = new GameObject("(prefabs)");
+				holder.activeSelfFlag = false;
+				holder.keptOnLoad = true;
+				prefabs = holder.transform;
+			}
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(prefabs, false);
+			return go;
 		}
 
 		// ---- scenes ----

@@ -125,9 +125,10 @@ namespace UnityEngine
 				if (values != null && loadedFrom == path) return values;
 				values = new Dictionary<string, object>();
 				loadedFrom = path;
-				if (File.Exists(path))
-					foreach (KeyValuePair<string, JsonData> kv in (IDictionary<string, JsonData>)JsonMapper.ToObject(File.ReadAllText(path)))
-						values[kv.Key] = kv.Value.IsInt ? (object)(int)kv.Value : kv.Value.IsDouble ? (object)(float)(double)kv.Value : (string)kv.Value;
+				JsonData json = File.Exists(path) ? JsonMapper.ToObject(File.ReadAllText(path)) : null;
+				if (json != null)
+					foreach (string key in json.Keys)
+						values[key] = json[key].IsInt ? (object)(int)json[key] : json[key].IsDouble ? (object)(float)(double)json[key] : (string)json[key];
 				return values;
 			}
 		}
@@ -185,6 +186,11 @@ namespace UnityEngine
 			if (type == typeof(Mesh)) return new Mesh { name = name };
 			return null;
 		}
+		/// <summary>Every object of the type, inactive ones and prefabs included.</summary>
+		public static Object[] FindObjectsOfTypeAll(Type type)
+		{
+			return Engine.AllGameObjects().SelectMany(g => typeof(GameObject).IsAssignableFrom(type) ? new Object[] { g } : g.components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray()).ToArray();
+		}
 		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Finish(); return op; }
 	}
 
@@ -210,12 +216,8 @@ namespace UnityEngine
 		static void Fill(object target, JsonData json)
 		{
 			if (json == null || !json.IsObject) return;
-			IDictionary<string, JsonData> dict = (IDictionary<string, JsonData>)json;
 			foreach (FieldInfo f in Fields(target.GetType()))
-			{
-				JsonData v;
-				if (dict.TryGetValue(f.Name, out v)) f.SetValue(target, Convert(v, f.FieldType));
-			}
+				if (json.ContainsKey(f.Name)) f.SetValue(target, Convert(json[f.Name], f.FieldType));
 		}
 
 		static object Convert(JsonData v, Type type)

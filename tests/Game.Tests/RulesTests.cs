@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.IO;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Rules of the game's own code that need no running scene.
+public class RulesTests
+{
+	[Fact]
+	public void PlayerPropertiesKeepEachCharactersValuesApart()
+	{
+		PhotonPlayer player = new PhotonPlayer(true, 1, "me");
+		player.SetHP(0, 80);
+		player.SetHP(7, 35);
+		player.SetAdditionalHP(7, 12);
+		player.SetExpInBattle(7, 40);
+
+		Assert.Equal(80, player.GetHP(0));
+		Assert.Equal(35, player.GetHP(7));
+		Assert.Equal(12, player.GetAdditionalHP(7));
+		Assert.Equal(40, player.GetExpInBattle(7));
+		Assert.Equal(0, player.GetAdditionalHP(0));
+		Assert.Equal(0, player.GetHP(3));
+	}
+
+	[Fact]
+	public void SkillValuesParseWithBadEntriesAsZeroAndEmptyAsNull()
+	{
+		SkillModel skill = new SkillModel { OtherForbidedSkillsWhenHolding = "3,,5", SkillActiveTypeValue = "2,0.2,x" };
+		skill.ParseData();
+		Assert.Equal(new[] { "3", "", "5" }, skill.ParseOtherForbidedSkillsWhenHolding);
+		Assert.Equal(new[] { 2f, 0.2f, 0f }, skill.ParseSkillActiveTypeValue);
+
+		SkillModel empty = new SkillModel { OtherForbidedSkillsWhenHolding = "", SkillActiveTypeValue = null };
+		empty.ParseData();
+		Assert.Null(empty.ParseOtherForbidedSkillsWhenHolding);
+		Assert.Null(empty.ParseSkillActiveTypeValue);
+	}
+
+	[Fact]
+	public void EscapedTextReadsBackAsTheSameString()
+	{
+		string text = "say \"hi\"\\ a/b\tc\nd\r\u0001";
+		string json = "{\"v\":\"" + EscapeJson.CleanForJSON(text) + "\"}";
+		Assert.Equal(text, (string)JsonMapper.ToObject(json)["v"]);
+		Assert.Equal("", EscapeJson.CleanForJSON(null));
+	}
+
+	[Fact]
+	public void ArraysGoThroughJsonWrappedInItems()
+	{
+		string json = JsonHelper.ToJson(new[] { 3, 1, 2 });
+		Assert.Equal("{\"Items\":[3,1,2]}", json);
+		Assert.Equal(new[] { 3, 1, 2 }, JsonHelper.FromJson<int>(json));
+	}
+
+	[Fact]
+	public void OptionsAreKeptInPlayerPrefsForTheNextStart()
+	{
+		Engine.Reset();
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "options-" + System.Guid.NewGuid().ToString("N"), "prefs.json");
+		OptionManager first = new GameObject("Options").AddComponent<OptionManager>();
+		Assert.True(first.IsBGMOn);
+		first.IsBGMOn = false;
+		first.IsVibrationOn = false;
+		first.Language = OptionManager.LanguageModeType.ko;
+		Object.DestroyImmediate(first.gameObject);
+
+		OptionManager next = new GameObject("Options").AddComponent<OptionManager>();
+		Assert.False(next.IsBGMOn);
+		Assert.True(next.IsSoundOn);
+		Assert.False(next.IsVibrationOn);
+		Assert.Equal(OptionManager.LanguageModeType.ko, next.Language);
+		Assert.Equal("ko", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
+	}
+}
