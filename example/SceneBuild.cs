@@ -81,8 +81,7 @@ public static class SceneBuild
 		return button;
 	}
 
-	/// <summary>A button in a prefab: its persistent listener calls the method on the target (see PersistentCall);
-	/// with no target it only gets an onClick of its own in each copy, for the listeners the game adds.</summary>
+	/// <summary>A button in a prefab: its persistent listener calls the method on the target (see PersistentCall).</summary>
 	public static Button PrefabBtn(Transform parent, string name, Component target = null, string method = null, string argument = null)
 	{
 		Button button = Btn(parent, name);
@@ -159,8 +158,7 @@ public static class SceneBuild
 }
 
 /// <summary>A button's persistent listener as a scene or prefab stores it: the method named on the target component,
-/// with an optional argument. A copy of a prefab calls its own copy of the target (Instantiate remaps the reference).
-/// The button gets a new onClick in each copy, as Unity copies no listener added at run time.</summary>
+/// with an optional argument. A copy of a prefab calls its own copy of the target (Instantiate remaps the reference).</summary>
 public class PersistentCall : MonoBehaviour
 {
 	public Component target;
@@ -168,9 +166,7 @@ public class PersistentCall : MonoBehaviour
 
 	void Awake()
 	{
-		Button button = GetComponent<Button>();
-		button.onClick = new Button.ButtonClickedEvent();
-		if (target != null) button.onClick.AddListener(Call);
+		if (target != null) GetComponent<Button>().onClick.AddListener(Call);
 	}
 
 	void Call()
