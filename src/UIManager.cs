@@ -6,22 +6,8 @@ using SmartLocalization;
 /// Shows and hides canvases by GameObject name ("Loading Canvas", "Fade Canvas", "Pause Menu Canvas",
 /// "Win Lose Canvas"), and shows alerts through the alert pop-up.
 /// </summary>
-public class UIManager : MonoBehaviour
+public class UIManager : Singleton<UIManager>
 {
-    private static UIManager instance;
-
-    public static UIManager Instance
-    {
-        get
-        {
-            if (instance == null)
-            {
-                instance = FindObjectOfType<UIManager>();
-            }
-            return instance;
-        }
-    }
-
     [SerializeField]
     private UIPopupAlert alertPopup;
 
