@@ -1,6 +1,6 @@
 // The example: starts the game as a phone would and delivers the input steps given on the command line,
 // printing the screen after the start settles and after each step.
-//   dotnet run --project example -- [--platform Android|IPhonePlayer|Editor] [--server URL] [--data DIR] [--no-tutorial] STEP...
+//   dotnet run --project example -- [--platform Android|IPhonePlayer|Editor] [--server URL] [--data DIR] [--no-tutorial] [--no-social-account] [--channel NAME] [--app-version V] STEP...
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,6 +23,9 @@ public static class Program
 				case "--data": data = args[++i]; break;
 				case "--no-tutorial": tutorial = false; break;
 				case "--quiet": UnityEngine.Debug.echo = false; break;
+				case "--no-social-account": Social.account = null; break;
+				case "--channel": AndroidPlugin.channel = args[++i]; break;
+				case "--app-version": Application.version = args[++i]; break;
 				default: steps.Add(args[i]); break;
 			}
 		}
@@ -34,6 +37,7 @@ public static class Program
 			Console.WriteLine(Host.Screen());
 			foreach (string step in steps)
 			{
+				if (Application.quitRequested) break;
 				Console.WriteLine("> " + step);
 				Host.Step(step);
 				Console.WriteLine(Host.Screen());

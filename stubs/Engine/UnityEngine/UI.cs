@@ -101,6 +101,8 @@ namespace UnityEngine
 		public static readonly StringBuilder drawn = new StringBuilder();
 		/// <summary>The label of the IMGUI button the host presses during the next OnGUI.</summary>
 		public static string press;
+		/// <summary>A text field showing Key gets Value typed into it during the next OnGUI.</summary>
+		public static KeyValuePair<string, string> typed;
 		internal static bool Pressed(string label)
 		{
 			drawn.Append("[" + label + "] ");
@@ -129,7 +131,12 @@ namespace UnityEngine
 		public static void Label(string text, params GUILayoutOption[] o) { GUI.drawn.Append(text + " "); }
 		public static void Label(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.drawn.AppendLine(text); }
 		public static bool Button(string text, params GUILayoutOption[] o) { return GUI.Pressed(text); }
-		public static string TextField(string text, params GUILayoutOption[] o) { GUI.drawn.Append("<" + text + "> "); return text; }
+		public static string TextField(string text, params GUILayoutOption[] o)
+		{
+			if (GUI.typed.Key != null && GUI.typed.Key == text) { text = GUI.typed.Value; GUI.typed = default(KeyValuePair<string, string>); }
+			GUI.drawn.Append("<" + text + "> ");
+			return text;
+		}
 		public static float HorizontalSlider(float value, float min, float max, params GUILayoutOption[] o) { return value; }
 		public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] o) { return Select(selected, texts); }
 		public static int SelectionGrid(int selected, GUIContent[] contents, int xCount, GUIStyle style, params GUILayoutOption[] o) { return Select(selected, contents.Select(c => c.text).ToArray()); }
