@@ -134,6 +134,10 @@ public class OutLog : MonoBehaviour {
 		contentStyle.fixedWidth = (int)(height * 5f);
 	}
 
+	private void Awake(){
+		Init ();
+	}
+
 	private void Update(){
 	}
 
@@ -456,8 +460,10 @@ public class OutLog : MonoBehaviour {
 	}
 
 	public static void LogNormal(string _log){
+		Debug.Log (_log);
 	}
 
 	public static void LogError(string _log){
+		Debug.LogError (_log);
 	}
 }
