@@ -261,6 +261,8 @@ namespace GameServer
 					return Json(seed.systemSettings.DeepClone().AsObject());
 				if (s.Length == 4 && s[1] == "unityhotfix" && (s[2] == "Android" || s[2] == "iOS"))
 					return HotfixFile(s[3]);
+				if (s.Length == 3 && s[1] == "images" && s[2].EndsWith(".png"))
+					return new Reply { type = "image/png", body = Data.BlankPng(800, 400) };
 				return NotFound();
 			}
 
@@ -512,7 +514,7 @@ namespace GameServer
 						title = mail.title,
 						content = mail.content,
 						attachments = mail.attachments.Select(a => new SeedAttachment { type = a.type, content = a.content }).ToList(),
-						created = DateTime.Now,
+						created = DateTime.Now.AddHours(-mail.ageHours),
 					});
 				}
 				state.players[uuid] = player;
@@ -785,6 +787,18 @@ namespace GameServer
 			order.settled = true;
 		}
 
+		/// <summary>The payment provider's notice that an order is paid (given by test code; nothing pays otherwise).</summary>
+		public void PayOrder(string orderId)
+		{
+			lock (gate)
+			{
+				Order order;
+				if (state.orders.TryGetValue(orderId, out order))
+					order.paid = true;
+				Save();
+			}
+		}
+
 		Reply PayCheck(string body, string pathUuid)
 		{
 			JsonObject json = ParseBody(body);
@@ -1001,8 +1015,12 @@ namespace GameServer
 
 		// ---- notices ----
 
-		static JsonObject NoticeJson(Player player, Notice notice)
+		/// <summary>An image notice's content is the picture's URL; a path in the seed is served here.</summary>
+		JsonObject NoticeJson(Player player, Notice notice)
 		{
+			string content = notice.content ?? "";
+			if (notice.type == 1 && !content.Contains("://"))
+				content = Url + content;
 			return new JsonObject
 			{
 				["id"] = notice.id,
@@ -1011,7 +1029,7 @@ namespace GameServer
 				["status"] = player.readNotices.Contains(notice.id) ? 1 : 0,
 				["gmtCreated"] = notice.created.ToString("yyyy-MM-dd HH:mm:ss"),
 				["days"] = (int)Math.Max(0, (DateTime.Now - notice.created).TotalDays),
-				["content"] = notice.content ?? "",
+				["content"] = content,
 				["url"] = notice.url ?? "",
 			};
 		}

@@ -1,7 +1,7 @@
 // Stand-in for the Android side behind UnityEngine.AndroidJavaObject/AndroidJavaClass: java.util.HashMap, the
 // current activity and the sign-in/billing/ads SDK the game's OneSDKManager drives. The SDK answers through
 // UnitySendMessage as the Android plug-in would: OneSDKInit once the player has started, a guest login
-// (OneSDKLoginSuccess) after openLogin, every payment unpaid (PayEnd), and no ad ever ready.
+// (OneSDKLoginSuccess) after openLogin, every payment unpaid (PayEnd) unless test code pays it, and no ad ever ready.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,7 +64,10 @@ namespace UnityEngine
 		public static string receiver = "OneSDKManager";
 		/// <summary>The channel the SDK reports.</summary>
 		public static string channel = "standin";
-		/// <summary>The payments the SDK was asked for (none is ever paid).</summary>
+		/// <summary>Set by test code only: the payment provider pays each order, telling the game server (this action,
+		/// given the order number) before the SDK reports success. Unset (always, outside tests), nothing is paid.</summary>
+		public static Action<string> payOrder;
+		/// <summary>The payments the SDK was asked for.</summary>
 		public static readonly List<Dictionary<string, string>> payments = new List<Dictionary<string, string>>();
 		static readonly HashSet<string> supported = new HashSet<string> { "openLogin", "pay", "logout", "getSdkChannel", "getCustomParam", "isLogined", "getUserInfo", "switchAccount" };
 		internal static readonly AndroidJavaObject sdk = new Sdk(), activity = new Activity();
@@ -107,8 +110,10 @@ namespace UnityEngine
 						else if (function == "logout") guest = null;
 						else if (function == "pay")
 						{
-							payments.Add(new Dictionary<string, string>(((AndroidJavaObject)args[1]).map));
-							UnitySendMessage(receiver, "PayEnd", "{\"code\":42,\"msg\":\"payment cancelled\"}");
+							Dictionary<string, string> payment = new Dictionary<string, string>(((AndroidJavaObject)args[1]).map);
+							payments.Add(payment);
+							if (payOrder != null) payOrder(payment["orderNo"]);
+							UnitySendMessage(receiver, "PayEnd", payOrder != null ? "{\"code\":31,\"msg\":\"payment success\"}" : "{\"code\":42,\"msg\":\"payment cancelled\"}");
 						}
 						return null;
 					default: throw new Exception("java.lang.NoSuchMethodError: sdk." + method);

@@ -1,7 +1,7 @@
 // Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies and keeps despawned
 // ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's input steps move),
 // Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products of the store list,
-// never paid) and Social (no platform account signs in).
+// never paid) and Social (the device's platform account, if one is set, signs in).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -114,14 +114,18 @@ namespace UnityEngine.SocialPlatforms
 
 namespace UnityEngine
 {
-	/// <summary>The platform account (Game Center / Play Games): none signs in on the stand-in device.</summary>
+	/// <summary>The platform account (Game Center / Play Games): the account set on the stand-in device signs in when
+	/// asked; with none set, the sign-in is refused.</summary>
 	public static class Social
 	{
+		/// <summary>The device's platform account (a setting of the host; null: none).</summary>
+		public static string account = "standin-player";
 		class LocalUser : SocialPlatforms.ILocalUser
 		{
-			public bool authenticated { get { return false; } }
-			public string id { get { return "0"; } }
-			public void Authenticate(Action<bool> callback) { callback(false); }
+			string signedIn;
+			public bool authenticated { get { return signedIn != null && signedIn == account; } }
+			public string id { get { return authenticated ? signedIn : "0"; } }
+			public void Authenticate(Action<bool> callback) { signedIn = account; callback(account != null); }
 		}
 		public static SocialPlatforms.ILocalUser localUser { get; } = new LocalUser();
 		public static void ReportProgress(string achievementId, double progress, Action<bool> callback) { callback(false); }
