@@ -228,7 +228,9 @@ public static class Scenes
 		freeCoinMask.type = Image.Type.Filled;
 		Set(view, "freeCoinButtonMask", freeCoinMask);
 		Set(view, "couponButton", Btn(main, "Button Coupon", coupon.Open).transform);
-		Set(view, "tiebaButton", Btn(main, "Button Tieba", view.SkipToTieba).transform);
+		Button tieba = Btn(main, "Button Tieba", view.SkipToTieba);
+		Txt(tieba.transform, "Text").text = "Community";
+		Set(view, "tiebaButton", tieba.transform);
 		Button loginRewardButton = Btn(main, "Button Login Reward", loginReward.OpenWithValues);
 		UI<CanvasGroup>(loginRewardButton.transform, "BlinkNode");
 		Set(view, "loginRewardButton", loginRewardButton.transform);
@@ -615,7 +617,9 @@ public static class Scenes
 		popup.scrollView = ScrollList(popup.transform);
 		popup.spMailRead = Blank("mail_read");
 		popup.spMailUnread = Blank("mail_unread");
-		Set(popup, "imgEmptyHint", Txt(popup.transform, "Text Empty"));
+		Text empty = Txt(popup.transform, "Text Empty");
+		Add<TextLocalization>(empty.gameObject).key = "UI.Mail.Empty";
+		Set(popup, "imgEmptyHint", empty);
 		Set(popup, "btnContent", Txt(Btn(popup.transform, "Button All", popup.OnClickBtn).transform, "Text"));
 		CloseButton(popup);
 		return popup;
