@@ -43,7 +43,7 @@ public class StartTests : IDisposable
 		Host.Start(RuntimePlatform.Android, null, data, false);
 		string screen = Host.Screen();
 		Assert.DoesNotContain("[UIPopupNickname]", screen);
-		Assert.Contains("== Main Canvas ==\n  Text Coin: 300\n  Text Box: 1\n  Text Nickname: Bob\n  Text Level: 1\n  Text Exp: (0/100)\n  Text Name: Soldier\n", screen.Replace("\r", ""));
+		Assert.Contains("== Main Canvas ==\n  Text Coin: 300\n  Text Box: 1\n  Text Nickname: Bob\n  Text Level: 1\n  Text Exp: (0/100)\n  News Image: [picture 2x2]\n  Text Name: Soldier\n", screen.Replace("\r", ""));
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
 	}
 
