@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.UI;
 using Xunit;
 
 // The out-of-battle jobs of the account, options, mail, notices, news, rewards, coupon, feedback and debug console,
