@@ -458,11 +458,11 @@ namespace GameServer
 			};
 		}
 
-		/// <summary>Box heroes: the root heroes the client shows as obtained without a price (BuyTypeKey 1); all roots if none is.</summary>
+		/// <summary>Box heroes: the root heroes the client shows as obtained without a price (BuyTypeKey 1); if none is, all roots but those sold for money (3).</summary>
 		static List<Hero> BoxPool(List<Hero> heroes)
 		{
 			List<Hero> pool = heroes.Where(h => !h.isSkin && h.buyKey == 1).ToList();
-			return pool.Count > 0 ? pool : heroes.Where(h => !h.isSkin).ToList();
+			return pool.Count > 0 ? pool : heroes.Where(h => !h.isSkin && h.buyKey != 3).ToList();
 		}
 
 		/// <summary>Opens one box: a hero drawn from the pool; one already owned pays coins instead.</summary>

@@ -66,6 +66,8 @@ namespace UnityEngine
 		public static string channel = "standin";
 		/// <summary>The payments the SDK was asked for (none is ever paid).</summary>
 		public static readonly List<Dictionary<string, string>> payments = new List<Dictionary<string, string>>();
+		/// <summary>The SDK's answer to a payment: failed, unpaid (33). Only tests set another (31 paid, 42 cancelled).</summary>
+		public static int payCode = 33;
 		static readonly HashSet<string> supported = new HashSet<string> { "openLogin", "pay", "logout", "getSdkChannel", "getCustomParam", "isLogined", "getUserInfo", "switchAccount" };
 		internal static readonly AndroidJavaObject sdk = new Sdk(), activity = new Activity();
 		static string guest;
@@ -108,7 +110,7 @@ namespace UnityEngine
 						else if (function == "pay")
 						{
 							payments.Add(new Dictionary<string, string>(((AndroidJavaObject)args[1]).map));
-							UnitySendMessage(receiver, "PayEnd", "{\"code\":42,\"msg\":\"payment cancelled\"}");
+							UnitySendMessage(receiver, "PayEnd", "{\"code\":" + payCode + ",\"msg\":\"" + (payCode == 31 ? "payment success" : payCode == 42 ? "payment cancelled" : "payment not made") + "\"}");
 						}
 						return null;
 					default: throw new Exception("java.lang.NoSuchMethodError: sdk." + method);
