@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The out-of-battle jobs on heroes, skins, boxes, the shop, purchases and the way into a battle, run as the
+// example runs them: a new player (no tutorial) against the stand-in server in-process.
+public class HeroShopTests : IDisposable
+{
+	readonly string data = Path.Combine(Path.GetTempPath(), "heroshop-" + Guid.NewGuid().ToString("N"));
+
+	public void Dispose()
+	{
+		AndroidPlugin.payCode = 33;
+		Host.Stop();
+	}
+
+	void Begin(RuntimePlatform platform = RuntimePlatform.Android)
+	{
+		Host.Start(platform, null, data, false);
+		Host.Step("input UIPopupNickname.textField Ann");
+		Host.Step("UIPopupNickname.OnChangeButton");
+		Host.Step("UIPopupNotice.Close");
+	}
+
+	static string Screen() { return Host.Screen().Replace("\r", ""); }
+
+	static bool Shown(string path) { return GameObject.Find(path) != null; }
+
+	static T Private<T>(object owner, string field)
+	{
+		return (T)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+	}
+
+	[Fact]
+	public void HeroesAreListedSkinsBoughtAndSelectedAndTheMainScreenFollows()
+	{
+		Begin();
+		Assert.Contains("Text Coin: 300\n  Text Box: 1\n  Text Nickname: Ann\n  Text Level: 1\n  Text Exp: (0/100)\n  Text Name: Soldier\n", Screen());
+		Assert.True(Shown("Main Canvas/Button Mail/Alert"));
+
+		Host.Step("UIViewOutgameMain.OnClickInventoryButton");
+		UIPopupInventory inventory = UnityEngine.Object.FindObjectOfType<UIPopupInventory>();
+		List<string> order = Private<Dictionary<string, UIHeroWidget>>(inventory, "allHeroWidgets")
+			.OrderBy(w => w.Value.propObj.transform.GetSiblingIndex()).Select(w => w.Key).ToList();
+		Assert.Equal(new[] { "hero_001_soldier", "hero_202_android", "hero_201_scientist" }, order.Take(3));
+		Assert.Equal("hero_002_medic", order.Last());
+
+		// The desert skin costs 800: too few coins leads to the shop's coin tab.
+		Host.Step("ListItemHero.OnClickRightArrow");
+		Host.Step("ListItemHero.OnClickRightArrow");
+		Assert.Contains("Text Name: Soldier (Desert)", Screen());
+		Host.Step("ListItemHero.OnClickPurchaseButton");
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Assert.True(Shown("Popup Canvas/UIPopupShop/Tab Coins"));
+		Host.Step("UIPopupShop.Close");
+
+		Host.Step("UIPopupCoupon.Open");
+		Host.Step("input UIPopupCoupon.textField WELCOMECOINS2024");
+		Host.Step("UIPopupCoupon.OnAcceptButton");
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("ListItemHero.OnClickLeftArrow");
+		Assert.Contains("Text: 500 coins", Screen());
+		Host.Step("ListItemHero.OnClickPurchaseButton");
+		Assert.Contains("ALERT: This costs 500 coins. Continue?", Screen());
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Assert.Contains("ALERT: You got a new hero Soldier (Arctic)", Screen());
+		Assert.Contains("Text Coin: 300\n", Screen());
+		Host.Step("UIPopupAlert.OnAcceptButton");
+
+		Host.Step("ListItemHero.OnSelectButton");
+		Assert.Contains("Text Name: Soldier (Arctic)\n  Text Rank: Normal\n== Popup Canvas ==", Screen());
+		Assert.Equal("hero_901_soldier_arctic", PlayerPrefs.GetString("hero_selected_hero"));
+		Assert.Equal("skin_901_01", GameObject.Find("Character/Body").GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+
+		// The server is gone: selecting the soldier again fails and keeps the skin.
+		Host.server.Stop();
+		Host.Step("ListItemHero.OnClickLeftArrow");
+		Host.Step("ListItemHero.OnSelectButton");
+		Assert.Contains("ALERT: Selected Hero Failed", Screen());
+		Assert.Equal("hero_901_soldier_arctic", PlayerPrefs.GetString("hero_selected_hero"));
+	}
+
+	[Fact]
+	public void BoxesAreBoughtWithCoinsAndOpenedOneOrSeveral()
+	{
+		Begin();
+		Host.Step("UIViewOutgameMain.OpenInventoryWithTabID:1");
+		Assert.Contains("Text Box Count: Boxes: 1", Screen());
+		Host.Step("UIPopupInventory.OnBoxOpenButton");
+		string screen = Screen();
+		int coins = ServerNetworkManager.Instance.Coin;
+		if (screen.Contains("Text Info: New hero!"))
+			Assert.Equal(300, coins);
+		else
+			Assert.Contains("Text Amount: You received " + (coins - 300) + " coins instead.", screen);
+		Assert.Contains("Text Box: 0\n", screen);
+		Host.Step("UIPopupBoxOpen.OnClickBtnOK");
+
+		// No box left: the shop opens on its box tab, built from the server's store lists.
+		Host.Step("UIPopupInventory.OnBoxOpenButton");
+		Assert.True(Shown("Popup Canvas/UIPopupShop/Tab Boxes"));
+		Assert.False(Shown("Popup Canvas/UIPopupInventory"));
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<ListItemBox>().Length);
+		Host.Step("UIPopupShop.OpenWithValues:0");
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<ListItemCoin>().Length);
+
+		Host.Step("UIPopupShop.OpenWithValues:1");
+		Host.Step("UIPopupShop.OnPurchaseBox:box10");
+		Assert.Contains("ALERT: Not enough coins. Go to the shop?", Screen());
+		Host.Step("UIPopupAlert.OnCancelButton");
+		for (int i = 0; i < 2; i++)
+		{
+			Host.Step("UIPopupShop.OpenWithValues:1");
+			Host.Step("ListItemBox.OnPurchaseButton");
+			Assert.Contains("ALERT: Buy 1 box?", Screen());
+			Host.Step("UIPopupAlert.OnAcceptButton");
+			Assert.Contains("ALERT: Purchase complete! You received 1 boxes.", Screen());
+			Host.Step("UIPopupAlert.OnAcceptButton");
+		}
+		Assert.Contains("Text Coin: " + (coins - 200) + "\n  Text Box: 2\n", Screen());
+		Assert.True(Shown("Popup Canvas/UIPopupInventory/Tab Boxes"));
+		Assert.False(Shown("Popup Canvas/UIPopupShop"));
+
+		Host.Step("UIPopupInventory.OnClickButtonOpenMultiBoxes");
+		UIPopupMultiBoxesRewards rewards = UnityEngine.Object.FindObjectOfType<UIPopupMultiBoxesRewards>();
+		Transform icons = rewards.transform.Find("Vertical/Heroes");
+		Assert.Equal(2, icons.Cast<Transform>().Count(t => t.gameObject.activeSelf));
+		int paid = ServerNetworkManager.Instance.Coin - (coins - 200);
+		Assert.Equal(paid > 0, Screen().Contains("Text Coin: Duplicate heroes converted to " + paid + " coins."));
+		Assert.Equal(paid / 50, icons.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.Find("MarkCoin").gameObject.activeSelf));
+		Assert.Contains("Text Box Count: Boxes: 0", Screen());
+	}
+
+	[Fact]
+	public void RealMoneyPurchasesOnAndroidAreAnsweredUnpaidAndAFailedCheckKeepsTheOrder()
+	{
+		Begin();
+		Host.Step("UIPopupShop.OpenWithValues:0");
+		System.Threading.Thread.Sleep(1000); // the shop takes taps a second (of the clock) after it is made
+		Host.Step("ListItemCoin.OnPurchaseButton");
+		Assert.Contains("ALERT: payment not made(33)", Screen());
+		Assert.Equal("coins60", AndroidPlugin.payments.Last()["productId"]);
+		Assert.Equal("600", AndroidPlugin.payments.Last()["money"]);
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("UIPopupShop.Close");
+
+		Host.Step("UIViewOutgameMain.OnClickInventoryButton");
+		Host.Step("click HeroWidget_1");
+		Assert.Contains("Text Name: Android", Screen());
+		Assert.Contains("Text: ￥30.00", Screen());
+		AndroidPlugin.payCode = 42;
+		Host.Step("ListItemHero.OnClickPurchaseButton");
+		Assert.Equal("pack_hero_202_android", AndroidPlugin.payments.Last()["productId"]);
+		Assert.DoesNotContain("ALERT", Screen());
+
+		// Paid on the device but not on the server: the check fails, the order is kept, then reported.
+		AndroidPlugin.payCode = 31;
+		Host.Step("ListItemHero.OnClickPurchaseButton");
+		string order = AndroidPlugin.payments.Last()["orderNo"];
+		Assert.Contains("ALERT: We could not verify your purchase (order " + order + ")", Screen());
+		Assert.Equal(order, PlayerPrefs.GetString("LostOrder"));
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Assert.Equal("", PlayerPrefs.GetString("LostOrder"));
+		Assert.Contains("\"reported\": true", File.ReadAllText(Path.Combine(data, "server", "players.json")));
+		Assert.False(ServerNetworkManager.Instance.HeroList.Find(h => h.heroID == "hero_202_android").isPossessed);
+	}
+
+	[Fact]
+	public void OnIPhoneTheStoreIsUnityIapAndAdsWaitForTheirCoolDown()
+	{
+		Begin(RuntimePlatform.IPhonePlayer);
+		Assert.True(PurchaseManager.Instance.IsInited);
+		Host.Step("UIPopupShop.OpenWithValues:0");
+		Assert.True(Shown("Popup Canvas/UIPopupShop/Button Restore"));
+		Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<ListItemCoin>().Length);
+		System.Threading.Thread.Sleep(1000);
+		Host.Step("ListItemCoin.OnPurchaseButton");
+		Assert.Contains("ALERT: Purchase of coins60 failed: UserCancelled", Screen());
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("UIPopupShop.OnClickRestore");
+		Assert.Contains("ALERT: Could not restore your purchases.", Screen());
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("UIPopupShop.Close");
+
+		Assert.True(Shown("Main Canvas/Button Free Coin"));
+		PlayerPrefs.SetString("ViewAdsTimestamp", DateTime.Now.ToString());
+		Host.Step("UIViewOutgameMain.RefreshViewAdsTimestamp");
+		Host.Step("UIViewOutgameMain.OnFreeCoinButton");
+		Assert.Contains("ALERT: No videos are available right now. Please try again later.", Screen());
+	}
+
+	[Fact]
+	public void TheEditorCarriesOnAsLoggedInAndReadsItsConfigFromResources()
+	{
+		Host.Start(RuntimePlatform.WindowsEditor, null, data, false);
+		Assert.Contains("[UIPopupNickname]", Screen());
+		Assert.Equal(9, ServerNetworkManager.Instance.HeroList.Count);
+	}
+
+	[Fact]
+	public void BattleEntryHandsTheRoomJoinModeAndModeToTheIngameScene()
+	{
+		List<string> loads = new List<string>();
+		Action watch = () =>
+		{
+			Action ingame = Engine.sceneBuilders["Ingame"];
+			Engine.sceneBuilders["Ingame"] = () =>
+			{
+				RealtimeNetworkManager n = RealtimeNetworkManager.Instance;
+				loads.Add((n.CurrentRoomName ?? "null") + " " + n.JoinMode + " " + n.GameplayMode);
+				ingame();
+			};
+		};
+		Begin();
+		watch();
+		Host.Step("UIViewOutgameMain.OnBattleButton");
+		Assert.Contains("[UIPopupStart]\n    Text: Ranked Match\n    Text: Play with Friends", Screen());
+		Assert.Equal("Arrow battleSelect", UnityEngine.Object.FindObjectOfType<GuideHighlightMask>().arrow.name);
+		Host.Step("UIPopupModeSelect.OpenWithValues:False");
+		Assert.Equal("Arrow modeSelect", UnityEngine.Object.FindObjectOfType<GuideHighlightMask>().arrow.name);
+		Assert.Equal(1, PlayerPrefs.GetInt("BattleSelectTutorialStep"));
+		Host.Step("UIPopupModeSelect.OnCultivateMatchButton");
+		Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
+
+		Host.Start(RuntimePlatform.Android, null, data, false);
+		watch();
+		Host.Step("UIPopupModeSelect.OpenWithValues:True");
+		Host.Step("UIPopupModeSelect.OnF4ADeathmatchButton");
+
+		Host.Start(RuntimePlatform.Android, null, data, false);
+		watch();
+		Host.Step("UIPopupFriendJoin.Open");
+		Host.Step("UIPopupFriendJoin.OnJoinButton");
+		Assert.Contains("ALERT: Please enter a nickname of at least 2 letters or digits.", Screen());
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("input UIPopupFriendJoin.nicknameField Wolf7");
+		Host.Step("UIPopupFriendJoin.OnJoinButton");
+
+		Assert.Equal(3, loads.Count);
+		Assert.Equal("null True TEAM_ARENA", loads[0]);
+		Assert.Matches("^\\d{6} False F4A_DEATHMATCH$", loads[1]);
+		Assert.Equal("Wolf7 True UNSET", loads[2]);
+	}
+}
