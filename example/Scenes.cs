@@ -671,11 +671,12 @@ public static class Scenes
 		return popup;
 	}
 
-	/// <summary>The tutorial overlay (a plain MonoBehaviour, above the popups): the highlight mask, one arrow rect per
+	/// <summary>The tutorial overlay (a plain MonoBehaviour on its own canvas above the popups): the highlight mask, one arrow rect per
 	/// step and the button each points at.</summary>
 	static UIPopupTutorial Tutorial(Transform canvas, Transform inventory, Transform openBox, Transform useHero, Transform battleSelect, Transform modeSelect, Transform heroSkinArrow)
 	{
 		GameObject go = UI(canvas, "UIPopupTutorial");
+		go.AddComponent<Canvas>().sortingOrder = 20;
 		UIPopupTutorial tutorial = Add<UIPopupTutorial>(go);
 		GuideHighlightMask mask = UI<GuideHighlightMask>(go.transform, "Mask");
 		Set(tutorial, "mask", mask);

@@ -220,7 +220,7 @@ public class HeroShopTests : IDisposable
 		Begin();
 		watch();
 		Host.Step("UIViewOutgameMain.OnBattleButton");
-		Assert.Contains("[UIPopupStart]\n    Text: Ranked Match\n    Text: Play with Friends", Screen());
+		Assert.Contains("[UIPopupStart]\n    Text: Ranked Match\n    Text: Play with Friends\n  [UIPopupTutorial]", Screen());
 		Assert.Equal("Arrow battleSelect", UnityEngine.Object.FindObjectOfType<GuideHighlightMask>().arrow.name);
 		Host.Step("UIPopupModeSelect.OpenWithValues:False");
 		Assert.Equal("Arrow modeSelect", UnityEngine.Object.FindObjectOfType<GuideHighlightMask>().arrow.name);
