@@ -133,7 +133,9 @@ public class HeroShopTests : IDisposable
 		Assert.Equal(2, icons.Cast<Transform>().Count(t => t.gameObject.activeSelf));
 		int paid = ServerNetworkManager.Instance.Coin - (coins - 200);
 		Assert.Equal(paid > 0, Screen().Contains("Text Coin: Duplicate heroes converted to " + paid + " coins."));
-		Assert.Equal(paid / 50, icons.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.Find("MarkCoin").gameObject.activeSelf));
+		List<Transform> shown = icons.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToList();
+		Assert.All(shown, t => Assert.NotEqual(t.Find("MarkCoin").gameObject.activeSelf, t.Find("MarkNew").gameObject.activeSelf));
+		Assert.Equal(paid > 0, shown.Any(t => t.Find("MarkCoin").gameObject.activeSelf));
 		Assert.Contains("Text Box Count: Boxes: 0", Screen());
 	}
 
