@@ -1016,7 +1016,11 @@ public class OutgameController : MonoBehaviour
 
     private void RealPurchase(string id)
     {
-        if (Application.platform == RuntimePlatform.IPhonePlayer) { PurchaseManager.Instance.Purchase(id); return; }
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
+        {
+            PurchaseManager.Instance.Purchase(id);
+            return;
+        }
         OneSDKDataUtils.getInstance().Purchase(id);
     }
 
