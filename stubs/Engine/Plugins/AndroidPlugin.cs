@@ -69,6 +69,8 @@ namespace UnityEngine
 		public static Action<string> payOrder;
 		/// <summary>The payments the SDK was asked for.</summary>
 		public static readonly List<Dictionary<string, string>> payments = new List<Dictionary<string, string>>();
+		/// <summary>The SDK's answer to a payment when no payOrder is set: failed, unpaid (33). Only tests set another (31 paid, 42 cancelled).</summary>
+		public static int payCode = 33;
 		static readonly HashSet<string> supported = new HashSet<string> { "openLogin", "pay", "logout", "getSdkChannel", "getCustomParam", "isLogined", "getUserInfo", "switchAccount" };
 		internal static readonly AndroidJavaObject sdk = new Sdk(), activity = new Activity();
 		static string guest;
@@ -113,7 +115,8 @@ namespace UnityEngine
 							Dictionary<string, string> payment = new Dictionary<string, string>(((AndroidJavaObject)args[1]).map);
 							payments.Add(payment);
 							if (payOrder != null) payOrder(payment["orderNo"]);
-							UnitySendMessage(receiver, "PayEnd", payOrder != null ? "{\"code\":31,\"msg\":\"payment success\"}" : "{\"code\":42,\"msg\":\"payment cancelled\"}");
+							int code = payOrder != null ? 31 : payCode;
+							UnitySendMessage(receiver, "PayEnd", "{\"code\":" + code + ",\"msg\":\"" + (code == 31 ? "payment success" : code == 42 ? "payment cancelled" : "payment not made") + "\"}");
 						}
 						return null;
 					default: throw new Exception("java.lang.NoSuchMethodError: sdk." + method);
