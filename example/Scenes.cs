@@ -32,6 +32,7 @@ public static class Scenes
 		});
 		Engine.sceneBuilders["Outgame"] = Outgame;
 		Engine.sceneBuilders["Ingame"] = Ingame;
+		IngameScenes.Register();
 	}
 
 	/// <summary>The battle scene: only its fade overlay; its controllers, HUDs and maps are not built.</summary>

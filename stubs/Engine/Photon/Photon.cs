@@ -149,7 +149,9 @@ public static class PhotonNetwork
 	/// <summary>Rooms open in this process.</summary>
 	public static readonly List<Room> rooms = new List<Room>();
 	static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
-	static int lastViewId;
+	// Views a player instantiates are numbered actor * 1000 + n, as PUN numbers them; scene objects it instantiates get
+	// ids from 101 up; views built into a scene keep the ids the scene gives them (below 100).
+	static int lastViewId, lastSceneViewId;
 	static bool offline;
 	public static readonly ServerSettings PhotonServerSettings = new ServerSettings();
 	public static readonly NetworkingPeer networkingPeer = new NetworkingPeer();
@@ -188,13 +190,26 @@ public static class PhotonNetwork
 
 	// PUN answers on a later frame; the stand-in sends its callbacks at the end of the next frame.
 	static readonly List<Action> later = new List<Action>();
-	static PhotonNetwork() { Engine.onFrame += () => { Action[] due = later.ToArray(); later.Clear(); foreach (Action a in due) a(); }; }
+	static PhotonNetwork()
+	{
+		Engine.onFrame += () => { Action[] due = later.ToArray(); later.Clear(); foreach (Action a in due) a(); };
+		Engine.onReset += () =>
+		{
+			later.Clear(); rooms.Clear(); views.Clear(); room = null; offline = false; lastViewId = 0; lastSceneViewId = 0;
+			connectionStateDetailed = ClientState.PeerCreated;
+			player.CustomProperties.Clear(); player.TagObject = null;
+		};
+	}
 	static void Later(Action a) { later.Add(a); }
 
+	/// <summary>Sends the callback to every object holding a component of SendMonoMessageTargetType, as PUN does.</summary>
 	public static void SendMonoMessage(string method, object arg)
 	{
-		foreach (UnityEngine.MonoBehaviour b in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
-			if (!b.Equals(null) && Engine.FindMethod(b.GetType(), method) != null) Engine.Call(b, method, arg);
+		HashSet<GameObject> targets = new HashSet<GameObject>();
+		foreach (UnityEngine.Object o in UnityEngine.Object.FindObjectsOfType(SendMonoMessageTargetType))
+			targets.Add(((Component)o).gameObject);
+		foreach (GameObject go in targets)
+			if (go != null) go.SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
 	}
 
 	public static bool ConnectUsingSettings(string version)
@@ -302,7 +317,7 @@ public static class PhotonNetwork
 		{
 			foreach (PhotonView v in g.GetComponentsInChildren<PhotonView>(true))
 			{
-				v.viewID = ++lastViewId;
+				v.viewID = owner == null ? 100 + ++lastSceneViewId : owner.ID * 1000 + ++lastViewId;
 				v.ownerPlayer = owner;
 				v.instantiationData = data;
 				v.isSceneView = owner == null;

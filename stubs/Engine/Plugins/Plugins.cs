@@ -1,5 +1,5 @@
-// Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies and keeps despawned
-// ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's input steps move),
+// Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies, sending them OnSpawn,
+// and keeps despawned ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's input steps move),
 // Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products of the store list,
 // never paid) and Social (no platform account signs in).
 using System;
@@ -28,6 +28,7 @@ namespace QuickPool
 			go.transform.position = position;
 			go.transform.rotation = rotation;
 			go.SetActive(true);
+			go.SendMessage("OnSpawn", null, SendMessageOptions.DontRequireReceiver);
 			return go;
 		}
 
@@ -55,6 +56,8 @@ public class UltimateJoystick : MonoBehaviour
 	public static bool GetJoystickState(string name) { UltimateJoystick j = Named(name); return j != null && j.touched; }
 	/// <summary>A thumb on the joystick (x, y in -1..1); a zero vector lifts it.</summary>
 	public void Touch(Vector2 value) { position = Vector2.ClampMagnitude(value, 1) ; touched = value != Vector2.zero; }
+	/// <summary>A thumb resting on the joystick without moving it (down), or lifted (up).</summary>
+	public void Press(bool down) { if (!down) position = Vector2.zero; touched = down; }
 	public void UpdatePositioning() { }
 }
 

@@ -31,6 +31,8 @@ namespace UnityEngine
 		/// <summary>Called once a frame after LateUpdate (physics, network and input stand-ins hook in here).</summary>
 		public static event Action onFrame;
 		public static event Action onFixedUpdate;
+		/// <summary>Called by Reset (stand-ins that keep state between frames forget it here).</summary>
+		public static event Action onReset;
 
 		class InvokeEntry { public MonoBehaviour target; public string method; public float due, repeat; }
 
@@ -426,6 +428,7 @@ namespace UnityEngine
 			pendingScene = null;
 			pendingSceneOperation = null;
 			Time.Reset();
+			if (onReset != null) onReset();
 		}
 	}
 

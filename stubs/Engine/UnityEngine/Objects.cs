@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's object model: Object, GameObject, Component, Transform, Behaviour, MonoBehaviour and the
-// attributes the scripts carry. Objects live in the stand-in's Engine (Engine.cs), which runs their life cycle.
+// attributes the scripts carry, and the editor's ComponentUtility ordering. Objects live in the stand-in's Engine (Engine.cs), which runs their life cycle.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -342,5 +342,22 @@ namespace UnityEngine
 		public RequireComponent(Type type) { types = new[] { type }; }
 		public RequireComponent(Type type, Type type2) { types = new[] { type, type2 }; }
 		public RequireComponent(Type type, Type type2, Type type3) { types = new[] { type, type2, type3 }; }
+	}
+}
+
+namespace UnityEditorInternal
+{
+	/// <summary>The editor's component ordering, as a scene or prefab builder arranges an object's components.</summary>
+	public static class ComponentUtility
+	{
+		public static bool MoveComponentUp(UnityEngine.Component c)
+		{
+			List<UnityEngine.Component> list = c.gameObject.components;
+			int i = list.IndexOf(c);
+			if (i < 2) return false;
+			list[i] = list[i - 1];
+			list[i - 1] = c;
+			return true;
+		}
 	}
 }

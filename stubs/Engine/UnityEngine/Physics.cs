@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics and navigation, plainly: colliders are boxes around their shape; Raycast,
 // CapsuleCast and OverlapSphere test those boxes with layer masks; trigger messages fire between a rigidbody's
 // colliders and trigger colliders; a rigidbody moves by its velocity with gravity and rests on solid colliders.
-// NavMeshAgent walks straight to its destination at its speed on the ground.
+// As in Unity, a ray or cast does not see a collider its start lies inside. NavMeshAgent walks straight to its
+// destination at its speed while there is solid ground under it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -91,7 +92,7 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = -5;
 		static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
-		static Physics() { Engine.onFixedUpdate += Simulate; }
+		static Physics() { Engine.onFixedUpdate += Simulate; Engine.onReset += touching.Clear; }
 
 		static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction triggers)
 		{
@@ -99,12 +100,13 @@ namespace UnityEngine
 				&& (!c.isTrigger || triggers == QueryTriggerInteraction.Collide));
 		}
 
-		// Slab test of a ray against a box; returns the entry distance.
+		// Slab test of a ray against a box; returns the entry distance. A ray starting inside the box misses it.
 		static bool Hit(Bounds b, Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
 		{
 			float tmin = 0, tmax = float.MaxValue;
 			normal = -dir;
 			distance = 0;
+			if (Overlap(b, new Bounds(origin, Vector3.zero))) return false;
 			for (int i = 0; i < 3; i++)
 			{
 				if (Math.Abs(dir[i]) < 1e-8f)
@@ -251,7 +253,8 @@ namespace UnityEngine.AI
 		bool stopped, pathSet;
 		Vector3 target;
 		public Vector3 velocity { get; set; }
-		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy; } }
+		/// <summary>On the mesh while enabled with solid ground (a non-trigger collider) at most half a unit under its feet.</summary>
+		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy && Physics.Raycast(transform.position + Vector3.up * 0.25f, Vector3.down, 0.75f); } }
 		public bool isStopped { get { return stopped; } set { stopped = value; } }
 		public bool hasPath { get { return pathSet; } }
 		public bool pathPending { get { return false; } }
@@ -267,7 +270,7 @@ namespace UnityEngine.AI
 
 		void Update()
 		{
-			if (!pathSet || stopped) { velocity = Vector3.zero; return; }
+			if (!pathSet || stopped || !isOnNavMesh) { velocity = Vector3.zero; return; }
 			Vector3 to = Flat(target) - Flat(transform.position);
 			if (to.magnitude <= Math.Max(stoppingDistance, 0.01f)) { velocity = Vector3.zero; return; }
 			Vector3 step = Vector3.ClampMagnitude(to, speed * Time.deltaTime);
