@@ -51,7 +51,10 @@ public class UltimateJoystick : MonoBehaviour
 	public string joystickName;
 	Vector2 position;
 	bool touched;
-	static UltimateJoystick Named(string name) { return FindObjectsOfType<UltimateJoystick>().FirstOrDefault(j => j.joystickName == name); }
+	static readonly List<UltimateJoystick> live = new List<UltimateJoystick>();
+	void OnEnable() { live.Add(this); }
+	void OnDisable() { live.Remove(this); }
+	static UltimateJoystick Named(string name) { return live.FirstOrDefault(j => j.joystickName == name); }
 	public static Vector2 GetPosition(string name) { UltimateJoystick j = Named(name); return j == null ? Vector2.zero : j.position; }
 	public static bool GetJoystickState(string name) { UltimateJoystick j = Named(name); return j != null && j.touched; }
 	/// <summary>A thumb on the joystick (x, y in -1..1); a zero vector lifts it.</summary>

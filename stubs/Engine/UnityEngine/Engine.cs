@@ -19,7 +19,8 @@ namespace UnityEngine
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
-		static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<MethodInfo, int> parameterCounts = new Dictionary<MethodInfo, int>();
 		static List<Component> deferred;
 		/// <summary>The scene builders the host registers by scene name.</summary>
 		public static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
@@ -43,10 +44,14 @@ namespace UnityEngine
 		internal static IEnumerable<Object> FindObjects(Type type)
 		{
 			if (typeof(GameObject).IsAssignableFrom(type)) return AllGameObjects().Where(g => g.activeInHierarchy).Cast<Object>();
-			return AllGameObjects().Where(g => g.activeInHierarchy)
-				.SelectMany(g => g.components)
-				.Where(c => !c.destroyed && type.IsInstanceOfType(c))
-				.Cast<Object>().ToList();
+			List<Object> found = new List<Object>();
+			foreach (GameObject g in all)
+			{
+				if (g.destroyed || !g.activeInHierarchy) continue;
+				foreach (Component c in g.components)
+					if (!c.destroyed && type.IsInstanceOfType(c)) found.Add(c);
+			}
+			return found;
 		}
 
 		/// <summary>Builds objects without running Awake until the batch ends (a scene or a copy loads whole).</summary>
@@ -137,7 +142,7 @@ namespace UnityEngine
 		// ---- messages by name ----
 		public static MethodInfo FindMethod(Type type, string name)
 		{
-			string key = type.FullName + "." + name;
+			(Type, string) key = (type, name);
 			MethodInfo m;
 			if (methods.TryGetValue(key, out m)) return m;
 			for (Type t = type; t != null && m == null; t = t.BaseType)
@@ -152,9 +157,11 @@ namespace UnityEngine
 		{
 			MethodInfo m = FindMethod(target.GetType(), name);
 			if (m == null) return false;
+			int count;
+			if (!parameterCounts.TryGetValue(m, out count)) parameterCounts[m] = count = m.GetParameters().Length;
 			try
 			{
-				object result = m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
+				object result = m.Invoke(target, count == 0 ? null : new[] { arg });
 				if (result is IEnumerator && target is MonoBehaviour) StartCoroutine((MonoBehaviour)target, (IEnumerator)result);
 			}
 			catch (TargetInvocationException e) { LogException(e.InnerException); }
@@ -204,15 +211,26 @@ namespace UnityEngine
 			if (pendingScene != null) LoadPendingScene();
 		}
 
+		static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
+
 		static void EachBehaviour(string message)
 		{
-			foreach (GameObject go in all.ToList())
+			Dictionary<Type, MethodInfo> byType;
+			if (!messages.TryGetValue(message, out byType)) messages[message] = byType = new Dictionary<Type, MethodInfo>();
+			foreach (GameObject go in all.ToArray())
 			{
-				if (go.destroyed || !go.activeInHierarchy) continue;
-				foreach (Component c in go.components.ToList())
-					if (c is Behaviour && c.started && !c.destroyed && ((Behaviour)c).enabledFlag && go.activeInHierarchy
-						&& FindMethod(c.GetType(), message) != null)
-						Call(c, message, null);
+				if (go.destroyed) continue;
+				List<Component> components = go.components;
+				for (int i = 0; i < components.Count; i++)
+				{
+					Component c = components[i];
+					Behaviour b = c as Behaviour;
+					if (b == null || !c.started || c.destroyed || !b.enabledFlag) continue;
+					MethodInfo m;
+					Type type = c.GetType();
+					if (!byType.TryGetValue(type, out m)) byType[type] = m = FindMethod(type, message);
+					if (m != null && go.activeInHierarchy) Call(c, message, null);
+				}
 			}
 		}
 

@@ -25,6 +25,9 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
+		/// <summary>Every collider made (the physics scene); destroyed ones are dropped as they are met.</summary>
+		internal static readonly List<Collider> all = new List<Collider>();
+		public Collider() { all.Add(this); }
 		public bool enabled = true;
 		public bool isTrigger;
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
@@ -68,6 +71,8 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
+		internal static readonly List<Rigidbody> all = new List<Rigidbody>();
+		public Rigidbody() { all.Add(this); }
 		public Vector3 velocity, angularVelocity;
 		public bool isKinematic, useGravity = true, detectCollisions = true;
 		public float mass = 1, drag, angularDrag;
@@ -92,12 +97,17 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = -5;
 		static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
-		static Physics() { Engine.onFixedUpdate += Simulate; Engine.onReset += touching.Clear; }
+		static Physics() { Engine.onFixedUpdate += Simulate; Engine.onReset += () => { touching.Clear(); Collider.all.Clear(); Rigidbody.all.Clear(); }; }
 
 		static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction triggers)
 		{
-			return Object.FindObjectsOfType<Collider>().Where(c => c.Live && (mask & 1 << c.gameObject.layer) != 0
-				&& (!c.isTrigger || triggers == QueryTriggerInteraction.Collide));
+			return Live().Where(c => (mask & 1 << c.gameObject.layer) != 0 && (!c.isTrigger || triggers == QueryTriggerInteraction.Collide));
+		}
+
+		static List<Collider> Live()
+		{
+			Collider.all.RemoveAll(c => c.destroyed);
+			return Collider.all.Where(c => c.Live).ToList();
 		}
 
 		// Slab test of a ray against a box; returns the entry distance. A ray starting inside the box misses it.
@@ -186,9 +196,11 @@ namespace UnityEngine
 
 		static void Simulate()
 		{
-			Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
-			foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
+			Collider[] all = Live().ToArray();
+			Rigidbody.all.RemoveAll(r => r.destroyed);
+			foreach (Rigidbody rb in Rigidbody.all.ToArray())
 			{
+				if (!rb.gameObject.activeInHierarchy) continue;
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * Time.fixedDeltaTime;
 				Vector3 next = rb.transform.position + rb.velocity * Time.fixedDeltaTime;
