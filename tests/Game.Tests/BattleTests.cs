@@ -87,9 +87,9 @@ public class BattleTests : IDisposable
 		}
 		Assert.Equal(3, all.Count(c => TeamOf(c) == CharacterTeamType.TEAM_1));
 		Assert.Equal(3, all.Count(c => TeamOf(c) == CharacterTeamType.TEAM_2));
-		// Each started at its own spawn point: the least used one each time.
-		Vector3[] spawns = UnityEngine.Object.FindObjectsOfType<SpawnPoint>().Where(s => s.type == SpawnPoint.SpawnPointType.CHARACTER_SPAWN).Select(s => s.transform.position).ToArray();
-		Assert.Equal(6, spawns.Length);
+		// The player, who has not moved, stands on a character spawn point.
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<SpawnPoint>(), p => p.type == SpawnPoint.SpawnPointType.CHARACTER_SPAWN
+			&& Vector3.Distance(p.transform.position, all[0].transform.position) < 0.1f);
 		Host.Stop();
 
 		StartMatch("OnF4ADeathmatchButton");
@@ -120,5 +120,55 @@ public class BattleTests : IDisposable
 		Host.Step("wait 12");
 		Assert.False(PhotonNetwork.connected);
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void ThePlayerMovesAndFiresBotsFightAndTheHUDCountsIt()
+	{
+		StartMatch("OnTeamDeathmatchButton", 60);
+		StopBots();
+		Host.Step("wait 74");
+		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
+		CharacterState me = Me;
+		Vector3 start = me.transform.position;
+		Host.Step("joystick Left 0 1");
+		Host.Step("joystick Left 0 0");
+		Assert.True(me.transform.position.z - start.z > 2, "moved forward from " + start + " to " + me.transform.position);
+
+		// A random box's machine gun, an enemy four steps ahead, and the fire stick held.
+		me.GetComponent<CharacterInventory>().DecentralizedAddAmmo("PDW_Machinegun");
+		Host.Step("wait 0.1");
+		Assert.Contains("Text Weapon: Machine Gun 40/40", Host.Screen());
+		CharacterState enemy = Characters.First(c => TeamOf(c) != TeamOf(me) && c.CurrentState == CharacterStateType.ALIVE);
+		enemy.transform.position = me.transform.position + me.transform.forward * 4;
+		Host.Step("button Fire down");
+		Host.Step("button Fire up");
+		FloatingHUDItemHP bar = UnityEngine.Object.FindObjectsOfType<FloatingHUDItemHP>().First(h => h.Target == enemy.GetComponent<CharacterHealth>());
+		string screen = Host.Screen().Replace("\r", "");
+		string name = enemy.GetComponent<CharacterName>().NickName;
+		Assert.Contains("Text Killer: Ann\n  Text Victim: " + name, screen);
+		Assert.Contains("Text KDA: 1/0/0", screen);
+		Assert.Contains("Text My Team: 100\n  Text Enemy Team: 0", screen);
+		Assert.DoesNotContain("Text Weapon: Machine Gun 40/40", screen);
+		Assert.Equal(1, enemy.GetComponent<CharacterScore>().DieCount);
+		Assert.NotEqual(CharacterStateType.ALIVE, enemy.CurrentState);
+		Assert.Equal(0f, bar.GetComponentInChildren<Slider>(true).value);
+
+		// Five and a half seconds later the enemy is back at a spawn point with full health.
+		Host.Step("wait 3");
+		Assert.Equal(CharacterStateType.ALIVE, enemy.CurrentState);
+		Assert.Equal(100, enemy.GetComponent<CharacterHealth>().Hp);
+		Assert.Equal(1f, bar.GetComponentInChildren<Slider>().value);
+
+		// The bots walk and shoot for the rest of the fight; the scoreboard ranks everyone.
+		Vector3[] before = Characters.Select(c => c.transform.position).ToArray();
+		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = true;
+		Host.Step("wait 30");
+		Assert.True(Characters.Skip(1).Count(c => Vector3.Distance(c.transform.position, before[c.characterID]) > 1) >= 3);
+		Assert.True(Characters.Sum(c => c.GetComponent<CharacterScore>().DieCount) > 2);
+		Host.Step("UIViewPauseMenu.ShowMenu");
+		screen = Host.Screen();
+		CharacterScore best = ScoreBoardController.GetCurrentScoreList().First();
+		Assert.Contains("== Pause Menu Canvas ==\n  Text: Resume\n  Text: Quit\n  Text Name: " + best.GetComponent<CharacterName>().NickName + "\n  Text Score: " + best.Score, screen.Replace("\r", ""));
 	}
 }
