@@ -171,4 +171,45 @@ public class BattleTests : IDisposable
 		CharacterScore best = ScoreBoardController.GetCurrentScoreList().First();
 		Assert.Contains("== Pause Menu Canvas ==\n  Text: Resume\n  Text: Quit\n  Text Name: " + best.GetComponent<CharacterName>().NickName + "\n  Text Score: " + best.Score, screen.Replace("\r", ""));
 	}
+
+	[Fact]
+	public void TheEndShowsThePlaceThenTheResultLevelUpAndReviewPromptOnTheMainScreen()
+	{
+		Host.Start(RuntimePlatform.Android, null, data, false);
+		Host.Step("input UIPopupNickname.textField Ann");
+		Host.Step("UIPopupNickname.OnChangeButton");
+		Host.Stop();
+		// Two battles played before, and 90 of the 100 exp that level 2 needs.
+		string players = Path.Combine(data, "server", "players.json"), prefs = Path.Combine(data, "playerprefs.json");
+		JsonNode state = JsonNode.Parse(File.ReadAllText(players));
+		state["players"].AsObject().Single().Value["exp"] = 90;
+		File.WriteAllText(players, state.ToJsonString());
+		JsonNode saved = JsonNode.Parse(File.ReadAllText(prefs));
+		saved["stat_play_count"] = 2;
+		File.WriteAllText(prefs, saved.ToJsonString());
+
+		StartMatch("OnF4ADeathmatchButton", 30);
+		Host.Step("wait 104");
+		Assert.Equal(TimeController.TimerModeType.ENDING, Timer.timerMode);
+		string[] places = { "1st", "2nd", "3rd", "4th", "4th", "4th" };
+		int rank = ScoreBoardController.GetCurrentScoreList().FindIndex(s => s.GetComponent<CharacterState>() == Me) + 1;
+		string place = places[rank - 1];
+		string screen = Host.Screen();
+		Assert.Contains("== Win Lose Canvas ==\n  Banner " + place + ": " + place, screen.Replace("\r", ""));
+		Host.Step("wait 20");
+		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
+		screen = Host.Screen().Replace("\r", "");
+		// The result went to the server: 20 exp (last place) takes the player to level 2, and 10 coins.
+		JsonNode me = JsonNode.Parse(File.ReadAllText(players))["players"].AsObject().Single().Value;
+		Assert.Equal(2, (int)me["level"]);
+		Assert.Equal(310, (int)me["coins"]);
+		Assert.Contains("[UIPopupResult]\n    Text Title: Battle Result\n    Text Num: 1\n    Text Name: ", screen);
+		Assert.Contains("Text Num: " + rank + "\n    Text Name: Ann\n", screen);
+		Assert.Contains("Text Level: 2\n    Text Next Level: 3\n    Text Exp Left: 190 XP to next level\n    Text XP Desc: XP\n    Text XP: 20xp\n    Text Coin Desc: Coins\n    Text Coin: 10Coin", screen);
+		Assert.Contains("[UIPopupLevelup]\n    Text Level: LEVEL 2\n    Text Reward: You received 1 boxes!", screen);
+		Assert.Contains("Text Level: 2\n  Text Exp: (10/200)", screen);
+		// The third battle asks for a review.
+		Assert.Contains("ALERT: Enjoying the game? Please leave us a review!", screen);
+		Assert.Equal(3, PlayerPrefs.GetInt("stat_play_count"));
+	}
 }

@@ -117,6 +117,8 @@ namespace UnityEngine
 		public static string path = Path.Combine(Path.GetTempPath(), "game-playerprefs.json");
 		static Dictionary<string, object> values;
 		static string loadedFrom;
+		// A new player process reads the file again.
+		static PlayerPrefs() { Engine.onReset += () => values = null; }
 
 		static Dictionary<string, object> Values
 		{
