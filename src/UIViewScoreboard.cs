@@ -111,10 +111,10 @@ public class UIViewScoreboard : Photon.PunBehaviour
         if ((player == null) || (props == null))
             return;
 
-        // Keys carry a suffix from 0 to 3, and the first match starts one refresh and breaks. For
+        // Keys carry a character id suffix, and the first match starts one refresh and breaks. For
         // example, a table holding only team2 passes i = 0 and 1 and refreshes at i = 2. Keys with
         // other names or suffixes start nothing.
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < RealtimeNetworkManager.NumberOfPlayers; i++)
         {
             // Check if data is score or team
             if (props.ContainsKey("score_kill" + i.ToString()) || props.ContainsKey("score_die" + i.ToString()) || props.ContainsKey("score_assist" + i.ToString()) || props.ContainsKey("score" + i.ToString()))

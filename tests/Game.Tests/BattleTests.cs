@@ -212,4 +212,128 @@ public class BattleTests : IDisposable
 		Assert.Contains("ALERT: Enjoying the game? Please leave us a review!", screen);
 		Assert.Equal(3, PlayerPrefs.GetInt("stat_play_count"));
 	}
+
+	static CharacterHealth Health(CharacterState c) { return c.GetComponent<CharacterHealth>(); }
+	static CharacterScore Score(CharacterState c) { return c.GetComponent<CharacterScore>(); }
+	static void Hit(CharacterState attacker, CharacterState victim, int damage, AttackMethod method = AttackMethod.DEFAULT)
+	{
+		Health(victim).ReceiveAttack(PhotonNetwork.player, attacker.characterID, damage, method, Vector3.zero);
+	}
+
+	[Fact]
+	public void DamageKillsAtZeroAndOnlyAFightCountsKillsAssistsDeathsAndTeamScores()
+	{
+		StartMatch("OnTeamDeathmatchButton", 200);
+		StopBots();
+		Host.Step("wait 2");
+		CharacterState me = Me;
+		CharacterState ally = Characters.First(c => c.characterID != 0 && TeamOf(c) == TeamOf(me));
+		CharacterState[] enemies = Characters.Where(c => TeamOf(c) != TeamOf(me)).ToArray();
+		Assert.All(Characters, c => Assert.Equal(CharacterStateType.ALIVE, c.CurrentState));
+
+		// Before the fight a kill shows in the feed but counts nothing.
+		Hit(me, enemies[2], 1000);
+		Assert.Equal(CharacterStateType.DYING, enemies[2].CurrentState);
+		Assert.Equal(0, Score(me).KillCount);
+		Assert.Equal(0, Score(enemies[2]).DieCount);
+		Assert.Contains("Text Killer: Ann", Host.Screen());
+
+		Host.Step("wait 72");
+		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
+		// A hit on oneself is ignored unless it is an explosion.
+		int hp = Health(me).Hp;
+		Hit(me, me, 30);
+		Assert.Equal(hp, Health(me).Hp);
+		Hit(me, me, 30, AttackMethod.EXPLOSION);
+		Assert.Equal(hp - 30, Health(me).Hp);
+
+		// The ally's hit, then the player's: the player kills, the ally assists, their team scores both.
+		CharacterState enemy = enemies[0];
+		int enemyHp = Health(enemy).Hp;
+		Hit(ally, enemy, 30);
+		Assert.Equal(enemyHp - 30, Health(enemy).Hp);
+		Hit(me, enemy, 1000);
+		Assert.Equal(0, Health(enemy).Hp);
+		Assert.Equal(CharacterStateType.DYING, enemy.CurrentState);
+		Assert.Equal(1, Score(enemy).DieCount);
+		Assert.Equal(new[] { 1, 100, 0 }, new[] { Score(me).KillCount, Score(me).Score, Score(me).AssistCount });
+		Assert.Equal(new[] { 0, 25, 1 }, new[] { Score(ally).KillCount, Score(ally).Score, Score(ally).AssistCount });
+		TeamController teams = UnityEngine.Object.FindObjectOfType<TeamController>();
+		Assert.Equal(125, TeamOf(me) == CharacterTeamType.TEAM_1 ? teams.Team1Score : teams.Team2Score);
+		Assert.Equal(0, TeamOf(me) == CharacterTeamType.TEAM_1 ? teams.Team2Score : teams.Team1Score);
+		// A dying character takes no more damage.
+		Hit(me, enemy, 10);
+		Assert.Equal(1, Score(me).KillCount);
+
+		// Killing a teammate (an explosion reaches everyone) counts the death but no kill; a hit older than
+		// five seconds is no assist.
+		Hit(ally, enemies[1], 10);
+		Host.Step("wait 5.2");
+		Hit(me, ally, 1000, AttackMethod.EXPLOSION);
+		Assert.Equal(1, Score(ally).DieCount);
+		Assert.Equal(1, Score(me).KillCount);
+		Hit(me, enemies[1], 1000);
+		Assert.Equal(2, Score(me).KillCount);
+		Assert.Equal(1, Score(ally).AssistCount);
+
+		// Five and a half seconds after dying the enemy is back with full health and a one-second shield.
+		Host.Step("wait 0.5");
+		Assert.Equal(CharacterStateType.ALIVE, enemy.CurrentState);
+		Assert.Equal(100, Health(enemy).Hp);
+		Hit(me, enemy, 10);
+		Assert.Equal(100, Health(enemy).Hp);
+		Host.Step("wait 1");
+		Hit(me, enemy, 10);
+		Assert.Equal(90, Health(enemy).Hp);
+
+		// A knockback hands a bot to physics; it walks again once it has landed.
+		CharacterState bot = enemies[1].CurrentState == CharacterStateType.ALIVE ? enemies[1] : enemies[2];
+		CharacterAI ai = bot.GetComponent<CharacterAI>();
+		ai.enabled = true;
+		Host.Step("wait 1");
+		Health(bot).ReceiveAttack(PhotonNetwork.player, 0, 0, AttackMethod.DEFAULT, new Vector3(0, 6, 0));
+		Assert.False(ai.IsNavEnabled);
+		Host.Step("wait 0.3");
+		Assert.True(bot.transform.position.y > 1);
+		Host.Step("wait 2");
+		Assert.True(ai.IsNavOnGround);
+	}
+
+	[Fact]
+	public void AFullRoomWithUnequalTeamsMovesTheHighestBotToTheSmallerTeam()
+	{
+		StartMatch("OnTeamDeathmatchButton");
+		StopBots();
+		CharacterTeam[] teams = Characters.Select(c => c.GetComponent<CharacterTeam>()).ToArray();
+		// The first to come goes to team 1, then each to the smaller team.
+		Assert.Equal(new[] { 1, 2, 1, 2, 1, 2 }, teams.Select(t => (int)t.Team));
+		teams[2].Team = CharacterTeamType.TEAM_2;
+		UnityEngine.Object.FindObjectOfType<TeamController>().AssignTeam();
+		Assert.Equal(new[] { 1, 2, 2, 2, 1, 1 }, teams.Select(t => (int)t.Team));
+	}
+
+	[Fact]
+	public void TheScoreboardRanksByScoreThenKillsFewerDeathsAndAssists()
+	{
+		StartMatch("OnF4ADeathmatchButton");
+		StopBots();
+		CharacterState[] all = Characters;
+		int[][] scores = { new[] { 0, 0, 0, 0 }, new[] { 200, 2, 0, 0 }, new[] { 200, 2, 1, 0 }, new[] { 200, 2, 1, 3 }, new[] { 200, 1, 0, 4 }, new[] { 300, 0, 5, 0 } };
+		for (int i = 0; i < all.Length; i++)
+		{
+			CharacterScore score = Score(all[i]);
+			score.Score = scores[i][0];
+			score.KillCount = scores[i][1];
+			score.DieCount = scores[i][2];
+			score.AssistCount = scores[i][3];
+		}
+		Assert.Equal(new[] { 5, 1, 3, 2, 4, 0 }, ScoreBoardController.GetCurrentScoreList().Select(s => s.GetComponent<CharacterState>().characterID));
+		Host.Step("UIViewPauseMenu.ShowMenu");
+		string[] rows = Host.Screen().Replace("\r", "").Split('\n').Where(l => l.StartsWith("  Text Name: ")).ToArray();
+		Assert.Equal(new[] { 5, 1, 3, 2, 4, 0 }.Select(i => "  Text Name: " + all[i].GetComponent<CharacterName>().NickName), rows);
+		// A later change of the fifth bot's score alone reorders the rows too.
+		Score(all[4]).Score = 1000;
+		Host.Step("wait 0.1");
+		Assert.Contains("== Pause Menu Canvas ==\n  Text: Resume\n  Text: Quit\n  Text Name: " + all[4].GetComponent<CharacterName>().NickName + "\n  Text Score: 1000", Host.Screen().Replace("\r", ""));
+	}
 }
