@@ -155,8 +155,8 @@ public static class IngameScenes
 		CharacterInventory inventory = go.GetComponent<CharacterInventory>();
 		CharacterAnimation animation = go.GetComponent<CharacterAnimation>();
 		Add<CharacterStat>(go);
-		Add<CharacterScore>(go);
 		CharacterExpInBattle exp = Add<CharacterExpInBattle>(go);
+		Add<CharacterScore>(go);
 		Add<CharacterEmoticon>(go);
 		Add<CharacterPing>(go);
 		CharacterAI ai = go.GetComponent<CharacterAI>();
@@ -324,6 +324,7 @@ public static class IngameScenes
 		FixedHUD(hud);
 		FeedHUD(hud);
 		SkillsHUD(hud);
+		EmoticonHUD(hud);
 		Add<PingFPS>(Txt(hud, "Text Ping").gameObject);
 		Joystick(hud, "Left", "Horizontal", "Vertical", false);
 		Joystick(hud, "Right", "Aim Horizontal", "Aim Vertical", true);
@@ -415,6 +416,26 @@ public static class IngameScenes
 		Set(view, "selectingSkills", images.ToArray());
 		Set(view, "selectingSkillsName", names.ToArray());
 		Set(view, "levelupTips", Txt(skills, "Text Tips"));
+	}
+
+	static void EmoticonHUD(Transform hud)
+	{
+		GameObject go = UI(hud, "Emoticon HUD");
+		UIViewEmoticonHUD view = Add<UIViewEmoticonHUD>(go);
+		Button toggle = Btn(go.transform, "Button Emoticon", view.OnEmoticonButton);
+		Set(view, "emoticonButton", toggle);
+		Set(view, "emoticonImage", UI<Image>(toggle.transform, "Icon"));
+		Image close = UI<Image>(toggle.transform, "Close");
+		close.gameObject.SetActive(false);
+		Set(view, "closeImage", close);
+		Button[] choices = { Btn(go.transform, "Button Happy", view.OnHappyButton), Btn(go.transform, "Button Angry", view.OnAngryButton),
+			Btn(go.transform, "Button Sad", view.OnSadButton), Btn(go.transform, "Button Surprised", view.OnSurprisedButton) };
+		string[] fields = { "happyButton", "angryButton", "sadButton", "surpriseButton" };
+		for (int i = 0; i < choices.Length; i++)
+		{
+			choices[i].gameObject.SetActive(false);
+			Set(view, fields[i], choices[i]);
+		}
 	}
 
 	static void Joystick(Transform hud, string name, string horizontal, string vertical, bool fires)
