@@ -1,6 +1,6 @@
 // The battle's scenes and prefabs, built in code as the Unity scenes and prefabs held them: the Ingame scene (the
 // network manager's scene objects, the controllers, the HUDs and canvases, camera and audio followers), the maps
-// Map_01..Map_06 (ground, spawn points of each kind, a springboard, a door) and the prefabs the code instantiates by
+// Map_01..Map_06 (ground, spawn points of each kind, a turret, a springboard, a door) and the prefabs the code instantiates by
 // name (the character with one weapon of each kind the item table names, the mine, the props, the HUD items). Art is
 // left as blank placeholders; the banners of the end of a battle are labels.
 using System.Collections.Generic;
@@ -511,7 +511,7 @@ public static class IngameScenes
 
 	// ---- the maps ----
 
-	/// <summary>A map: a flat ground, six character spawn points in a ring and the props' spawn points, a springboard and a door.</summary>
+	/// <summary>A map: a flat ground, six character spawn points in a ring and the props' spawn points, a turret, a springboard and a door.</summary>
 	static void Map()
 	{
 		Transform map = Child(null, "Map").transform;
@@ -536,6 +536,31 @@ public static class IngameScenes
 		pad.size = new Vector3(2, 1, 2);
 		Add<Animator>(springboard);
 		Set(Add<Springboard>(springboard), "forceVector", new Vector3(0, 8, -4));
+
+		// A turret: a character standing in its zone owns it, and it shoots that character's enemies in sight.
+		GameObject turret = Child(map, "Turret");
+		turret.transform.position = new Vector3(0, 0, -15);
+		BoxCollider zone = Add<BoxCollider>(turret);
+		zone.isTrigger = true;
+		zone.center = new Vector3(0, 1, 0);
+		zone.size = new Vector3(3, 2, 3);
+		TurretState turretState = Add<TurretState>(turret);
+		Add<TurretName>(turret);
+		Set(turretState, "destructionEffectPrefab", hitEffect);
+		GameObject guide = Child(turret.transform, "Guide");
+		Set(turretState, "guideRenderer", Add<MeshRenderer>(guide));
+		GameObject head = Child(turret.transform, "Head");
+		head.transform.localPosition = new Vector3(0, 1.5f, 0);
+		Add<PhotonView>(head).viewID = 10;
+		TurretAttackMovement attack = Add<TurretAttackMovement>(head);
+		WeaponRay gun = Add<WeaponRay>(Child(head.transform, "Weapon Turret"));
+		Set(gun, "weaponShowName", "Turret");
+		Set(gun, "attackMethodToShow", AttackMethod.TURRET);
+		Set(gun, "ProjectilePrefab", rayProjectile);
+		Transform muzzle = Child(gun.transform, "Muzzle").transform;
+		muzzle.localPosition = new Vector3(0, 0, 1);
+		Set(gun, "weaponVisualMuzzles", new List<Transform> { muzzle });
+		Set(attack, "weapon", gun);
 
 		GameObject door = Child(map, "Door");
 		door.transform.position = new Vector3(-15, 1, 0);

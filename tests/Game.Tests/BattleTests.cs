@@ -336,4 +336,30 @@ public class BattleTests : IDisposable
 		Host.Step("wait 0.1");
 		Assert.Contains("== Pause Menu Canvas ==\n  Text: Resume\n  Text: Quit\n  Text Name: " + all[4].GetComponent<CharacterName>().NickName + "\n  Text Score: 1000", Host.Screen().Replace("\r", ""));
 	}
+
+	[Fact]
+	public void TheTurretShootsForWhoeverStandsInItsZoneTheSpringboardThrowsAndTheDoorOpens()
+	{
+		StartMatch("OnF4ADeathmatchButton");
+		StopBots();
+		CharacterState me = Me, bot = Characters[1];
+		Host.Step("wait 1");
+		me.transform.position = new Vector3(0, 0, -15);
+		bot.transform.position = new Vector3(0, 0, -8);
+		int hp = Health(bot).Hp, myHp = Health(me).Hp;
+		Host.Step("wait 1");
+		Assert.Equal(PhotonNetwork.player.ID * 100, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);
+		Assert.True(Health(bot).Hp < hp);
+		Assert.Equal(myHp, Health(me).Hp);
+		me.transform.position = new Vector3(20, 0, 20);
+		Host.Step("wait 0.5");
+		Assert.Equal(0, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);
+
+		me.transform.position = new Vector3(15, 0, 0);
+		Host.Step("wait 0.3");
+		Assert.True(me.transform.position.y > 1 && me.transform.position.z < 0);
+		me.transform.position = new Vector3(-15, 0, 2);
+		Host.Step("wait 0.1");
+		Assert.True(UnityEngine.Object.FindObjectOfType<Door>().GetComponent<Animator>().GetBool("IsOpen"));
+	}
 }
