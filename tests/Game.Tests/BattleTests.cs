@@ -69,6 +69,14 @@ public class BattleTests : IDisposable
 		Assert.Contains("ALERT: Room 4321 could not be found.", Host.Screen());
 		Assert.False(PhotonNetwork.connected);
 		Assert.Empty(PhotonNetwork.rooms);
+
+		// A match with friends uses a room name from the server; the HUD shows it.
+		Host.Step("UIPopupAlert.OnAcceptButton");
+		Host.Step("UIPopupModeSelect.OpenWithValues:true");
+		Host.Step("UIPopupModeSelect.OnF4ADeathmatchButton");
+		string name = RealtimeNetworkManager.Instance.CurrentRoomName;
+		Assert.Matches("^[0-9]{6}$", name);
+		Assert.Contains("Text Game ID: Game ID: " + name, Host.Screen());
 	}
 
 	[Fact]
@@ -116,7 +124,11 @@ public class BattleTests : IDisposable
 		Assert.False(PhotonNetwork.room.IsOpen);
 		Host.Step("wait 10");
 		Assert.Equal(TimeController.TimerModeType.ENDING, Timer.timerMode);
-		Assert.Contains("Text Phase: Battle over", Host.Screen());
+		ScoreBoardController board = UnityEngine.Object.FindObjectOfType<ScoreBoardController>();
+		string banner = board.DoesMyTeamWin ? "Win" : board.DoesMyTeamLose ? "Lose" : "Draw";
+		string screen = Host.Screen().Replace("\r", "");
+		Assert.Contains("Text Phase: Battle over", screen);
+		Assert.Contains("== Win Lose Canvas ==\n  Banner " + banner + ": " + banner + "\n", screen);
 		Host.Step("wait 12");
 		Assert.False(PhotonNetwork.connected);
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
