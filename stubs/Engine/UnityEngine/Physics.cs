@@ -1,8 +1,8 @@
 // Stand-in for Unity's physics and navigation, plainly: colliders are boxes around their shape; Raycast,
 // CapsuleCast and OverlapSphere test those boxes with layer masks; trigger messages fire between a rigidbody's
-// colliders and trigger colliders; a rigidbody moves by its velocity with gravity and drag and rests on solid
-// colliders. As in Unity, a ray or cast does not see a collider its start lies inside. NavMeshAgent walks straight to its
-// destination at its speed while there is solid ground under it.
+// colliders and trigger colliders; a rigidbody moves by its velocity with gravity and drag and rests on static solid
+// colliders (bodies do not stack). As in Unity, a ray or cast does not see a collider its start lies inside.
+// NavMeshAgent walks straight to its destination at its speed while static ground is under it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -187,6 +187,14 @@ namespace UnityEngine
 			}).ToArray();
 		}
 
+		/// <summary>Whether a static solid collider (one without a rigidbody, as a baked nav mesh has) lies under the
+		/// point, its top at most depth below it.</summary>
+		internal static bool OnStaticGround(Vector3 feet, float depth)
+		{
+			return Live().Any(c => !c.isTrigger && c.attachedRigidbody == null && feet.x >= c.bounds.min.x && feet.x <= c.bounds.max.x
+				&& feet.z >= c.bounds.min.z && feet.z <= c.bounds.max.z && c.bounds.max.y <= feet.y + 0.25f && c.bounds.max.y >= feet.y - depth);
+		}
+
 		static bool Overlap(Bounds a, Bounds b)
 		{
 			for (int i = 0; i < 3; i++)
@@ -210,7 +218,7 @@ namespace UnityEngine
 				{
 					Bounds moved = own1.bounds;
 					moved.center += next - rb.transform.position;
-					foreach (Collider solid in all.Where(c => !c.isTrigger && !own.Contains(c)))
+					foreach (Collider solid in all.Where(c => !c.isTrigger && !own.Contains(c) && c.attachedRigidbody == null))
 					{
 						Bounds s = solid.bounds;
 						if (rb.velocity.y <= 0 && Overlap(moved, s) && own1.bounds.min.y >= s.max.y - 0.05f)
@@ -266,8 +274,8 @@ namespace UnityEngine.AI
 		bool stopped, pathSet;
 		Vector3 target;
 		public Vector3 velocity { get; set; }
-		/// <summary>On the mesh while enabled with solid ground (a non-trigger collider) at most half a unit under its feet.</summary>
-		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy && Physics.Raycast(transform.position + Vector3.up * 0.25f, Vector3.down, 0.75f); } }
+		/// <summary>On the mesh while enabled with static ground at most half a unit under its feet.</summary>
+		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy && Physics.OnStaticGround(transform.position, 0.5f); } }
 		public bool isStopped { get { return stopped; } set { stopped = value; } }
 		public bool hasPath { get { return pathSet; } }
 		public bool pathPending { get { return false; } }
