@@ -14,7 +14,8 @@ using static SceneBuild;
 public static class IngameScenes
 {
 	/// <summary>The items the random box may hold, in the weapon index order CharacterExpInBattle names them.</summary>
-	static readonly string[] items = { "Default", "PDW_Shotgun", "PDW_Machinegun", "Rocket_Normal", "Rocket_Guided", "Melee_Bat", "Melee_Lightsabre", "Mine_Normal", "Mech_Normal" };
+	static readonly string[] items = { "Default", "PDW_Shotgun", "PDW_Machinegun", "Rocket_Normal", "Rocket_Guided", "Melee_Bat",
+		"Melee_Lightsabre", "Mine_Normal", "Mech_Normal" };
 	static Transform hitEffect, spawnEffect, dyingEffect, rayProjectile, rocketProjectile, guidedProjectile, meleeProjectile;
 	static Transform hpItem, additionalHpItem, nameItem, emoticonItem, expItem, killFeedItem, normalFeedItem;
 	static GameObject expEffect;
@@ -219,7 +220,8 @@ public static class IngameScenes
 	}
 
 	/// <summary>A weapon at hand height with its visual and muzzles ahead of the body (outside its collider).</summary>
-	static Weapon Weapon<T>(Transform character, string name, string animation, Transform projectile, AttackMethod method, int muzzles, float range) where T : Weapon
+	static Weapon Weapon<T>(Transform character, string name, string animation, Transform projectile, AttackMethod method,
+		int muzzles, float range) where T : Weapon
 	{
 		GameObject go = Child(character, "Weapon " + name);
 		go.transform.localPosition = new Vector3(0, 1, 0);
@@ -511,7 +513,8 @@ public static class IngameScenes
 
 	// ---- the maps ----
 
-	/// <summary>A map: a flat ground, six character spawn points in a ring and the props' spawn points, a turret, a springboard and a door.</summary>
+	/// <summary>A map: a flat ground, six character spawn points in a ring and the props' spawn points, a turret, a
+	/// springboard and a door.</summary>
 	static void Map()
 	{
 		Transform map = Child(null, "Map").transform;

@@ -2,7 +2,8 @@
 // (or goes offline), matches JoinRandomRoom against the rooms by lobby and the SQL filter on their lobby properties,
 // creates and joins rooms, keeps room and player custom properties with their change callbacks, instantiates
 // registered prefabs with view ids, owner and instantiation data set before Awake, dispatches [PunRPC] methods to
-// their targets and sends the callbacks to every MonoBehaviour, as PUN does.
+// their targets and sends the callbacks to every object holding a component of SendMonoMessageTargetType (the game
+// sets PunBehaviour), as PUN does.
 using System;
 using System.Collections.Generic;
 using System.Linq;

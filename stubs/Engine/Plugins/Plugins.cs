@@ -1,7 +1,7 @@
 // Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies, sending them OnSpawn,
-// and keeps despawned ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's input steps move),
-// Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products of the store list,
-// never paid) and Social (no platform account signs in).
+// and keeps despawned ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's
+// input steps move), Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products
+// of the store list, never paid) and Social (no platform account signs in).
 using System;
 using System.Collections.Generic;
 using System.Linq;

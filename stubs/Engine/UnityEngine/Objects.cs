@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's object model: Object, GameObject, Component, Transform, Behaviour, MonoBehaviour and the
-// attributes the scripts carry, and the editor's ComponentUtility ordering. Objects live in the stand-in's Engine (Engine.cs), which runs their life cycle.
+// attributes the scripts carry, and the editor's ComponentUtility ordering. Objects live in the stand-in's Engine
+// (Engine.cs), which runs their life cycle.
 using System;
 using System.Collections;
 using System.Collections.Generic;
