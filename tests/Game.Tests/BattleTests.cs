@@ -39,10 +39,11 @@ public class BattleTests : IDisposable
 	static TimeController Timer { get { return UnityEngine.Object.FindObjectOfType<TimeController>(); } }
 	static CharacterTeamType TeamOf(CharacterState c) { return c.GetComponent<CharacterTeam>().Team; }
 
-	/// <summary>Stops the bots, so that a rule is seen without their shots.</summary>
-	static void StopBots()
+	/// <summary>Stops the bots, so that a rule is seen without their shots; with calm, until whoever they killed is back.</summary>
+	static void StopBots(bool calm = false)
 	{
 		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = false;
+		if (calm) Host.Step("wait 7");
 	}
 
 	[Fact]
@@ -236,8 +237,7 @@ public class BattleTests : IDisposable
 	public void DamageKillsAtZeroAndOnlyAFightCountsKillsAssistsDeathsAndTeamScores()
 	{
 		StartMatch("OnTeamDeathmatchButton", 200);
-		StopBots();
-		Host.Step("wait 2");
+		StopBots(true);
 		CharacterState me = Me;
 		CharacterState ally = Characters.First(c => c.characterID != 0 && TeamOf(c) == TeamOf(me));
 		CharacterState[] enemies = Characters.Where(c => TeamOf(c) != TeamOf(me)).ToArray();
@@ -250,14 +250,14 @@ public class BattleTests : IDisposable
 		Assert.Equal(0, Score(enemies[2]).DieCount);
 		Assert.Contains("Text Killer: Ann", Host.Screen());
 
-		Host.Step("wait 72");
+		Host.Step("wait 68");
 		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
 		// A hit on oneself is ignored unless it is an explosion.
 		int hp = Health(me).Hp;
 		Hit(me, me, 30);
 		Assert.Equal(hp, Health(me).Hp);
-		Hit(me, me, 30, AttackMethod.EXPLOSION);
-		Assert.Equal(hp - 30, Health(me).Hp);
+		Hit(me, me, 1, AttackMethod.EXPLOSION);
+		Assert.Equal(hp - 1, Health(me).Hp);
 
 		// The ally's hit, then the player's: the player kills, the ally assists, their team scores both.
 		CharacterState enemy = enemies[0];
@@ -353,9 +353,9 @@ public class BattleTests : IDisposable
 	public void TheTurretShootsForWhoeverStandsInItsZoneTheSpringboardThrowsAndTheDoorOpens()
 	{
 		StartMatch("OnF4ADeathmatchButton");
-		StopBots();
+		StopBots(true);
 		CharacterState me = Me, bot = Characters[1];
-		Host.Step("wait 1");
+		foreach (CharacterState other in Characters.Skip(2)) other.transform.position = new Vector3(-15, 0, 5 + other.characterID);
 		me.transform.position = new Vector3(0, 0, -15);
 		bot.transform.position = new Vector3(0, 0, -8);
 		int hp = Health(bot).Hp, myHp = Health(me).Hp;
