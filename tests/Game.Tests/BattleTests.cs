@@ -148,7 +148,8 @@ public class BattleTests : IDisposable
 		Host.Step("joystick Left 0 0");
 		Assert.True(me.transform.position.z - start.z > 2, "moved forward from " + start + " to " + me.transform.position);
 
-		// A random box's machine gun, an enemy four steps ahead, and the fire stick held.
+		// A random box's machine gun, an enemy four steps ahead, and the fire stick held (the aim assist may find
+		// another enemy after it).
 		me.GetComponent<CharacterInventory>().DecentralizedAddAmmo("PDW_Machinegun");
 		Host.Step("wait 0.1");
 		Assert.Contains("Text Weapon: Machine Gun 40/40", Host.Screen());
@@ -160,8 +161,10 @@ public class BattleTests : IDisposable
 		string screen = Host.Screen().Replace("\r", "");
 		string name = enemy.GetComponent<CharacterName>().NickName;
 		Assert.Contains("Text Killer: Ann\n  Text Victim: " + name, screen);
-		Assert.Contains("Text KDA: 1/0/0", screen);
-		Assert.Contains("Text My Team: 100\n  Text Enemy Team: 0", screen);
+		int kills = Score(me).KillCount;
+		Assert.True(kills >= 1);
+		Assert.Contains("Text KDA: " + kills + "/0/0", screen);
+		Assert.Contains("Text My Team: " + kills * 100 + "\n  Text Enemy Team: 0", screen);
 		Assert.DoesNotContain("Text Weapon: Machine Gun 40/40", screen);
 		Assert.Equal(1, enemy.GetComponent<CharacterScore>().DieCount);
 		Assert.NotEqual(CharacterStateType.ALIVE, enemy.CurrentState);
