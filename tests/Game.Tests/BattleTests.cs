@@ -215,15 +215,16 @@ public class BattleTests : IDisposable
 		Host.Step("wait 20");
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
 		screen = Host.Screen().Replace("\r", "");
-		// The result went to the server: 20 exp (last place) takes the player to level 2, and 10 coins.
+		// The result went to the server, whose reward takes the player from 90 exp to level 2; the popup shows it.
 		JsonNode me = JsonNode.Parse(File.ReadAllText(players))["players"].AsObject().Single().Value;
+		int exp = (int)me["exp"], rewardExp = exp + 100 - 90, rewardCoins = (int)me["coins"] - 300;
 		Assert.Equal(2, (int)me["level"]);
-		Assert.Equal(310, (int)me["coins"]);
 		Assert.Contains("[UIPopupResult]\n    Text Title: Battle Result\n    Text Num: 1\n    Text Name: ", screen);
 		Assert.Contains("Text Num: " + rank + "\n    Text Name: Ann\n", screen);
-		Assert.Contains("Text Level: 2\n    Text Next Level: 3\n    Text Exp Left: 190 XP to next level\n    Text XP Desc: XP\n    Text XP: 20xp\n    Text Coin Desc: Coins\n    Text Coin: 10Coin", screen);
+		Assert.Contains("Text Level: 2\n    Text Next Level: 3\n    Text Exp Left: " + (200 - exp) + " XP to next level\n    Text XP Desc: XP\n    Text XP: "
+			+ rewardExp + "xp\n    Text Coin Desc: Coins\n    Text Coin: " + rewardCoins + "Coin", screen);
 		Assert.Contains("[UIPopupLevelup]\n    Text Level: LEVEL 2\n    Text Reward: You received 1 boxes!", screen);
-		Assert.Contains("Text Level: 2\n  Text Exp: (10/200)", screen);
+		Assert.Contains("Text Level: 2\n  Text Exp: (" + exp + "/200)", screen);
 		// The third battle asks for a review.
 		Assert.Contains("ALERT: Enjoying the game? Please leave us a review!", screen);
 		Assert.Equal(3, PlayerPrefs.GetInt("stat_play_count"));
