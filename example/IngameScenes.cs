@@ -1,8 +1,8 @@
 // The battle's scenes and prefabs, built in code as the Unity scenes and prefabs held them: the Ingame scene (the
 // network manager's scene objects, the controllers, the HUDs and canvases, camera and audio followers), the maps
-// Map_01..Map_06 (ground, spawn points of each kind, a turret, a springboard, a door) and the prefabs the code instantiates by
-// name (the character with one weapon of each kind the item table names, the mine, the props, the HUD items). Art is
-// left as blank placeholders; the banners of the end of a battle are labels.
+// Map_01..Map_06 (ground, spawn points of each kind, a turret, a springboard, a door) and the prefabs the code
+// instantiates by name (the character with one weapon of each kind the item table names, the mine, the props, the HUD
+// items). Art is left as blank placeholders; the banners of the end of a battle are labels.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
