@@ -31,14 +31,7 @@ public static class Scenes
 			Add<DontDestroyOnLoad>(yodo1);
 		});
 		Engine.sceneBuilders["Outgame"] = Outgame;
-		Engine.sceneBuilders["Ingame"] = Ingame;
-	}
-
-	/// <summary>The battle scene: only its fade overlay; its controllers, HUDs and maps are not built.</summary>
-	static void Ingame()
-	{
-		GameObject fade = NewCanvas(null, "Fade Canvas", false, 50);
-		Set(Add<UIViewFadeHUD>(fade), "fadeImage", UI<Image>(fade.transform, "Fade Image"));
+		IngameScenes.Register();
 	}
 
 	// ---- prefabs ----

@@ -1,7 +1,7 @@
-// Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies and keeps despawned
-// ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's input steps move),
-// Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products of the store list,
-// never paid) and Social (the device's platform account, if one is set, signs in).
+// Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies, sending them OnSpawn,
+// and keeps despawned ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's
+// input steps move), Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products
+// of the store list, never paid) and Social (the device's platform account, if one is set, signs in).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +28,7 @@ namespace QuickPool
 			go.transform.position = position;
 			go.transform.rotation = rotation;
 			go.SetActive(true);
+			go.SendMessage("OnSpawn", null, SendMessageOptions.DontRequireReceiver);
 			return go;
 		}
 
@@ -50,11 +51,16 @@ public class UltimateJoystick : MonoBehaviour
 	public string joystickName;
 	Vector2 position;
 	bool touched;
-	static UltimateJoystick Named(string name) { return FindObjectsOfType<UltimateJoystick>().FirstOrDefault(j => j.joystickName == name); }
+	static readonly List<UltimateJoystick> live = new List<UltimateJoystick>();
+	void OnEnable() { live.Add(this); }
+	void OnDisable() { live.Remove(this); }
+	static UltimateJoystick Named(string name) { return live.FirstOrDefault(j => j.joystickName == name); }
 	public static Vector2 GetPosition(string name) { UltimateJoystick j = Named(name); return j == null ? Vector2.zero : j.position; }
 	public static bool GetJoystickState(string name) { UltimateJoystick j = Named(name); return j != null && j.touched; }
 	/// <summary>A thumb on the joystick (x, y in -1..1); a zero vector lifts it.</summary>
 	public void Touch(Vector2 value) { position = Vector2.ClampMagnitude(value, 1) ; touched = value != Vector2.zero; }
+	/// <summary>A thumb resting on the joystick without moving it (down), or lifted (up).</summary>
+	public void Press(bool down) { if (!down) position = Vector2.zero; touched = down; }
 	public void UpdatePositioning() { }
 }
 

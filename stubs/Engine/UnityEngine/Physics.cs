@@ -1,7 +1,8 @@
 // Stand-in for Unity's physics and navigation, plainly: colliders are boxes around their shape; Raycast,
 // CapsuleCast and OverlapSphere test those boxes with layer masks; trigger messages fire between a rigidbody's
-// colliders and trigger colliders; a rigidbody moves by its velocity with gravity and rests on solid colliders.
-// NavMeshAgent walks straight to its destination at its speed on the ground.
+// colliders and trigger colliders; a rigidbody moves by its velocity with gravity and drag and rests on static solid
+// colliders (bodies do not stack). As in Unity, a ray or cast does not see a collider its start lies inside.
+// NavMeshAgent walks straight to its destination at its speed while static ground is under it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,9 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
+		/// <summary>Every collider made (the physics scene); destroyed ones are dropped as they are met.</summary>
+		internal static readonly List<Collider> all = new List<Collider>();
+		public Collider() { all.Add(this); }
 		public bool enabled = true;
 		public bool isTrigger;
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
@@ -67,6 +71,8 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
+		internal static readonly List<Rigidbody> all = new List<Rigidbody>();
+		public Rigidbody() { all.Add(this); }
 		public Vector3 velocity, angularVelocity;
 		public bool isKinematic, useGravity = true, detectCollisions = true;
 		public float mass = 1, drag, angularDrag;
@@ -91,20 +97,26 @@ namespace UnityEngine
 		public const int DefaultRaycastLayers = -5;
 		static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
-		static Physics() { Engine.onFixedUpdate += Simulate; }
+		static Physics() { Engine.onFixedUpdate += Simulate; Engine.onReset += () => { touching.Clear(); Collider.all.Clear(); Rigidbody.all.Clear(); }; }
 
 		static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction triggers)
 		{
-			return Object.FindObjectsOfType<Collider>().Where(c => c.Live && (mask & 1 << c.gameObject.layer) != 0
-				&& (!c.isTrigger || triggers == QueryTriggerInteraction.Collide));
+			return Live().Where(c => (mask & 1 << c.gameObject.layer) != 0 && (!c.isTrigger || triggers == QueryTriggerInteraction.Collide));
 		}
 
-		// Slab test of a ray against a box; returns the entry distance.
+		static List<Collider> Live()
+		{
+			Collider.all.RemoveAll(c => c.destroyed);
+			return Collider.all.Where(c => c.Live).ToList();
+		}
+
+		// Slab test of a ray against a box; returns the entry distance. A ray starting inside the box misses it.
 		static bool Hit(Bounds b, Vector3 origin, Vector3 dir, out float distance, out Vector3 normal)
 		{
 			float tmin = 0, tmax = float.MaxValue;
 			normal = -dir;
 			distance = 0;
+			if (Overlap(b, new Bounds(origin, Vector3.zero))) return false;
 			for (int i = 0; i < 3; i++)
 			{
 				if (Math.Abs(dir[i]) < 1e-8f)
@@ -175,6 +187,14 @@ namespace UnityEngine
 			}).ToArray();
 		}
 
+		/// <summary>Whether a static solid collider (one without a rigidbody, as a baked nav mesh has) lies under the
+		/// point, its top at most depth below it.</summary>
+		internal static bool OnStaticGround(Vector3 feet, float depth)
+		{
+			return Live().Any(c => !c.isTrigger && c.attachedRigidbody == null && feet.x >= c.bounds.min.x && feet.x <= c.bounds.max.x
+				&& feet.z >= c.bounds.min.z && feet.z <= c.bounds.max.z && c.bounds.max.y <= feet.y + 0.25f && c.bounds.max.y >= feet.y - depth);
+		}
+
 		static bool Overlap(Bounds a, Bounds b)
 		{
 			for (int i = 0; i < 3; i++)
@@ -184,18 +204,21 @@ namespace UnityEngine
 
 		static void Simulate()
 		{
-			Collider[] all = Object.FindObjectsOfType<Collider>().Where(c => c.Live).ToArray();
-			foreach (Rigidbody rb in Object.FindObjectsOfType<Rigidbody>())
+			Collider[] all = Live().ToArray();
+			Rigidbody.all.RemoveAll(r => r.destroyed);
+			foreach (Rigidbody rb in Rigidbody.all.ToArray())
 			{
+				if (!rb.gameObject.activeInHierarchy) continue;
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * Time.fixedDeltaTime;
+				if (rb.drag > 0) rb.velocity *= Math.Max(0, 1 - rb.drag * Time.fixedDeltaTime);
 				Vector3 next = rb.transform.position + rb.velocity * Time.fixedDeltaTime;
 				Collider[] own = rb.GetComponentsInChildren<Collider>();
 				foreach (Collider own1 in own.Where(c => !c.isTrigger))
 				{
 					Bounds moved = own1.bounds;
 					moved.center += next - rb.transform.position;
-					foreach (Collider solid in all.Where(c => !c.isTrigger && !own.Contains(c)))
+					foreach (Collider solid in all.Where(c => !c.isTrigger && !own.Contains(c) && c.attachedRigidbody == null))
 					{
 						Bounds s = solid.bounds;
 						if (rb.velocity.y <= 0 && Overlap(moved, s) && own1.bounds.min.y >= s.max.y - 0.05f)
@@ -251,7 +274,8 @@ namespace UnityEngine.AI
 		bool stopped, pathSet;
 		Vector3 target;
 		public Vector3 velocity { get; set; }
-		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy; } }
+		/// <summary>On the mesh while enabled with static ground at most half a unit under its feet.</summary>
+		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy && Physics.OnStaticGround(transform.position, 0.5f); } }
 		public bool isStopped { get { return stopped; } set { stopped = value; } }
 		public bool hasPath { get { return pathSet; } }
 		public bool pathPending { get { return false; } }
@@ -267,7 +291,7 @@ namespace UnityEngine.AI
 
 		void Update()
 		{
-			if (!pathSet || stopped) { velocity = Vector3.zero; return; }
+			if (!pathSet || stopped || !isOnNavMesh) { velocity = Vector3.zero; return; }
 			Vector3 to = Flat(target) - Flat(transform.position);
 			if (to.magnitude <= Math.Max(stoppingDistance, 0.01f)) { velocity = Vector3.zero; return; }
 			Vector3 step = Vector3.ClampMagnitude(to, speed * Time.deltaTime);
