@@ -275,6 +275,7 @@ public static class IngameScenes
 		if (prop is Explosive)
 		{
 			go.layer = LayerMask.NameToLayer("Explosive");
+			box.size = new Vector3(1.5f, 2, 1.5f);
 			Set(prop, "explosionEffectPrefab", hitEffect);
 			Set(prop, "detonatableByExplosion", true);
 		}
@@ -339,6 +340,7 @@ public static class IngameScenes
 
 		GameObject fade = NewCanvas(null, "Fade Canvas", false, 50);
 		Set(Add<UIViewFadeHUD>(fade), "fadeImage", UI<Image>(fade.transform, "Fade Image"));
+		IngameProps.Ingame(hud);
 	}
 
 	static void FixedHUD(Transform hud)
@@ -526,6 +528,7 @@ public static class IngameScenes
 		BoxCollider solid = Add<BoxCollider>(leaf);
 		solid.size = new Vector3(2, 2, 0.2f);
 		Set(Add<Door>(door), "colliderToModify", solid);
+		IngameProps.Map(map, rayProjectile);
 	}
 
 	static void Point(Transform map, SpawnPoint.SpawnPointType type, Vector3 position)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's physics and navigation, plainly: colliders are boxes around their shape; Raycast,
 // CapsuleCast and OverlapSphere test those boxes with layer masks; trigger messages fire between a rigidbody's
-// colliders and trigger colliders; a rigidbody moves by its velocity with gravity and rests on solid colliders.
+// colliders and trigger colliders; a rigidbody moves by its velocity with gravity, slowed by its drag, and rests on solid colliders.
 // As in Unity, a ray or cast does not see a collider its start lies inside. NavMeshAgent walks straight to its
 // destination at its speed while there is solid ground under it.
 using System;
@@ -203,6 +203,7 @@ namespace UnityEngine
 				if (!rb.gameObject.activeInHierarchy) continue;
 				if (rb.isKinematic) continue;
 				if (rb.useGravity) rb.velocity += gravity * Time.fixedDeltaTime;
+				rb.velocity *= 1 / (1 + rb.drag * Time.fixedDeltaTime);
 				Vector3 next = rb.transform.position + rb.velocity * Time.fixedDeltaTime;
 				Collider[] own = rb.GetComponentsInChildren<Collider>();
 				foreach (Collider own1 in own.Where(c => !c.isTrigger))
