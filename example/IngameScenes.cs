@@ -156,7 +156,7 @@ public static class IngameScenes
 		CharacterAnimation animation = go.GetComponent<CharacterAnimation>();
 		Add<CharacterStat>(go);
 		Add<CharacterScore>(go);
-		CharacterExpInBattle exp = Add<CharacterExpInBattle>(go);
+		CharacterExpInBattle exp = go.GetComponent<CharacterExpInBattle>();
 		Add<CharacterEmoticon>(go);
 		Add<CharacterPing>(go);
 		CharacterAI ai = go.GetComponent<CharacterAI>();

@@ -147,8 +147,8 @@ public class CharacterScore : PunBehaviour
 
 				if (RealtimeNetworkManager.Instance.GameplayMode == GameplayModeType.TEAM_ARENA && timeController.timerMode == TimeController.TimerModeType.FIGHTING && killCount > 0)
 				{
-					characterExpInBattle.DecentralizedAddExpInBattle(CharacterExpInBattle.ReceiveExpType.FROM_KILL, characterExpInBattle.GetLevelUpModel().killed_exp);
 					characterExpInBattle.PopupExpHUD(CharacterExpInBattle.ReceiveExpType.FROM_KILL, characterExpInBattle.GetLevelUpModel().killed_exp);	
+					characterExpInBattle.DecentralizedAddExpInBattle(CharacterExpInBattle.ReceiveExpType.FROM_KILL, characterExpInBattle.GetLevelUpModel().killed_exp);
 				}
 			}
 			

@@ -412,12 +412,81 @@ public class BattlePropsTests : IDisposable
 		Assert.Equal(0, score.KillCount);
 	}
 
+	/// <summary>Waits for the next exp tick from time (5 every 5 s), so the next seconds gain nothing else.</summary>
+	static void NextTick(CharacterExpInBattle exp)
+	{
+		int before = exp.Exp;
+		for (int i = 0; i < 300 && exp.Exp == before; i++) Host.Wait(Time.fixedDeltaTime);
+		Assert.Equal(before + 5, exp.Exp);
+	}
+
 	[Fact]
 	public void TeamArenaGainsExpLevelsUpAndAppliesThePickedSkills()
 	{
 		CharacterState me = Match("OnCultivateMatchButton");
 		CharacterExpInBattle exp = me.GetComponent<CharacterExpInBattle>();
+		TeamController teams = Object.FindObjectOfType<TeamController>();
 		UntilFighting();
-		Assert.Contains("[Skills]", Host.Screen());
+		for (int i = 0; i < 16 && Object.FindObjectOfType<ExpInBattle>() == null; i++) Host.Wait(1);
+		ExpInBattle box = Object.FindObjectOfType<ExpInBattle>();
+
+		// Exp from time, then from the exp box (and the box's team score), then from kills.
+		NextTick(exp);
+		int start = exp.Exp, teamScore = teams.Team1Score;
+		Put(me, box.transform.position.x, box.transform.position.z);
+		Host.Wait(0.1f);
+		Assert.Equal(start + 20, exp.Exp);
+		Assert.Equal(teamScore + 20, me.GetComponent<CharacterTeam>().Team == CharacterTeamType.TEAM_1 ? teams.Team1Score : teams.Team2Score);
+		Put(me, 0, 0);
+		NextTick(exp);
+		start = exp.Exp;
+		CharacterState enemy = Bot(me, true);
+		enemy.GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 100, AttackMethod.DEFAULT, Vector3.zero);
+		Assert.Equal(start + 30, exp.Exp);
+		Assert.Equal(1, exp.level);
+
+		// Two more kills pass the first level's 100: three skills are offered; the player picks the second.
+		Bot(me, true, 1).GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 100, AttackMethod.DEFAULT, Vector3.zero);
+		Bot(me, true, 2).GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 100, AttackMethod.DEFAULT, Vector3.zero);
+		Assert.Equal(2, exp.level);
+		Assert.Equal((start + 90 - 100) / 150f, exp.process, 3);
+		Host.Wait(0.1f);
+		string screen = Host.Screen();
+		Assert.DoesNotContain("+40 EXP", screen);
+		UIViewSkillsHUD hud = Object.FindObjectOfType<UIViewSkillsHUD>();
+		string[] offered = hud.GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<Text>().text).ToArray();
+		Assert.Equal(3, offered.Distinct().Count());
+		foreach (string name in offered) Assert.Contains("Text Name: " + name, screen);
+		Host.Step("UIViewSkillsHUD.OnClickSelectSkill:1");
+		SkillModel picked = exp.equippedSkills.First.Value.skill;
+		Assert.Equal(offered[1], picked.SkillName);
+		Assert.DoesNotContain("Text Name: ", Host.Screen());
+		Assert.Equal(Color.white, hud.transform.Find("Skills/Carried/Skill 0").GetComponent<Image>().color);
+
+		// A bot levelling up picks one of its three at random.
+		CharacterExpInBattle bot = Bot(me, false).GetComponent<CharacterExpInBattle>();
+		bot.DecentralizedAddExpInBattle(CharacterExpInBattle.ReceiveExpType.FROM_KILL, 100);
+		Assert.Equal(2, bot.level);
+		Assert.True(bot.equippedSkills.First.Value.isDone);
+		Assert.NotNull(bot.equippedSkills.First.Value.skill);
+
+		// The passives of held skills: heal, attack, HP, speed, weapon power, item weight and ammo.
+		exp.equippedSkills = new LinkedList<CharacterExpInBattle.equippedSkillInfo>(new[] { 201, 202, 212, 203, 204, 205, 208, 209 }
+			.Select(id => new CharacterExpInBattle.equippedSkillInfo { skill = ServerNetworkManager.Instance.SkillBundleList.Find(k => k.SkillId == id), isDone = true }));
+		exp.ComputePassiveSkill();
+		CharacterHealth health = me.GetComponent<CharacterHealth>();
+		Assert.Equal(115, health.MaxHP);
+		PhotonNetwork.player.SetHP(0, 10);
+		health.DecentralizedAddHP(50);
+		Assert.Equal(70, health.Hp);
+		Assert.Equal(1.1f, me.GetComponent<CharacterMovement>().MoveSpeedMultiplier, 3);
+		CharacterInventory inventory = me.GetComponent<CharacterInventory>();
+		Assert.Equal(14, inventory.weaponList.First(w => w.AmmoItem == "PDW_Shotgun").Damage);
+		Assert.Equal(4, inventory.weaponList.First(w => w.AmmoItem == "Mine_Normal").MaxAmmo);
+		Assert.Equal(15, exp.enhanceWeaponWeight["Rocket_Guided"]);
+		CharacterState target = Bot(me, false, 1);
+		int hp = Hp(target);
+		target.GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 40, AttackMethod.DEFAULT, Vector3.zero);
+		Assert.Equal(hp - 50, Hp(target));
 	}
 }
