@@ -17,8 +17,9 @@ public class BattlePropsTests : IDisposable
 
 	public void Dispose() { Host.Stop(); }
 
-	/// <summary>Enters a match of the mode, stops the bots' brains, lets everyone respawn and shields drop, then puts
-	/// the bots in the map's corners and the player in the middle, facing +z. Returns the player's character.</summary>
+	/// <summary>Enters a match of the mode, stops the bots' brains, ends their mechs and mines, lets everyone respawn and
+	/// shields drop, then puts the bots in the map's corners and the player in the middle, facing +z. Returns the
+	/// player's character.</summary>
 	CharacterState Match(string modeButton = "OnTeamDeathmatchButton")
 	{
 		Host.Start(RuntimePlatform.Android, null, data, false);
@@ -31,8 +32,10 @@ public class BattlePropsTests : IDisposable
 		{
 			ai.StopNav();
 			ai.enabled = false;
+			PhotonNetwork.player.SetAdditionalHP(ai.GetComponent<CharacterState>().characterID, 0);
 		}
-		Host.Wait(7);
+		foreach (Mine mine in Object.FindObjectsOfType<Mine>()) PhotonNetwork.Destroy(mine.gameObject);
+		Host.Wait(9);
 		for (int id = 1; id <= 5; id++) Put(Char(id), id % 2 == 0 ? -18 : 18, id < 3 ? -18 : id < 5 ? 18 : 0);
 		foreach (CharacterHealth health in Object.FindObjectsOfType<CharacterHealth>()) health.Reset();
 		CharacterState me = Char(0);
@@ -390,7 +393,10 @@ public class BattlePropsTests : IDisposable
 		Host.Step("UIViewPauseMenu.ShowMenu");
 		Host.Step("UIViewPauseMenu.QuitIngame");
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
-		Assert.Contains("Text Nickname: Ann", Host.Screen());
+		string screen = Host.Screen();
+		Assert.Contains("Text Nickname: Ann", screen);
+		// Leaving before a result is kept tells the player so.
+		Assert.Contains("ALERT: The battle ended because of an error.", screen);
 	}
 
 	[Fact]
