@@ -277,6 +277,7 @@ public static class IngameScenes
 		if (prop is Explosive)
 		{
 			go.layer = LayerMask.NameToLayer("Explosive");
+			box.size = new Vector3(1.5f, 2, 1.5f);
 			Set(prop, "explosionEffectPrefab", hitEffect);
 			Set(prop, "detonatableByExplosion", true);
 		}
