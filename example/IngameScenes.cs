@@ -34,6 +34,7 @@ public static class IngameScenes
 		Resources.registered["Exp box"] = Prop<ExpInBattle>("Exp box", true);
 		Engine.sceneBuilders["Ingame"] = Ingame;
 		for (int i = 1; i <= 6; i++) Engine.sceneBuilders["Map_" + i.ToString("D2")] = Map;
+		TutorialScenes.Register();
 	}
 
 	// ---- prefabs ----
@@ -339,6 +340,7 @@ public static class IngameScenes
 
 		GameObject fade = NewCanvas(null, "Fade Canvas", false, 50);
 		Set(Add<UIViewFadeHUD>(fade), "fadeImage", UI<Image>(fade.transform, "Fade Image"));
+		TutorialScenes.Ingame(hud);
 	}
 
 	static void FixedHUD(Transform hud)
