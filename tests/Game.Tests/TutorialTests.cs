@@ -44,12 +44,14 @@ public class TutorialTests : IDisposable
 		Assert.Contains("Text Welcome: Welcome to the training ground! Tap OK to begin.", screen);
 		Assert.Contains("Text Tips: Drag the left stick to move. Head for the arrow!", screen);
 		Assert.DoesNotContain("Text Weapon", screen);
+		Assert.Equal(60, player.GetComponent<CharacterHealth>().MaxHP);
 		Assert.Equal(0.5f, player.GetComponent<CharacterHealth>().LeftHP);
 		Assert.Equal(Above(map.springboardOrigin), map.arrowGuide.position);
 		Assert.False(map.springboardHide.gameObject.activeSelf);
 
 		// Step 0 -> 1: the springboard throws the player into the medical kit's field.
 		Host.Step("TutorialBattleController.CloseWelcome");
+		Assert.DoesNotContain("Text Welcome", Host.Screen());
 		Host.Step("joystick Left 0 1");
 		Host.Step("joystick Left 0 0");
 		Assert.Equal(1, Server.LocalTutorialStep);
@@ -66,11 +68,13 @@ public class TutorialTests : IDisposable
 		Assert.False(map.arrowGuide.gameObject.activeSelf);
 		Assert.Equal(2, Characters().Count(c => c.characterID != 0 && c.CurrentState == CharacterStateType.ALIVE));
 
-		// The wave beaten, the hidden springboard opens; it throws the player to the robot box (step 2).
+		// The wave beaten (its shots never hurt: only the player deals damage in the tutorial), the hidden springboard
+		// opens; it throws the player to the robot box (step 2).
 		Host.Step("button Fire down");
 		Host.Step("wait 6");
 		Host.Step("button Fire up");
 		Assert.All(Characters().Where(c => c.characterID != 0), c => Assert.Equal(CharacterStateType.DEAD, c.CurrentState));
+		Assert.Equal(1f, player.GetComponent<CharacterHealth>().LeftHP);
 		Assert.Contains("Text Tips: Well done! Step on the springboard to jump up.", Host.Screen());
 		Assert.True(map.springboardHide.gameObject.activeSelf);
 		Assert.Equal(Above(map.springboardHide), map.arrowGuide.position);
@@ -80,13 +84,16 @@ public class TutorialTests : IDisposable
 		Assert.Contains("Text Tips: Pick up the box to get a new weapon.", Host.Screen());
 		Assert.Equal(Above(map.robotSpawnPoint), map.arrowGuide.position);
 
-		// The robot box gives the mech and calls the second wave (the two bots again and a new one).
+		// The robot box gives the mech (kept past its time in the tutorial) and calls the second wave (the two bots
+		// again and a new one).
 		Host.Step("joystick Left 0 1");
 		Host.Step("joystick Left 0 0");
 		Assert.Equal(CharacterStateType.ON_MECH, player.CurrentState);
 		Assert.Contains("Text Tips: You got a mech! Wipe out every enemy!", Host.Screen());
 		Assert.True(map.springboardHide == null);
 		Assert.Equal(3, Characters().Count(c => c.characterID != 0 && c.CurrentState == CharacterStateType.ALIVE));
+		Host.Step("wait 16");
+		Assert.Equal(CharacterStateType.ON_MECH, player.CurrentState);
 
 		// The last bot down ends the battle at step 3; back in Outgame the step goes to the server and the box alert shows.
 		Host.Step("button Fire down");
