@@ -27,6 +27,9 @@ public static class TutorialScenes
 		// the aiming stick and the weapon.
 		Set(controller, "hideParts", new[] { "Time", "KDA", "Game ID", "Small Game ID", "Team Score", "Skills HUD", "Text Ping" }.Select(n => hud.Find(n)).ToArray());
 		Set(controller, "controlParts", new[] { "Joystick Right", "Weapon" }.Select(n => hud.Find(n)).ToArray());
+		// The hand symbol is placed beside the sticks, which sit at the lower corners of a 1280x720 screen.
+		hud.Find("Joystick Left").position = new Vector3(160, 160, 0);
+		hud.Find("Joystick Right").position = new Vector3(1120, 160, 0);
 		Set(controller, "leftJoytick", hud.Find("Joystick Left"));
 		Set(controller, "rightJoystick", hud.Find("Joystick Right"));
 

@@ -25,6 +25,8 @@ public class TutorialTests : IDisposable
 
 	static CharacterState[] Characters() { return UnityEngine.Object.FindObjectsOfType<CharacterState>(); }
 
+	static Vector3 Stick(string name) { return GameObject.Find("HUD Canvas/Joystick " + name).transform.position; }
+
 	static Vector3 Above(Component target) { return target.transform.position + new Vector3(0, 0.25f, 0); }
 
 	void NewPlayerInTheTutorialBattle()
@@ -48,6 +50,7 @@ public class TutorialTests : IDisposable
 		Assert.Equal(0.5f, player.GetComponent<CharacterHealth>().LeftHP);
 		Assert.Equal(Above(map.springboardOrigin), map.arrowGuide.position);
 		Assert.False(map.springboardHide.gameObject.activeSelf);
+		Assert.Equal(Stick("Left") + new Vector3(20, 0, 0), GameObject.Find("Tutorial Canvas/Hand Guide Symbol").transform.position);
 
 		// Step 0 -> 1: the springboard throws the player into the medical kit's field.
 		Host.Step("TutorialBattleController.CloseWelcome");
@@ -66,6 +69,7 @@ public class TutorialTests : IDisposable
 		Assert.Contains("Text Tips: Enemies are coming! Drag the right stick to aim and shoot.", screen);
 		Assert.Contains("Text Weapon: Standard Gun ∞/∞", screen);
 		Assert.False(map.arrowGuide.gameObject.activeSelf);
+		Assert.Equal(Stick("Right") + new Vector3(20, 0, 0), GameObject.Find("Tutorial Canvas/Hand Guide Symbol").transform.position);
 		Assert.Equal(2, Characters().Count(c => c.characterID != 0 && c.CurrentState == CharacterStateType.ALIVE));
 
 		// The wave beaten (its shots never hurt: only the player deals damage in the tutorial), the hidden springboard
@@ -76,8 +80,9 @@ public class TutorialTests : IDisposable
 		Assert.All(Characters().Where(c => c.characterID != 0), c => Assert.Equal(CharacterStateType.DEAD, c.CurrentState));
 		Assert.Equal(1f, player.GetComponent<CharacterHealth>().LeftHP);
 		Assert.Contains("Text Tips: Well done! Step on the springboard to jump up.", Host.Screen());
-		Assert.True(map.springboardHide.gameObject.activeSelf);
+		Assert.True(map.springboardHide.gameObject.activeSelf && map.arrowGuide.gameObject.activeSelf);
 		Assert.Equal(Above(map.springboardHide), map.arrowGuide.position);
+		Assert.Null(GameObject.Find("Tutorial Canvas/Hand Guide Symbol"));
 		Host.Step("joystick Left 0 1");
 		Host.Step("joystick Left 0 0");
 		Assert.Equal(2, Server.LocalTutorialStep);
@@ -91,6 +96,7 @@ public class TutorialTests : IDisposable
 		Assert.Equal(CharacterStateType.ON_MECH, player.CurrentState);
 		Assert.Contains("Text Tips: You got a mech! Wipe out every enemy!", Host.Screen());
 		Assert.True(map.springboardHide == null);
+		Assert.False(map.arrowGuide.gameObject.activeSelf);
 		Assert.Equal(3, Characters().Count(c => c.characterID != 0 && c.CurrentState == CharacterStateType.ALIVE));
 		Host.Step("wait 16");
 		Assert.Equal(CharacterStateType.ON_MECH, player.CurrentState);
