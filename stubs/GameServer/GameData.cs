@@ -193,10 +193,14 @@ namespace GameServer
 
 		public static Seed LoadSeed()
 		{
-			string path = Path.Combine(Path.GetDirectoryName(typeof(Data).Assembly.Location), "seed.json");
-			if (!File.Exists(path))
-				path = Path.Combine(AppContext.BaseDirectory, "seed.json");
-			return JsonSerializer.Deserialize<Seed>(File.ReadAllText(path), Options);
+			return JsonSerializer.Deserialize<Seed>(File.ReadAllText(DataFile("seed.json")), Options);
+		}
+
+		/// <summary>A file shipped beside the server's assembly (seed.json, the blank picture blank.png).</summary>
+		public static string DataFile(string name)
+		{
+			string path = Path.Combine(Path.GetDirectoryName(typeof(Data).Assembly.Location), name);
+			return File.Exists(path) ? path : Path.Combine(AppContext.BaseDirectory, name);
 		}
 
 		public static State LoadState(string file)
@@ -318,43 +322,6 @@ namespace GameServer
 		public static string Md5(byte[] bytes)
 		{
 			return Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant();
-		}
-
-		/// <summary>A blank (black) RGB picture as a PNG file: the placeholder for the pictures notices show.</summary>
-		public static byte[] BlankPng(int width, int height)
-		{
-			MemoryStream pixels = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(pixels, CompressionLevel.Fastest, true))
-				z.Write(new byte[(width * 3 + 1) * height]);
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			byte[] header = new byte[13];
-			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header, width);
-			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
-			header[8] = 8;	// bit depth
-			header[9] = 2;	// RGB
-			PngChunk(png, "IHDR", header);
-			PngChunk(png, "IDAT", pixels.ToArray());
-			PngChunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-
-		static void PngChunk(MemoryStream png, string type, byte[] data)
-		{
-			byte[] word = new byte[4];
-			System.Buffers.Binary.BinaryPrimitives.WriteInt32BigEndian(word, data.Length);
-			png.Write(word);
-			byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			png.Write(typed);
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in typed)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++)
-					crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-			}
-			System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(word, ~crc);
-			png.Write(word);
 		}
 
 		// ---- lenient readers for JSON values (numbers may come as strings and the other way round) ----

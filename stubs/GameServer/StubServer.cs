@@ -262,7 +262,7 @@ namespace GameServer
 				if (s.Length == 4 && s[1] == "unityhotfix" && (s[2] == "Android" || s[2] == "iOS"))
 					return HotfixFile(s[3]);
 				if (s.Length == 3 && s[1] == "images" && s[2].EndsWith(".png"))
-					return new Reply { type = "image/png", body = Data.BlankPng(800, 400) };
+					return new Reply { type = "image/png", body = File.ReadAllBytes(Data.DataFile("blank.png")) };
 				return NotFound();
 			}
 
