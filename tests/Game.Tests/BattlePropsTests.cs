@@ -279,7 +279,7 @@ public class BattlePropsTests : IDisposable
 		CharacterState enemy = Bot(me, true), far = Bot(me, true, 1), ally = Bot(me, false);
 		Put(enemy, at.x + 6, at.z);
 		Put(ally, at.x - 4, at.z);
-		Put(far, at.x, at.z - 12);
+		Put(far, at.x, at.z + 12);
 		Put(me, at.x, at.z);
 		Host.Wait(0.2f);
 		Assert.Equal(PhotonNetwork.player.ID * 100, turret.CurrentOwner);
