@@ -211,12 +211,8 @@ namespace UnityEngine
 			if (pendingScene != null) LoadPendingScene();
 		}
 
-		static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
-
 		static void EachBehaviour(string message)
 		{
-			Dictionary<Type, MethodInfo> byType;
-			if (!messages.TryGetValue(message, out byType)) messages[message] = byType = new Dictionary<Type, MethodInfo>();
 			foreach (GameObject go in all.ToArray())
 			{
 				if (go.destroyed) continue;
@@ -226,10 +222,7 @@ namespace UnityEngine
 					Component c = components[i];
 					Behaviour b = c as Behaviour;
 					if (b == null || !c.started || c.destroyed || !b.enabledFlag) continue;
-					MethodInfo m;
-					Type type = c.GetType();
-					if (!byType.TryGetValue(type, out m)) byType[type] = m = FindMethod(type, message);
-					if (m != null && go.activeInHierarchy) Call(c, message, null);
+					if (go.activeInHierarchy && FindMethod(c.GetType(), message) != null) Call(c, message, null);
 				}
 			}
 		}
