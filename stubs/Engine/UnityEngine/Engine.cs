@@ -211,8 +211,12 @@ namespace UnityEngine
 			if (pendingScene != null) LoadPendingScene();
 		}
 
+		static readonly Dictionary<string, Dictionary<Type, MethodInfo>> messages = new Dictionary<string, Dictionary<Type, MethodInfo>>();
+
 		static void EachBehaviour(string message)
 		{
+			Dictionary<Type, MethodInfo> byType;
+			if (!messages.TryGetValue(message, out byType)) messages[message] = byType = new Dictionary<Type, MethodInfo>();
 			foreach (GameObject go in all.ToArray())
 			{
 				if (go.destroyed) continue;
@@ -222,7 +226,10 @@ namespace UnityEngine
 					Component c = components[i];
 					Behaviour b = c as Behaviour;
 					if (b == null || !c.started || c.destroyed || !b.enabledFlag) continue;
-					if (go.activeInHierarchy && FindMethod(c.GetType(), message) != null) Call(c, message, null);
+					MethodInfo m;
+					Type type = c.GetType();
+					if (!byType.TryGetValue(type, out m)) byType[type] = m = FindMethod(type, message);
+					if (m != null && go.activeInHierarchy) Call(c, message, null);
 				}
 			}
 		}
