@@ -520,11 +520,7 @@ public static class IngameScenes
 	/// springboard and a door.</summary>
 	static void Map()
 	{
-		Transform map = Child(null, "Map").transform;
-		GameObject ground = Child(map, "Ground");
-		ground.transform.position = new Vector3(0, -0.5f, 0);
-		Add<BoxCollider>(ground).size = new Vector3(40, 1, 40);
-		Add<MeshRenderer>(ground);
+		Transform map = NewMap(new Vector3(0, -0.5f, 0), new Vector3(40, 1, 40));
 		for (int i = 0; i < 6; i++)
 			Point(map, SpawnPoint.SpawnPointType.CHARACTER_SPAWN, Quaternion.Euler(0, i * 60, 0) * new Vector3(0, 0, 12));
 		Point(map, SpawnPoint.SpawnPointType.EXPLOSIVE_BOX_SPAWN, new Vector3(-4, 0.5f, 3));
@@ -534,14 +530,7 @@ public static class IngameScenes
 		Point(map, SpawnPoint.SpawnPointType.RANDOM_BOX_SPAWN, new Vector3(6, 0.5f, 6));
 		Point(map, SpawnPoint.SpawnPointType.EXP_BOX_SPAWN, new Vector3(0, 0.5f, -6));
 
-		GameObject springboard = Child(map, "Springboard");
-		springboard.transform.position = new Vector3(15, 0, 0);
-		BoxCollider pad = Add<BoxCollider>(springboard);
-		pad.isTrigger = true;
-		pad.center = new Vector3(0, 0.5f, 0);
-		pad.size = new Vector3(2, 1, 2);
-		Add<Animator>(springboard);
-		Set(Add<Springboard>(springboard), "forceVector", new Vector3(0, 8, -4));
+		Springboard(map, "Springboard", new Vector3(15, 0, 0), new Vector3(0, 8, -4));
 
 		// A turret: a character standing in its zone owns it, and it shoots that character's enemies in sight.
 		GameObject turret = Child(map, "Turret");
@@ -582,8 +571,42 @@ public static class IngameScenes
 
 	static void Point(Transform map, SpawnPoint.SpawnPointType type, Vector3 position)
 	{
-		GameObject go = Child(map, type + " " + map.childCount);
+		Point(map, type + " " + map.childCount, type, position);
+	}
+
+	/// <summary>A map's root holding its ground, a solid box of the given centre and size.</summary>
+	internal static Transform NewMap(Vector3 groundCenter, Vector3 groundSize)
+	{
+		Transform map = Child(null, "Map").transform;
+		GameObject ground = Child(map, "Ground");
+		ground.transform.position = groundCenter;
+		Add<BoxCollider>(ground).size = groundSize;
+		Add<MeshRenderer>(ground);
+		return map;
+	}
+
+	internal static SpawnPoint Point(Transform map, string name, SpawnPoint.SpawnPointType type, Vector3 position)
+	{
+		GameObject go = Child(map, name);
 		go.transform.position = position;
-		Add<SpawnPoint>(go).type = type;
+		SpawnPoint point = Add<SpawnPoint>(go);
+		point.type = type;
+		return point;
+	}
+
+	/// <summary>A springboard pad: a trigger that throws a character by the force.</summary>
+	internal static Springboard Springboard(Transform map, string name, Vector3 position, Vector3 force)
+	{
+		GameObject go = Child(map, name);
+		go.transform.position = position;
+		BoxCollider pad = Add<BoxCollider>(go);
+		pad.isTrigger = true;
+		pad.center = new Vector3(0, 0.5f, 0);
+		pad.size = new Vector3(2, 1, 2);
+		Add<Animator>(go);
+		Add<MeshRenderer>(go);
+		Springboard springboard = Add<Springboard>(go);
+		Set(springboard, "forceVector", force);
+		return springboard;
 	}
 }

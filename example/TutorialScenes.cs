@@ -12,6 +12,9 @@ using static SceneBuild;
 
 public static class TutorialScenes
 {
+	/// <summary>The springboards' push: up and forward (+z) into the next field.</summary>
+	static readonly Vector3 Forward = new Vector3(0, 8, 5);
+
 	/// <summary>Registers the tutorial map's builder.</summary>
 	public static void Register()
 	{
@@ -48,58 +51,29 @@ public static class TutorialScenes
 	/// points, the two waves' points, the two springboards and the guide arrow.</summary>
 	static void Map()
 	{
-		Transform map = Child(null, "Map").transform;
-		GameObject ground = Child(map, "Ground");
-		ground.transform.position = new Vector3(0, -0.5f, 10);
-		Add<BoxCollider>(ground).size = new Vector3(40, 1, 70);
-		Add<MeshRenderer>(ground);
+		Transform map = IngameScenes.NewMap(new Vector3(0, -0.5f, 10), new Vector3(40, 1, 70));
 
 		TutorialBattleHelper helper = Add<TutorialBattleHelper>(Child(map, "TutorialBattleHelper"));
-		helper.playerSpawnPoint0 = Point(map, "Player Start 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -18));
-		helper.springboardOrigin = Pad(map, "Springboard", new Vector3(0, 0, -15));
-		helper.playerSpawnPoint1 = Point(map, "Player Start 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -9));
-		helper.medicalSpawnPoint = Point(map, "Medical Kit Point", SpawnPoint.SpawnPointType.MEDICAL_BOX_SPAWN, new Vector3(0, 0.5f, -6));
+		helper.playerSpawnPoint0 = IngameScenes.Point(map, "Player Start 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -18));
+		helper.springboardOrigin = IngameScenes.Springboard(map, "Springboard", new Vector3(0, 0, -15), Forward);
+		helper.playerSpawnPoint1 = IngameScenes.Point(map, "Player Start 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -9));
+		helper.medicalSpawnPoint = IngameScenes.Point(map, "Medical Kit Point", SpawnPoint.SpawnPointType.MEDICAL_BOX_SPAWN, new Vector3(0, 0.5f, -6));
 		helper.enemySpawnPointWave1 = new List<SpawnPoint>
 		{
-			Point(map, "Wave 1 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-5, 0, 2)),
-			Point(map, "Wave 1 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(5, 0, 2)),
+			IngameScenes.Point(map, "Wave 1 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-5, 0, 2)),
+			IngameScenes.Point(map, "Wave 1 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(5, 0, 2)),
 		};
-		helper.springboardHide = Pad(map, "Hidden Springboard", new Vector3(0, 0, -3));
-		helper.playerSpawnPoint2 = Point(map, "Player Start 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 5));
-		helper.robotSpawnPoint = Point(map, "Robot Box Point", SpawnPoint.SpawnPointType.RANDOM_BOX_SPAWN, new Vector3(0, 0.5f, 8));
+		helper.springboardHide = IngameScenes.Springboard(map, "Hidden Springboard", new Vector3(0, 0, -3), Forward);
+		helper.playerSpawnPoint2 = IngameScenes.Point(map, "Player Start 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 5));
+		helper.robotSpawnPoint = IngameScenes.Point(map, "Robot Box Point", SpawnPoint.SpawnPointType.RANDOM_BOX_SPAWN, new Vector3(0, 0.5f, 8));
 		helper.enemySpawnPointWave2 = new List<SpawnPoint>
 		{
-			Point(map, "Wave 2 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-8, 0, 20)),
-			Point(map, "Wave 2 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 22)),
-			Point(map, "Wave 2 Point 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(8, 0, 20)),
+			IngameScenes.Point(map, "Wave 2 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-8, 0, 20)),
+			IngameScenes.Point(map, "Wave 2 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 22)),
+			IngameScenes.Point(map, "Wave 2 Point 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(8, 0, 20)),
 		};
 		GameObject arrow = Child(map, "Arrow Guide");
 		Add<MeshRenderer>(arrow);
 		helper.arrowGuide = arrow.transform;
-	}
-
-	static SpawnPoint Point(Transform map, string name, SpawnPoint.SpawnPointType type, Vector3 position)
-	{
-		GameObject go = Child(map, name);
-		go.transform.position = position;
-		SpawnPoint point = Add<SpawnPoint>(go);
-		point.type = type;
-		return point;
-	}
-
-	/// <summary>A springboard pad that throws a character up and forward (+z) into the next field.</summary>
-	static Springboard Pad(Transform map, string name, Vector3 position)
-	{
-		GameObject go = Child(map, name);
-		go.transform.position = position;
-		BoxCollider pad = Add<BoxCollider>(go);
-		pad.isTrigger = true;
-		pad.center = new Vector3(0, 0.5f, 0);
-		pad.size = new Vector3(2, 1, 2);
-		Add<Animator>(go);
-		Add<MeshRenderer>(go);
-		Springboard springboard = Add<Springboard>(go);
-		Set(springboard, "forceVector", new Vector3(0, 8, 5));
-		return springboard;
 	}
 }
