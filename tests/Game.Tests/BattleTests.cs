@@ -153,6 +153,8 @@ public class BattleTests : IDisposable
 		me.GetComponent<CharacterInventory>().DecentralizedAddAmmo("PDW_Machinegun");
 		Host.Step("wait 0.1");
 		Assert.Contains("Text Weapon: Machine Gun 40/40", Host.Screen());
+		// From the map's centre, so that the enemy ahead and its knockback stay on the ground.
+		me.transform.position = new Vector3(0, me.transform.position.y, 0);
 		CharacterState enemy = Characters.First(c => TeamOf(c) != TeamOf(me) && c.CurrentState == CharacterStateType.ALIVE);
 		enemy.transform.position = me.transform.position + me.transform.forward * 4;
 		Host.Step("button Fire down");
@@ -179,8 +181,15 @@ public class BattleTests : IDisposable
 		// The bots walk and shoot for the rest of the fight; the scoreboard ranks everyone.
 		Vector3[] before = Characters.Select(c => c.transform.position).ToArray();
 		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = true;
-		Host.Step("wait 30");
-		Assert.True(Characters.Skip(1).Count(c => Vector3.Distance(c.transform.position, before[c.characterID]) > 1) >= 3);
+		// How far each got from where it stood, second by second (one killed may respawn back at that spot).
+		float[] farthest = new float[before.Length];
+		for (int second = 0; second < 30; second++)
+		{
+			Host.Step("wait 1");
+			foreach (CharacterState c in Characters)
+				farthest[c.characterID] = Math.Max(farthest[c.characterID], Vector3.Distance(c.transform.position, before[c.characterID]));
+		}
+		Assert.True(Characters.Skip(1).Count(c => farthest[c.characterID] > 1) >= 3);
 		Assert.True(Characters.Sum(c => c.GetComponent<CharacterScore>().DieCount) > 2);
 		Host.Step("UIViewPauseMenu.ShowMenu");
 		screen = Host.Screen();
