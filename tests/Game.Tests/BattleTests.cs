@@ -39,11 +39,13 @@ public class BattleTests : IDisposable
 	static TimeController Timer { get { return UnityEngine.Object.FindObjectOfType<TimeController>(); } }
 	static CharacterTeamType TeamOf(CharacterState c) { return c.GetComponent<CharacterTeam>().Team; }
 
-	/// <summary>Stops the bots, so that a rule is seen without their shots; with calm, until whoever they killed is back.</summary>
+	/// <summary>Stops the bots and takes up the mines they laid, so that a rule is seen without their shots; with calm,
+	/// until whoever they killed (a shot still flying included) is back and unshielded.</summary>
 	static void StopBots(bool calm = false)
 	{
 		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = false;
-		if (calm) Host.Step("wait 7");
+		foreach (Mine mine in UnityEngine.Object.FindObjectsOfType<Mine>()) PhotonNetwork.Destroy(mine.gameObject);
+		if (calm) Host.Step("wait 8");
 	}
 
 	[Fact]
