@@ -1,8 +1,9 @@
 // Stand-in for Unity's physics and navigation, plainly: colliders are boxes around their shape; Raycast,
 // CapsuleCast and OverlapSphere test those boxes with layer masks; trigger messages fire between a rigidbody's
 // colliders and trigger colliders; a rigidbody moves by its velocity with gravity and drag and rests on static solid
-// colliders (bodies do not stack). As in Unity, a ray or cast does not see a collider its start lies inside.
-// NavMeshAgent walks straight to its destination at its speed while static ground is under it.
+// colliders (bodies do not stack; two that overlap are pushed apart sideways). As in Unity, a ray or cast does not
+// see a collider its start lies inside. NavMeshAgent walks straight to its destination at its speed while static
+// ground is under it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -230,6 +231,7 @@ namespace UnityEngine
 				}
 				rb.transform.position = next;
 			}
+			Separate();
 			HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
 			foreach (Collider trigger in all.Where(c => c.isTrigger))
 				foreach (Collider other in all)
@@ -248,6 +250,25 @@ namespace UnityEngine
 			}
 			touching.Clear();
 			touching.UnionWith(now);
+		}
+
+		/// <summary>Bodies do not stay inside one another: each step, two moving bodies whose solid colliders overlap are
+		/// pushed apart sideways a little (along the line between them, or along x when one stands on the other's spot).</summary>
+		static void Separate()
+		{
+			Rigidbody[] bodies = Rigidbody.all.Where(r => r.gameObject.activeInHierarchy && !r.isKinematic).ToArray();
+			for (int i = 0; i < bodies.Length; i++)
+				for (int j = i + 1; j < bodies.Length; j++)
+				{
+					Collider a = bodies[i].GetComponentsInChildren<Collider>().FirstOrDefault(c => c.Live && !c.isTrigger);
+					Collider b = bodies[j].GetComponentsInChildren<Collider>().FirstOrDefault(c => c.Live && !c.isTrigger);
+					if (a == null || b == null || !Overlap(a.bounds, b.bounds)) continue;
+					Vector3 apart = b.bounds.center - a.bounds.center;
+					apart.y = 0;
+					Vector3 push = (apart.sqrMagnitude < 1e-6f ? Vector3.right : apart.normalized) * 0.05f;
+					bodies[i].transform.position -= push;
+					bodies[j].transform.position += push;
+				}
 		}
 
 		static void Send(Collider to, Collider other, string message)
