@@ -6,6 +6,7 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using static Helpers;
 
 // The out-of-battle jobs of the account, options, mail, notices, news, rewards, coupon, feedback and debug console,
 // run as the example runs them: a named player on a phone against the stand-in server in-process.
@@ -22,16 +23,6 @@ public class AccountTests : IDisposable
 		Application.version = "1.0.0";
 	}
 
-	/// <summary>A new player named Ann on the main screen, the first login's popups closed.</summary>
-	void StartNamed()
-	{
-		Host.Start(RuntimePlatform.Android, null, data, false);
-		Host.Step("input UIPopupNickname.textField Ann");
-		Host.Step("UIPopupNickname.OnChangeButton");
-		Host.Step("UIPopupNews.Close");
-		Host.Step("UIPopupNotice.Close");
-	}
-
 	static void Steps(params string[] steps) { foreach (string step in steps) Host.Step(step); }
 
 	static AudioMixer Mixer()
@@ -44,7 +35,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void RenameAsksTheCostRefusesBadNamesAndSendsThePoorToTheShop()
 	{
-		StartNamed();
+		StartNamed(data);
 		Steps("UIPopupNickname.OpenAction", "UIPopupNickname.OnClickBtnRandomName");
 		Assert.Matches("\\[UIPopupNickname\\]\n    Text: [A-Z][a-z]+[0-9]+\n", Host.Screen().Replace("\r", ""));
 
@@ -76,7 +67,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void OptionsAreKeptAppliedToTheMixerAndTheLanguageReloadsTheTexts()
 	{
-		StartNamed();
+		StartNamed(data);
 		Steps("UIPopupOption.Open", "set UIPopupOption.soundToggle off", "set UIPopupOption.bgmToggle off", "set UIPopupOption.vibrationToggle off");
 		float volume;
 		AudioMixer mixer = Mixer();
@@ -107,7 +98,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void BindingSignsInThroughThePlatformAccountOrShowsTheFailure()
 	{
-		StartNamed();
+		StartNamed(data);
 		Steps("UIPopupOption.Open", "UIPopupOption.BindAccount");
 		Assert.Equal(OptionManager.LoginModeType.PLATFORM_DEFAULT, OptionManager.Instance.LoginMode);
 		string screen = Host.Screen();
@@ -124,7 +115,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void ResumeRefreshesTheMainScreenAndTheExitMessageAsksBeforeQuitting()
 	{
-		StartNamed();
+		StartNamed(data);
 		// While the game is in the background the player's coins change on the server.
 		string body = "{\"uuid\":\"" + ServerNetworkManager.Instance.AuthKey + "\",\"code\":\"WELCOMECOINS2024\"}";
 		using (HttpClient http = new HttpClient())
@@ -147,7 +138,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void MailIsListedNewestFirstReadClaimedAndDeleted()
 	{
-		StartNamed();
+		StartNamed(data);
 		Host.Step("UIPopupMail.OpenMailPopup");
 		string screen = Host.Screen().Replace("\r", "");
 		Assert.Contains("[UIPopupMail]\n    Title: Launch gift\n    Time: Just now\n    Title: How boxes work\n    Time: 1 hr ago\n    Title: Welcome, recruit!\n", screen);
@@ -229,7 +220,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void LoginRewardClaimsTodayAndRefusesALaterDay()
 	{
-		StartNamed();
+		StartNamed(data);
 		Host.Step("UIPopupLoginReward.OpenWithValues");
 		Transform day1 = Find<UIPopupLoginReward>().transform.Find("Reward 1");
 		Assert.True(day1.Find("Guide Mark").gameObject.activeSelf);
@@ -252,7 +243,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void FirstPurchaseRewardLeadsToTheShopThenIsClaimedOncePaid()
 	{
-		StartNamed();
+		StartNamed(data);
 		Assert.True(Find<UIViewOutgameMain>().transform.Find("Button Purchase Reward").gameObject.activeSelf);
 		Host.Step("UIPopupPurchaseReward.OpenWithValues");
 		Assert.Contains("Text: Top Up", Host.Screen());
@@ -277,7 +268,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void CouponGrantsItsRewardAndRefusesShortOrUnknownCodes()
 	{
-		StartNamed();
+		StartNamed(data);
 		Steps("UIPopupCoupon.Open", "input UIPopupCoupon.textField FIVEBOXES", "UIPopupCoupon.OnAcceptButton");
 		Assert.Contains("ALERT: Please enter a valid coupon code.", Host.Screen());
 		Steps("UIPopupAlert.OnAcceptButton", "input UIPopupCoupon.textField NOSUCHCOUPON000", "UIPopupCoupon.OnAcceptButton");
@@ -291,7 +282,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void FeedbackIsSentWithBothFieldsWithinTheirLengths()
 	{
-		StartNamed();
+		StartNamed(data);
 		string refused = "ALERT: Please fill in your contact (up to 100 characters) and your message (up to 200 characters).";
 		Steps("UIPopupFeedback.Open", "input UIPopupFeedback.contactField ann@example.com", "UIPopupFeedback.OnAcceptButton");
 		Assert.Contains(refused, Host.Screen());
@@ -305,7 +296,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void DebugConsoleOpensOnTheTenthTapAndItsTabsAct()
 	{
-		StartNamed();
+		StartNamed(data);
 		Host.Step("UIPopupOption.Open");
 		for (int i = 0; i < 9; i++) Host.Step("UIPopupOption.OutLogSwitch");
 		Assert.DoesNotContain("View Log", Host.Screen());
@@ -334,7 +325,7 @@ public class AccountTests : IDisposable
 	[Fact]
 	public void CommunityButtonShowsOnlyOnTaptapAndOpensItsLink()
 	{
-		StartNamed();
+		StartNamed(data);
 		Assert.DoesNotContain("Community", Host.Screen());
 		Host.Stop();
 		AndroidPlugin.channel = "taptap";

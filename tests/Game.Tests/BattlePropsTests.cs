@@ -7,6 +7,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Helpers;
 
 // The battle's props, weapons and HUD parts, each in a match reached from the main screen as the example does
 // (a new player without the tutorial taps Battle, a public match and a mode). The bots are then held still where a
@@ -22,20 +23,8 @@ public class BattlePropsTests : IDisposable
 	/// player's character.</summary>
 	CharacterState Match(string modeButton = "OnTeamDeathmatchButton")
 	{
-		Host.Start(RuntimePlatform.Android, null, data, false);
-		Host.Step("input UIPopupNickname.textField Ann");
-		Host.Step("UIPopupNickname.OnChangeButton");
-		Host.Step("UIViewOutgameMain.OnBattleButton");
-		Host.Step("UIPopupModeSelect.OpenWithValues:false");
-		Host.Step("UIPopupModeSelect." + modeButton);
-		foreach (CharacterAI ai in Object.FindObjectsOfType<CharacterAI>())
-		{
-			ai.StopNav();
-			ai.enabled = false;
-			PhotonNetwork.player.SetAdditionalHP(ai.GetComponent<CharacterState>().characterID, 0);
-		}
-		foreach (Mine mine in Object.FindObjectsOfType<Mine>()) PhotonNetwork.Destroy(mine.gameObject);
-		Host.Wait(9);
+		StartMatch(data, modeButton);
+		StopBots(true);
 		for (int id = 1; id <= 5; id++) Put(Char(id), id % 2 == 0 ? -18 : 18, id < 3 ? -18 : id < 5 ? 18 : 0);
 		foreach (CharacterHealth health in Object.FindObjectsOfType<CharacterHealth>()) health.Reset();
 		CharacterState me = Char(0);
@@ -66,8 +55,6 @@ public class BattlePropsTests : IDisposable
 		c.transform.rotation = Quaternion.Euler(0, yaw, 0);
 		c.GetComponent<Rigidbody>().velocity = Vector3.zero;
 	}
-
-	static int Hp(Component c) { return c.GetComponent<CharacterHealth>().Hp; }
 
 	static Weapon Current(CharacterState c)
 	{

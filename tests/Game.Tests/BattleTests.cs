@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Helpers;
 
 // The battle's jobs, run as the example runs them: a public match chosen on the mode popup, the player and five
 // bots in one process, the match timer, the fight and the result back on the main screen.
@@ -15,43 +16,15 @@ public class BattleTests : IDisposable
 
 	public void Dispose() { Host.Stop(); }
 
-	/// <summary>A returning player (nickname set) taps Battle, Ranked Match and a mode; the fight lasts fightTime.</summary>
-	void StartMatch(string modeButton, int fightTime = 0)
-	{
-		Host.Start(RuntimePlatform.Android, null, data, false);
-		if (Host.Screen().Contains("[UIPopupNickname]"))
-		{
-			Host.Step("input UIPopupNickname.textField Ann");
-			Host.Step("UIPopupNickname.OnChangeButton");
-		}
-		if (fightTime > 0)
-		{
-			GameConstantConfig config = ServerNetworkManager.Instance.gameConstantConfig;
-			config.round_time_team = config.round_time_rumble = fightTime;
-		}
-		Host.Step("UIViewOutgameMain.OnBattleButton");
-		Host.Step("UIPopupModeSelect.OpenWithValues:false");
-		Host.Step("UIPopupModeSelect." + modeButton);
-	}
-
 	static CharacterState[] Characters { get { return UnityEngine.Object.FindObjectsOfType<CharacterState>().OrderBy(c => c.characterID).ToArray(); } }
 	static CharacterState Me { get { return ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterState>(); } }
 	static TimeController Timer { get { return UnityEngine.Object.FindObjectOfType<TimeController>(); } }
 	static CharacterTeamType TeamOf(CharacterState c) { return c.GetComponent<CharacterTeam>().Team; }
 
-	/// <summary>Stops the bots and takes up the mines they laid, so that a rule is seen without their shots; with calm,
-	/// until whoever they killed (a shot still flying included) is back and unshielded.</summary>
-	static void StopBots(bool calm = false)
-	{
-		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = false;
-		foreach (Mine mine in UnityEngine.Object.FindObjectsOfType<Mine>()) PhotonNetwork.Destroy(mine.gameObject);
-		if (calm) Host.Step("wait 8");
-	}
-
 	[Fact]
 	public void PublicMatchCreatesItsRoomAfterTheFilteredJoinsAndAMissingFriendsRoomSendsBack()
 	{
-		StartMatch("OnTeamDeathmatchButton");
+		StartMatch(data, "OnTeamDeathmatchButton");
 		Assert.Equal("Ingame", SceneManager.GetActiveScene().name);
 		Room room = PhotonNetwork.room;
 		Assert.Same(room, PhotonNetwork.rooms.Single());
@@ -85,7 +58,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void BotsFillTheRoomWithNamesAndSkinsOnTeamsByMode()
 	{
-		StartMatch("OnTeamDeathmatchButton");
+		StartMatch(data, "OnTeamDeathmatchButton");
 		CharacterState[] all = Characters;
 		Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, all.Select(c => c.characterID));
 		Assert.Equal("Ann", all[0].GetComponent<CharacterName>().NickName);
@@ -103,7 +76,7 @@ public class BattleTests : IDisposable
 			&& Vector3.Distance(p.transform.position, all[0].transform.position) < 0.1f);
 		Host.Stop();
 
-		StartMatch("OnF4ADeathmatchButton");
+		StartMatch(data, "OnF4ADeathmatchButton");
 		Assert.Equal(6, Characters.Length);
 		Assert.All(Characters, c => Assert.Equal(CharacterTeamType.NONE, TeamOf(c)));
 	}
@@ -111,7 +84,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void TheTimerWaitsReadiesFightsForTheModesTimeAndEndsEveryonesConnection()
 	{
-		StartMatch("OnTeamDeathmatchButton", 40);
+		StartMatch(data, "OnTeamDeathmatchButton", 40);
 		Assert.Equal(TimeController.TimerModeType.WAITING_OTHERS, Timer.timerMode);
 		Assert.Contains("Text Phase: Waiting for players", Host.Screen());
 		Host.Step("wait 44");
@@ -140,7 +113,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void ThePlayerMovesAndFiresBotsFightAndTheHUDCountsIt()
 	{
-		StartMatch("OnTeamDeathmatchButton", 60);
+		StartMatch(data, "OnTeamDeathmatchButton", 60);
 		StopBots();
 		Host.Step("wait 74");
 		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
@@ -215,7 +188,7 @@ public class BattleTests : IDisposable
 		saved["stat_play_count"] = 2;
 		File.WriteAllText(prefs, saved.ToJsonString());
 
-		StartMatch("OnF4ADeathmatchButton", 30);
+		StartMatch(data, "OnF4ADeathmatchButton", 30);
 		Host.Step("wait 104");
 		Assert.Equal(TimeController.TimerModeType.ENDING, Timer.timerMode);
 		string[] places = { "1st", "2nd", "3rd", "4th", "4th", "4th" };
@@ -241,17 +214,16 @@ public class BattleTests : IDisposable
 		Assert.Equal(3, PlayerPrefs.GetInt("stat_play_count"));
 	}
 
-	static CharacterHealth Health(CharacterState c) { return c.GetComponent<CharacterHealth>(); }
 	static CharacterScore Score(CharacterState c) { return c.GetComponent<CharacterScore>(); }
 	static void Hit(CharacterState attacker, CharacterState victim, int damage, AttackMethod method = AttackMethod.DEFAULT)
 	{
-		Health(victim).ReceiveAttack(PhotonNetwork.player, attacker.characterID, damage, method, Vector3.zero);
+		victim.GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, attacker.characterID, damage, method, Vector3.zero);
 	}
 
 	[Fact]
 	public void DamageKillsAtZeroAndOnlyAFightCountsKillsAssistsDeathsAndTeamScores()
 	{
-		StartMatch("OnTeamDeathmatchButton", 200);
+		StartMatch(data, "OnTeamDeathmatchButton", 200);
 		StopBots(true);
 		CharacterState me = Me;
 		CharacterState ally = Characters.First(c => c.characterID != 0 && TeamOf(c) == TeamOf(me));
@@ -268,19 +240,19 @@ public class BattleTests : IDisposable
 		Host.Step("wait 68");
 		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
 		// A hit on oneself is ignored unless it is an explosion.
-		int hp = Health(me).Hp;
+		int hp = Hp(me);
 		Hit(me, me, 30);
-		Assert.Equal(hp, Health(me).Hp);
+		Assert.Equal(hp, Hp(me));
 		Hit(me, me, 1, AttackMethod.EXPLOSION);
-		Assert.Equal(hp - 1, Health(me).Hp);
+		Assert.Equal(hp - 1, Hp(me));
 
 		// The ally's hit, then the player's: the player kills, the ally assists, their team scores both.
 		CharacterState enemy = enemies[0];
-		int enemyHp = Health(enemy).Hp;
+		int enemyHp = Hp(enemy);
 		Hit(ally, enemy, 30);
-		Assert.Equal(enemyHp - 30, Health(enemy).Hp);
+		Assert.Equal(enemyHp - 30, Hp(enemy));
 		Hit(me, enemy, 1000);
-		Assert.Equal(0, Health(enemy).Hp);
+		Assert.Equal(0, Hp(enemy));
 		Assert.Equal(CharacterStateType.DYING, enemy.CurrentState);
 		Assert.Equal(1, Score(enemy).DieCount);
 		Assert.Equal(new[] { 1, 100, 0 }, new[] { Score(me).KillCount, Score(me).Score, Score(me).AssistCount });
@@ -306,19 +278,19 @@ public class BattleTests : IDisposable
 		// Five and a half seconds after dying the enemy is back with full health and a one-second shield.
 		Host.Step("wait 0.5");
 		Assert.Equal(CharacterStateType.ALIVE, enemy.CurrentState);
-		Assert.Equal(100, Health(enemy).Hp);
+		Assert.Equal(100, Hp(enemy));
 		Hit(me, enemy, 10);
-		Assert.Equal(100, Health(enemy).Hp);
+		Assert.Equal(100, Hp(enemy));
 		Host.Step("wait 1");
 		Hit(me, enemy, 10);
-		Assert.Equal(90, Health(enemy).Hp);
+		Assert.Equal(90, Hp(enemy));
 
 		// A knockback hands a bot to physics; it walks again once it has landed.
 		CharacterState bot = enemies[1].CurrentState == CharacterStateType.ALIVE ? enemies[1] : enemies[2];
 		CharacterAI ai = bot.GetComponent<CharacterAI>();
 		ai.enabled = true;
 		Host.Step("wait 1");
-		Health(bot).ReceiveAttack(PhotonNetwork.player, 0, 0, AttackMethod.DEFAULT, new Vector3(0, 6, 0));
+		bot.GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 0, AttackMethod.DEFAULT, new Vector3(0, 6, 0));
 		Assert.False(ai.IsNavEnabled);
 		Host.Step("wait 0.3");
 		Assert.True(bot.transform.position.y > 1);
@@ -329,7 +301,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void AFullRoomWithUnequalTeamsMovesTheHighestBotToTheSmallerTeam()
 	{
-		StartMatch("OnTeamDeathmatchButton");
+		StartMatch(data, "OnTeamDeathmatchButton");
 		StopBots();
 		CharacterTeam[] teams = Characters.Select(c => c.GetComponent<CharacterTeam>()).ToArray();
 		// The first to come goes to team 1, then each to the smaller team.
@@ -342,7 +314,7 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void TheScoreboardRanksByScoreThenKillsFewerDeathsAndAssists()
 	{
-		StartMatch("OnF4ADeathmatchButton");
+		StartMatch(data, "OnF4ADeathmatchButton");
 		StopBots();
 		CharacterState[] all = Characters;
 		int[][] scores = { new[] { 0, 0, 0, 0 }, new[] { 200, 2, 0, 0 }, new[] { 200, 2, 1, 0 }, new[] { 200, 2, 1, 3 }, new[] { 200, 1, 0, 4 }, new[] { 300, 0, 5, 0 } };
@@ -367,17 +339,17 @@ public class BattleTests : IDisposable
 	[Fact]
 	public void TheTurretShootsForWhoeverStandsInItsZoneTheSpringboardThrowsAndTheDoorOpens()
 	{
-		StartMatch("OnF4ADeathmatchButton");
+		StartMatch(data, "OnF4ADeathmatchButton");
 		StopBots(true);
 		CharacterState me = Me, bot = Characters[1];
 		foreach (CharacterState other in Characters.Skip(2)) other.transform.position = new Vector3(-15, 0, 5 + other.characterID);
 		me.transform.position = new Vector3(0, 0, -15);
 		bot.transform.position = new Vector3(0, 0, -8);
-		int hp = Health(bot).Hp, myHp = Health(me).Hp;
+		int hp = Hp(bot), myHp = Hp(me);
 		Host.Step("wait 1");
 		Assert.Equal(PhotonNetwork.player.ID * 100, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);
-		Assert.True(Health(bot).Hp < hp);
-		Assert.Equal(myHp, Health(me).Hp);
+		Assert.True(Hp(bot) < hp);
+		Assert.Equal(myHp, Hp(me));
 		me.transform.position = new Vector3(20, 0, 20);
 		Host.Step("wait 0.5");
 		Assert.Equal(0, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);

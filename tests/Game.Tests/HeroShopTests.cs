@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Helpers;
 
 // The out-of-battle jobs on heroes, skins, boxes, the shop, purchases and the way into a battle, run as the
 // example runs them: a new player (no tutorial) against the stand-in server in-process.
@@ -18,15 +19,6 @@ public class HeroShopTests : IDisposable
 	{
 		AndroidPlugin.payCode = 33;
 		Host.Stop();
-	}
-
-	void Begin(RuntimePlatform platform = RuntimePlatform.Android)
-	{
-		Host.Start(platform, null, data, false);
-		Host.Step("input UIPopupNickname.textField Ann");
-		Host.Step("UIPopupNickname.OnChangeButton");
-		Host.Step("UIPopupNews.Close");
-		Host.Step("UIPopupNotice.Close");
 	}
 
 	static string Screen() { return Host.Screen().Replace("\r", ""); }
@@ -41,7 +33,7 @@ public class HeroShopTests : IDisposable
 	[Fact]
 	public void HeroesAreListedSkinsBoughtAndSelectedAndTheMainScreenFollows()
 	{
-		Begin();
+		StartNamed(data);
 		Assert.Contains("Text Coin: 300\n  Text Box: 1\n  Text Nickname: Ann\n  Text Level: 1\n  Text Exp: (0/100)\n  News Image: [picture 2x2]\n  Text Name: Soldier\n", Screen());
 		Assert.True(Shown("Main Canvas/Button Mail/Alert"));
 
@@ -90,7 +82,7 @@ public class HeroShopTests : IDisposable
 	[Fact]
 	public void BoxesAreBoughtWithCoinsAndOpenedOneOrSeveral()
 	{
-		Begin();
+		StartNamed(data);
 		Host.Step("UIViewOutgameMain.OpenInventoryWithTabID:1");
 		Assert.Contains("Text Box Count: Boxes: 1", Screen());
 		Host.Step("UIPopupInventory.OnBoxOpenButton");
@@ -143,7 +135,7 @@ public class HeroShopTests : IDisposable
 	[Fact]
 	public void RealMoneyPurchasesOnAndroidAreAnsweredUnpaidAndAFailedCheckKeepsTheOrder()
 	{
-		Begin();
+		StartNamed(data);
 		Host.Step("UIPopupShop.OpenWithValues:0");
 		System.Threading.Thread.Sleep(1000); // the shop takes taps a second (of the clock) after it is made
 		Host.Step("ListItemCoin.OnPurchaseButton");
@@ -177,7 +169,7 @@ public class HeroShopTests : IDisposable
 	[Fact]
 	public void OnIPhoneTheStoreIsUnityIapAndAdsWaitForTheirCoolDown()
 	{
-		Begin(RuntimePlatform.IPhonePlayer);
+		StartNamed(data, RuntimePlatform.IPhonePlayer);
 		Assert.True(PurchaseManager.Instance.IsInited);
 		Host.Step("UIPopupShop.OpenWithValues:0");
 		Assert.True(Shown("Popup Canvas/UIPopupShop/Button Restore"));
@@ -220,7 +212,7 @@ public class HeroShopTests : IDisposable
 				ingame();
 			};
 		};
-		Begin();
+		StartNamed(data);
 		watch();
 		Host.Step("UIViewOutgameMain.OnBattleButton");
 		Assert.Contains("[UIPopupStart]\n    Text: Ranked Match\n    Text: Play with Friends\n  [UIPopupTutorial]", Screen());
