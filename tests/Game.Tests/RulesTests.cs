@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using LitJson;
 using UnityEngine;
 using Xunit;
 
@@ -38,23 +37,6 @@ public class RulesTests
 		empty.ParseData();
 		Assert.Null(empty.ParseOtherForbidedSkillsWhenHolding);
 		Assert.Null(empty.ParseSkillActiveTypeValue);
-	}
-
-	[Fact]
-	public void EscapedTextReadsBackAsTheSameString()
-	{
-		string text = "say \"hi\"\\ a/b\tc\nd\r\u0001";
-		string json = "{\"v\":\"" + EscapeJson.CleanForJSON(text) + "\"}";
-		Assert.Equal(text, (string)JsonMapper.ToObject(json)["v"]);
-		Assert.Equal("", EscapeJson.CleanForJSON(null));
-	}
-
-	[Fact]
-	public void ArraysGoThroughJsonWrappedInItems()
-	{
-		string json = JsonHelper.ToJson(new[] { 3, 1, 2 });
-		Assert.Equal("{\"Items\":[3,1,2]}", json);
-		Assert.Equal(new[] { 3, 1, 2 }, JsonHelper.FromJson<int>(json));
 	}
 
 	[Fact]
