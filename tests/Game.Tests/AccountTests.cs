@@ -68,6 +68,7 @@ public class AccountTests : IDisposable
 	public void OptionsAreKeptAppliedToTheMixerAndTheLanguageReloadsTheTexts()
 	{
 		StartNamed(data);
+		Assert.True(OptionManager.Instance.IsBGMOn);
 		Steps("UIPopupOption.Open", "set UIPopupOption.soundToggle off", "set UIPopupOption.bgmToggle off", "set UIPopupOption.vibrationToggle off");
 		float volume;
 		AudioMixer mixer = Mixer();
@@ -92,6 +93,7 @@ public class AccountTests : IDisposable
 		Host.Step("UIPopupOption.Open");
 		screen = Host.Screen().Replace("\r", "");
 		Assert.Contains("Toggle Sound: on\n    Toggle BGM: off\n    Toggle Vibration: off\n    Label: 한국어\n", screen);
+		Assert.Contains("Text Name: 솔저", screen);
 		Assert.True(Mixer().GetFloat("volume_bgm", out volume) && volume == -80);
 	}
 

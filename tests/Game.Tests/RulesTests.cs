@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -37,25 +35,5 @@ public class RulesTests
 		empty.ParseData();
 		Assert.Null(empty.ParseOtherForbidedSkillsWhenHolding);
 		Assert.Null(empty.ParseSkillActiveTypeValue);
-	}
-
-	[Fact]
-	public void OptionsAreKeptInPlayerPrefsForTheNextStart()
-	{
-		Engine.Reset();
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "options-" + System.Guid.NewGuid().ToString("N"), "prefs.json");
-		OptionManager first = new GameObject("Options").AddComponent<OptionManager>();
-		Assert.True(first.IsBGMOn);
-		first.IsBGMOn = false;
-		first.IsVibrationOn = false;
-		first.Language = OptionManager.LanguageModeType.ko;
-		Object.DestroyImmediate(first.gameObject);
-
-		OptionManager next = new GameObject("Options").AddComponent<OptionManager>();
-		Assert.False(next.IsBGMOn);
-		Assert.True(next.IsSoundOn);
-		Assert.False(next.IsVibrationOn);
-		Assert.Equal(OptionManager.LanguageModeType.ko, next.Language);
-		Assert.Equal("ko", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
 	}
 }
