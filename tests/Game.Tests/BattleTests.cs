@@ -337,8 +337,9 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
-	public void TheTurretShootsForWhoeverStandsInItsZoneTheSpringboardThrowsAndTheDoorOpens()
+	public void TheTurretInAFreeForAllShootsEveryoneButWhoeverStandsInItsZone()
 	{
+		// Without teams only the owner is spared (BattlePropsTests has the turret with teams, the door and the springboard).
 		StartMatch(data, "OnF4ADeathmatchButton");
 		StopBots(true);
 		CharacterState me = Me, bot = Characters[1];
@@ -347,18 +348,7 @@ public class BattleTests : IDisposable
 		bot.transform.position = new Vector3(0, 0, -8);
 		int hp = Hp(bot), myHp = Hp(me);
 		Host.Step("wait 1");
-		Assert.Equal(PhotonNetwork.player.ID * 100, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);
 		Assert.True(Hp(bot) < hp);
 		Assert.Equal(myHp, Hp(me));
-		me.transform.position = new Vector3(20, 0, 20);
-		Host.Step("wait 0.5");
-		Assert.Equal(0, (int)PhotonNetwork.room.CustomProperties["strurcture_turret_owner_0"]);
-
-		me.transform.position = new Vector3(15, 0, 0);
-		Host.Step("wait 0.3");
-		Assert.True(me.transform.position.y > 1 && me.transform.position.z < 0);
-		me.transform.position = new Vector3(-15, 0, 2);
-		Host.Step("wait 0.1");
-		Assert.True(UnityEngine.Object.FindObjectOfType<Door>().GetComponent<Animator>().GetBool("IsOpen"));
 	}
 }
