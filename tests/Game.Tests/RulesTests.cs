@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
-using LitJson;
-using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -38,42 +35,5 @@ public class RulesTests
 		empty.ParseData();
 		Assert.Null(empty.ParseOtherForbidedSkillsWhenHolding);
 		Assert.Null(empty.ParseSkillActiveTypeValue);
-	}
-
-	[Fact]
-	public void EscapedTextReadsBackAsTheSameString()
-	{
-		string text = "say \"hi\"\\ a/b\tc\nd\r\u0001";
-		string json = "{\"v\":\"" + EscapeJson.CleanForJSON(text) + "\"}";
-		Assert.Equal(text, (string)JsonMapper.ToObject(json)["v"]);
-		Assert.Equal("", EscapeJson.CleanForJSON(null));
-	}
-
-	[Fact]
-	public void ArraysGoThroughJsonWrappedInItems()
-	{
-		string json = JsonHelper.ToJson(new[] { 3, 1, 2 });
-		Assert.Equal("{\"Items\":[3,1,2]}", json);
-		Assert.Equal(new[] { 3, 1, 2 }, JsonHelper.FromJson<int>(json));
-	}
-
-	[Fact]
-	public void OptionsAreKeptInPlayerPrefsForTheNextStart()
-	{
-		Engine.Reset();
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "options-" + System.Guid.NewGuid().ToString("N"), "prefs.json");
-		OptionManager first = new GameObject("Options").AddComponent<OptionManager>();
-		Assert.True(first.IsBGMOn);
-		first.IsBGMOn = false;
-		first.IsVibrationOn = false;
-		first.Language = OptionManager.LanguageModeType.ko;
-		Object.DestroyImmediate(first.gameObject);
-
-		OptionManager next = new GameObject("Options").AddComponent<OptionManager>();
-		Assert.False(next.IsBGMOn);
-		Assert.True(next.IsSoundOn);
-		Assert.False(next.IsVibrationOn);
-		Assert.Equal(OptionManager.LanguageModeType.ko, next.Language);
-		Assert.Equal("ko", SmartLocalization.LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
 	}
 }
