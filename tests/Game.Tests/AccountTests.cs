@@ -133,8 +133,15 @@ public class AccountTests : IDisposable
 		Assert.Contains("ALERT: Do you want to quit the game?", Host.Screen());
 		Host.Step("UIPopupAlert.OnCancelButton");
 		Assert.False(Application.quitRequested);
+		string posted = null;
+		Application.LogCallback seen = (message, stack, type) => { if (message.Contains("RenvevoStatistics action:")) posted = message; };
+		Application.logMessageReceived += seen;
 		Steps("OneSDKManager.ExitSDK", "UIPopupAlert.OnAcceptButton");
+		Application.logMessageReceived -= seen;
 		Assert.Contains("APPLICATION QUIT", Host.Screen());
+		// Quitting on Android posts the logout statistic.
+		string others = (string)System.Text.Json.Nodes.JsonNode.Parse(posted.Substring(posted.IndexOf('{')))["others"];
+		Assert.Contains("\"ActionType\":\"cw_logout\"", Encoding.Default.GetString(Convert.FromBase64String(others)));
 	}
 
 	[Fact]
@@ -223,7 +230,7 @@ public class AccountTests : IDisposable
 	public void LoginRewardClaimsTodayAndRefusesALaterDay()
 	{
 		StartNamed(data);
-		Host.Step("UIPopupLoginReward.OpenWithValues");
+		Host.Step("click Button Login Reward");
 		Transform day1 = Find<UIPopupLoginReward>().transform.Find("Reward 1");
 		Assert.True(day1.Find("Guide Mark").gameObject.activeSelf);
 		Assert.False(day1.Find("Mask").gameObject.activeSelf);
@@ -321,6 +328,9 @@ public class AccountTests : IDisposable
 		Steps("gui Reset Tutorial", "gui Clear All Local Data");
 		Assert.Contains("\"tutorial\": 0,", File.ReadAllText(Path.Combine(data, "server", "players.json")));
 		Assert.False(PlayerPrefs.HasKey("uuid"));
+		Assert.Contains("Text Nickname: Ann", Host.Screen());
+		// The phone keeps its id: the next start logs in to the same account.
+		Host.Start(RuntimePlatform.Android, null, data, false);
 		Assert.Contains("Text Nickname: Ann", Host.Screen());
 	}
 

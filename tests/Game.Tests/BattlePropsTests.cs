@@ -373,11 +373,11 @@ public class BattlePropsTests : IDisposable
 	public void PauseMenuOpensAndClosesAndQuitLeavesForTheMainScreen()
 	{
 		Match();
-		Host.Step("UIViewPauseMenu.ShowMenu");
+		Host.Step("key Escape");
 		Assert.Contains("== Pause Menu Canvas ==", Host.Screen());
-		Host.Step("UIViewPauseMenu.HideMenu");
+		Host.Step("key Escape");
 		Assert.DoesNotContain("== Pause Menu Canvas ==", Host.Screen());
-		Host.Step("UIViewPauseMenu.ShowMenu");
+		Host.Step("key Escape");
 		Host.Step("UIViewPauseMenu.QuitIngame");
 		Assert.Equal("Outgame", SceneManager.GetActiveScene().name);
 		string screen = Host.Screen();

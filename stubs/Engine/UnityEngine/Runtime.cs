@@ -57,7 +57,13 @@ namespace UnityEngine
 		internal static LogCallback logCallback;
 		public static event LogCallback logMessageReceived;
 		public static void OpenURL(string url) { openedUrls.Add(url); Debug.Log("OpenURL " + url); }
-		public static void Quit() { quitRequested = true; }
+		/// <summary>Quits the player: every live behaviour is sent OnApplicationQuit first, as Unity does.</summary>
+		public static void Quit()
+		{
+			if (quitRequested) return;
+			quitRequested = true;
+			foreach (MonoBehaviour b in Object.FindObjectsOfType<MonoBehaviour>()) Engine.Call(b, "OnApplicationQuit", null);
+		}
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
 		internal static void RaiseLog(string message, string stack, LogType type)
 		{
