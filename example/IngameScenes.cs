@@ -169,7 +169,6 @@ public static class IngameScenes
 		capsule.height = 2;
 		NavMeshAgent agent = Add<NavMeshAgent>(go);
 		agent.radius = 0.75f;
-		agent.speed = 3.5f;
 		Add<PhotonTransformView>(go);
 		Component[] order = { state, team, name, skin, go.GetComponent<SkinApplier>(), health, movement, control, inventory, animation };
 		for (int i = order.Length - 1; i >= 0; i--)

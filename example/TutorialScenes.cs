@@ -51,26 +51,26 @@ public static class TutorialScenes
 	/// points, the two waves' points, the two springboards and the guide arrow.</summary>
 	static void Map()
 	{
-		Transform map = IngameScenes.NewMap(new Vector3(0, -0.5f, 10), new Vector3(40, 1, 70));
+		Transform map = IngameScenes.NewMap(new Vector3(0, -0.5f, 15), new Vector3(40, 1, 80));
 
 		TutorialBattleHelper helper = Add<TutorialBattleHelper>(Child(map, "TutorialBattleHelper"));
 		helper.playerSpawnPoint0 = IngameScenes.Point(map, "Player Start 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -18));
 		helper.springboardOrigin = IngameScenes.Springboard(map, "Springboard", new Vector3(0, 0, -15), Forward);
-		helper.playerSpawnPoint1 = IngameScenes.Point(map, "Player Start 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -9));
-		helper.medicalSpawnPoint = IngameScenes.Point(map, "Medical Kit Point", SpawnPoint.SpawnPointType.MEDICAL_BOX_SPAWN, new Vector3(0, 0.5f, -6));
+		helper.playerSpawnPoint1 = IngameScenes.Point(map, "Player Start 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, -3));
+		helper.medicalSpawnPoint = IngameScenes.Point(map, "Medical Kit Point", SpawnPoint.SpawnPointType.MEDICAL_BOX_SPAWN, new Vector3(0, 0.5f, 0));
 		helper.enemySpawnPointWave1 = new List<SpawnPoint>
 		{
-			IngameScenes.Point(map, "Wave 1 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-5, 0, 2)),
-			IngameScenes.Point(map, "Wave 1 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(5, 0, 2)),
+			IngameScenes.Point(map, "Wave 1 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-5, 0, 14)),
+			IngameScenes.Point(map, "Wave 1 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(5, 0, 14)),
 		};
-		helper.springboardHide = IngameScenes.Springboard(map, "Hidden Springboard", new Vector3(0, 0, -3), Forward);
-		helper.playerSpawnPoint2 = IngameScenes.Point(map, "Player Start 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 5));
-		helper.robotSpawnPoint = IngameScenes.Point(map, "Robot Box Point", SpawnPoint.SpawnPointType.RANDOM_BOX_SPAWN, new Vector3(0, 0.5f, 8));
+		helper.springboardHide = IngameScenes.Springboard(map, "Hidden Springboard", new Vector3(0, 0, 8.5f), Forward);
+		helper.playerSpawnPoint2 = IngameScenes.Point(map, "Player Start 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 20.5f));
+		helper.robotSpawnPoint = IngameScenes.Point(map, "Robot Box Point", SpawnPoint.SpawnPointType.RANDOM_BOX_SPAWN, new Vector3(0, 0.5f, 23.5f));
 		helper.enemySpawnPointWave2 = new List<SpawnPoint>
 		{
-			IngameScenes.Point(map, "Wave 2 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-8, 0, 20)),
-			IngameScenes.Point(map, "Wave 2 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 22)),
-			IngameScenes.Point(map, "Wave 2 Point 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(8, 0, 20)),
+			IngameScenes.Point(map, "Wave 2 Point 0", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(-8, 0, 36)),
+			IngameScenes.Point(map, "Wave 2 Point 1", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(0, 0, 38)),
+			IngameScenes.Point(map, "Wave 2 Point 2", SpawnPoint.SpawnPointType.CHARACTER_SPAWN, new Vector3(8, 0, 36)),
 		};
 		GameObject arrow = Child(map, "Arrow Guide");
 		Add<MeshRenderer>(arrow);

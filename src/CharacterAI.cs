@@ -21,11 +21,15 @@ public class CharacterAI : Photon.PunBehaviour
     private CharacterState target;
     private float retargetTimer;
     private float stoppedAt = -1f;
+    private float speedSeen;
 
     /// <summary>
     /// How close a bot walks up to its target for each kind of weapon, and how far its shots reach.
     /// </summary>
-    private const float meleeDistance = 1.5f, throwDistance = 6f, shootDistance = 9f, fireAngle = 5f;
+    private const float meleeDistance = 1.5f, throwDistance = 6f, shootDistance = 9f;
+
+    /// <summary>How far off its aim a bot still fires, in degrees.</summary>
+    private const float fireAngle = 5f;
 
     void Awake()
     {
@@ -35,6 +39,9 @@ public class CharacterAI : Photon.PunBehaviour
         characterInventory = GetComponent<CharacterInventory>();
         characterTeam = GetComponent<CharacterTeam>();
         body = GetComponent<Rigidbody>();
+        // A bot walks at the base speed the control moves the player at; SetAIMoveSpeed may change it later.
+        speedSeen = ServerNetworkManager.Instance.gameConstantConfig.move_speed_multiplier;
+        if (navAgent != null) navAgent.speed = speedSeen;
     }
 
     void Start()
@@ -93,6 +100,9 @@ public class CharacterAI : Photon.PunBehaviour
         }
         // The agent moves the body; the rigidbody only falls.
         body.velocity = new Vector3(0f, body.velocity.y, 0f);
+        // Speed skills and bonuses change the agent's speed as they change the control's.
+        navAgent.speed *= characterMovement.MoveSpeedMultiplier / speedSeen;
+        speedSeen = characterMovement.MoveSpeedMultiplier;
 
         retargetTimer -= Time.fixedDeltaTime;
         if (target == null || !IsAlive(target) || retargetTimer <= 0f)
@@ -124,7 +134,8 @@ public class CharacterAI : Photon.PunBehaviour
 
         Vector3 toTarget = target.transform.position - transform.position;
         toTarget.y = 0f;
-        if (toTarget.magnitude <= EngageDistance() + 1f && Vector3.Angle(transform.forward, toTarget) <= fireAngle) {
+        if (toTarget.magnitude <= EngageDistance() + 1f && Vector3.Angle(transform.forward, toTarget) <= fireAngle)
+        {
             characterInventory.UseWeapon();
         }
     }

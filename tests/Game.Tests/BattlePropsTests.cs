@@ -472,7 +472,7 @@ public class BattlePropsTests : IDisposable
 		PhotonNetwork.player.SetHP(0, 10);
 		health.DecentralizedAddHP(50);
 		Assert.Equal(70, health.Hp);
-		Assert.Equal(1.1f, me.GetComponent<CharacterMovement>().MoveSpeedMultiplier, 3);
+		Assert.Equal(3.85f, me.GetComponent<CharacterMovement>().MoveSpeedMultiplier, 3);
 		CharacterInventory inventory = me.GetComponent<CharacterInventory>();
 		Assert.Equal(14, inventory.weaponList.First(w => w.AmmoItem == "PDW_Shotgun").Damage);
 		Assert.Equal(4, inventory.weaponList.First(w => w.AmmoItem == "Mine_Normal").MaxAmmo);

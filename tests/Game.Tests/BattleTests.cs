@@ -156,6 +156,12 @@ public class BattleTests : IDisposable
 		// The bots walk and shoot for the rest of the fight; the scoreboard ranks everyone.
 		Vector3[] before = Characters.Select(c => c.transform.position).ToArray();
 		foreach (CharacterAI ai in UnityEngine.Object.FindObjectsOfType<CharacterAI>()) ai.enabled = true;
+		// The bots walk at the player's speed, and a speed bonus quickens a bot's walk as it does the player's.
+		float speed = me.GetComponent<CharacterMovement>().MoveSpeedMultiplier;
+		Characters[1].GetComponent<CharacterMovement>().ApplyBonusSpeed(50);
+		Host.Step("wait 0.1");
+		Assert.Equal(speed, Characters[2].GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
+		Assert.Equal(speed * 1.5f, Characters[1].GetComponent<UnityEngine.AI.NavMeshAgent>().speed, 3);
 		// How far each got from where it stood, second by second (one killed may respawn back at that spot).
 		float[] farthest = new float[before.Length];
 		for (int second = 0; second < 30; second++)

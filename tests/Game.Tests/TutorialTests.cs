@@ -71,6 +71,7 @@ public class TutorialTests : IDisposable
 		Assert.False(map.arrowGuide.gameObject.activeSelf);
 		Assert.Equal(Stick("Right") + new Vector3(20, 0, 0), GameObject.Find("Tutorial Canvas/Hand Guide Symbol").transform.position);
 		Assert.Equal(2, Characters().Count(c => c.characterID != 0 && c.CurrentState == CharacterStateType.ALIVE));
+		Assert.All(Characters().Where(c => c.characterID != 0), c => Assert.Equal(0.5f, c.GetComponent<UnityEngine.AI.NavMeshAgent>().speed));
 
 		// The wave beaten (its shots never hurt: only the player deals damage in the tutorial), the hidden springboard
 		// opens; it throws the player to the robot box (step 2).
