@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
-
 public class SpawnController : MonoBehaviour
 {
     private class PositionAndUsage

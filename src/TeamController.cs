@@ -5,7 +5,6 @@ using System.Linq;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
 
-
 public class TeamController : Photon.PunBehaviour
 {
     [SerializeField]

@@ -16,7 +16,7 @@ public class WeaponRay : Weapon{
 				CharacterHealth targetHealth = hit.transform.GetComponent<CharacterHealth> ();
 				if (targetHealth != null) {
 					CharacterTeam targetTeam = hit.transform.GetComponent<CharacterTeam> ();
-					// Same-team targets are skipped only when the owner has a team; NoTeam owners
+					// Same-team targets are skipped only when the owner has a team; NONE owners
 					// hit everyone.
 					if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == targetTeam.Team) {
 						continue;

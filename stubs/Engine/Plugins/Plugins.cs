@@ -58,7 +58,7 @@ public class UltimateJoystick : MonoBehaviour
 	public static Vector2 GetPosition(string name) { UltimateJoystick j = Named(name); return j == null ? Vector2.zero : j.position; }
 	public static bool GetJoystickState(string name) { UltimateJoystick j = Named(name); return j != null && j.touched; }
 	/// <summary>A thumb on the joystick (x, y in -1..1); a zero vector lifts it.</summary>
-	public void Touch(Vector2 value) { position = Vector2.ClampMagnitude(value, 1) ; touched = value != Vector2.zero; }
+	public void Touch(Vector2 value) { position = Vector2.ClampMagnitude(value, 1); touched = value != Vector2.zero; }
 	/// <summary>A thumb resting on the joystick without moving it (down), or lifted (up).</summary>
 	public void Press(bool down) { if (!down) position = Vector2.zero; touched = down; }
 	public void UpdatePositioning() { }
