@@ -3,7 +3,7 @@
 // creates and joins rooms, keeps room and player custom properties with their change callbacks, instantiates
 // registered prefabs with view ids, owner and instantiation data set before Awake, dispatches [PunRPC] methods to
 // their targets and sends the callbacks to every object holding a component of SendMonoMessageTargetType (the game
-// sets PunBehaviour), as PUN does.
+// sets PunBehaviour), as PUN does. It holds only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,10 +26,10 @@ namespace ExitGames.Client.Photon
 	}
 }
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, OthersBuffered, AllViaServer, AllBufferedViaServer }
-public enum LobbyType : byte { Default = 0, SqlLobby = 2, AsyncRandomLobby = 3 }
-public enum MatchmakingMode : byte { FillRoom = 0, SerialMatching = 1, RandomMatching = 2 }
-public enum ClientState { Uninitialized, PeerCreated, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver, ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver, QueuedComingFromGameserver, Disconnecting, Disconnected, ConnectedToMaster, ConnectingToNameServer, ConnectedToNameServer, DisconnectingFromNameServer, Authenticating }
+public enum PhotonTargets { All, Others, MasterClient, OthersBuffered }
+public enum LobbyType : byte { Default = 0, SqlLobby = 2 }
+public enum MatchmakingMode : byte { FillRoom = 0 }
+public enum ClientState { PeerCreated, Joined, ConnectingToMasterserver, Disconnecting, ConnectedToMaster }
 public enum GizmoType { WireSphere, Sphere, WireCube, Cube }
 
 [AttributeUsage(AttributeTargets.Method)]
@@ -47,7 +47,6 @@ public class RoomOptions
 {
 	public bool IsVisible = true, IsOpen = true;
 	public byte MaxPlayers;
-	public int PlayerTtl, EmptyRoomTtl;
 	public Hashtable CustomRoomProperties = new Hashtable();
 	public string[] CustomRoomPropertiesForLobby = new string[0];
 }
@@ -58,12 +57,10 @@ public class PhotonPlayer
 	public readonly int ID;
 	public readonly bool IsLocal;
 	public string NickName = "";
-	public string UserId;
 	public object TagObject;
 	public Hashtable CustomProperties { get; private set; }
 	public PhotonPlayer(bool isLocal, int id, string name) { IsLocal = isLocal; ID = id; NickName = name; CustomProperties = new Hashtable(); }
 	internal PhotonPlayer(bool isLocal) : this(isLocal, nextId++, "") { }
-	public bool isLocal { get { return IsLocal; } }
 	public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
 	public bool isMasterClient { get { return IsMasterClient; } }
 	public void SetCustomProperties(Hashtable props, Hashtable expected = null, bool webForward = false)
@@ -97,7 +94,6 @@ public class Room
 		IsVisible = options.IsVisible;
 	}
 	public int PlayerCount { get { return players.Count; } }
-	public int playerCount { get { return PlayerCount; } }
 	public string name { get { return Name; } }
 	public void SetCustomProperties(Hashtable props, Hashtable expected = null, bool webForward = false)
 	{
@@ -126,13 +122,12 @@ public struct PhotonMessageInfo
 {
 	public readonly PhotonPlayer sender;
 	public readonly double timestamp;
-	public readonly PhotonView photonView;
-	public PhotonMessageInfo(PhotonPlayer player, double timestamp, PhotonView view) { sender = player; this.timestamp = timestamp; photonView = view; }
+	public PhotonMessageInfo(PhotonPlayer player, double timestamp) { sender = player; this.timestamp = timestamp; }
 }
 
 public class ServerSettings
 {
-	public enum HostingOption { NotSet, PhotonCloud, SelfHosted, OfflineMode, BestRegion }
+	public enum HostingOption { SelfHosted, BestRegion }
 	public HostingOption HostType = HostingOption.BestRegion;
 	public string ServerAddress = "";
 	public int ServerPort = 5055;
@@ -161,7 +156,6 @@ public static class PhotonNetwork
 	public static float BackgroundTimeout = 60;
 	public static int ResentReliableCommands { get { return 0; } }
 	public static bool isMessageQueueRunning = true;
-	public static bool autoJoinLobby, automaticallySyncScene;
 	public static string gameVersion;
 	/// <summary>The round-trip time the stand-in reports (a setting; one process has none).</summary>
 	public static int ping;
@@ -234,17 +228,6 @@ public static class PhotonNetwork
 		return true;
 	}
 
-	public static bool JoinRoom(string name)
-	{
-		Room found = rooms.FirstOrDefault(r => r.Name == name && r.IsOpen);
-		Later(() =>
-		{
-			if (found == null) SendMonoMessage("OnPhotonJoinRoomFailed", new object[] { (short)32758, "Game does not exist" });
-			else Enter(found, false);
-		});
-		return true;
-	}
-
 	public static bool CreateRoom(string name, RoomOptions options, TypedLobby lobby)
 	{
 		name = name ?? Guid.NewGuid().ToString();
@@ -266,14 +249,6 @@ public static class PhotonNetwork
 		connectionStateDetailed = ClientState.Joined;
 		if (created) SendMonoMessage("OnCreatedRoom", null);
 		SendMonoMessage("OnJoinedRoom", null);
-	}
-
-	public static bool LeaveRoom()
-	{
-		if (room == null) return false;
-		Leave();
-		Later(() => SendMonoMessage("OnLeftRoom", null));
-		return true;
 	}
 
 	static void Leave()
@@ -325,7 +300,7 @@ public static class PhotonNetwork
 				views[v.viewID] = v;
 			}
 		});
-		PhotonMessageInfo info = new PhotonMessageInfo(player, time, go.GetComponent<PhotonView>());
+		PhotonMessageInfo info = new PhotonMessageInfo(player, time);
 		foreach (UnityEngine.MonoBehaviour b in go.GetComponents<UnityEngine.MonoBehaviour>())
 			if (Engine.FindMethod(b.GetType(), "OnPhotonInstantiate") != null) Engine.Call(b, "OnPhotonInstantiate", info);
 		return go;
@@ -342,7 +317,7 @@ public static class PhotonNetwork
 	internal static void RPC(PhotonView view, string method, bool runHere, object[] args)
 	{
 		if (!runHere) return;
-		PhotonMessageInfo info = new PhotonMessageInfo(player, time, view);
+		PhotonMessageInfo info = new PhotonMessageInfo(player, time);
 		foreach (UnityEngine.MonoBehaviour b in view.GetComponents<UnityEngine.MonoBehaviour>())
 			foreach (MethodInfo m in b.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 			{
@@ -362,11 +337,9 @@ public class PhotonView : UnityEngine.MonoBehaviour
 	internal PhotonPlayer ownerPlayer;
 	internal bool isSceneView;
 	public object[] instantiationData;
-	public List<Component> ObservedComponents = new List<Component>();
 	public PhotonPlayer owner { get { return isSceneView ? PhotonNetwork.masterClient : ownerPlayer ?? PhotonNetwork.player; } }
 	public int ownerId { get { return owner == null ? 0 : owner.ID; } }
 	public bool isMine { get { return owner == PhotonNetwork.player || PhotonNetwork.offlineMode; } }
-	public static PhotonView Get(Component c) { return c.GetComponent<PhotonView>(); }
 
 	/// <summary>Every player of a room shares this process, so a call reaches its target here or nowhere.</summary>
 	public void RPC(string method, PhotonTargets target, params object[] args)
@@ -403,11 +376,9 @@ namespace Photon
 		public virtual void OnDisconnectedFromPhoton() { }
 		public virtual void OnFailedToConnectToPhoton(DisconnectCause cause) { }
 		public virtual void OnJoinedRoom() { }
-		public virtual void OnCreatedRoom() { }
 		public virtual void OnLeftRoom() { }
 		public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient) { }
 		public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg) { }
-		public virtual void OnPhotonJoinRoomFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg) { }
 		public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged) { }
 		public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps) { }

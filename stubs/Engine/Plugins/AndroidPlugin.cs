@@ -2,9 +2,9 @@
 // current activity and the sign-in/billing/ads SDK the game's OneSDKManager drives. The SDK answers through
 // UnitySendMessage as the Android plug-in would: OneSDKInit once the player has started, a guest login
 // (OneSDKLoginSuccess) after openLogin, every payment unpaid (PayEnd) unless test code pays it, and no ad ever ready.
+// Only the calls the game makes are answered.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using LitJson;
 
 namespace UnityEngine

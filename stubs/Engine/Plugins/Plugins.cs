@@ -1,7 +1,8 @@
 // Stand-ins for the smaller plug-ins the game calls: QuickPool's PoolsManager (spawns copies, sending them OnSpawn,
 // and keeps despawned ones for reuse), UltimateJoystick and CrossPlatformInputManager (the battle controls the host's
 // input steps move), Yodo1U3dSDK (the iOS ad SDK's Unity object), Unity IAP (UnityEngine.Purchasing: the products
-// of the store list, never paid) and Social (the device's platform account, if one is set, signs in).
+// of the store list, never paid) and Social (the device's platform account, if one is set, signs in); each with
+// only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,10 +84,9 @@ namespace UnityStandardAssets.CrossPlatformInput
 		{
 			public string name { get; private set; }
 			internal bool held;
-			internal int downFrame = -1, upFrame = -1;
 			public VirtualButton(string name) { this.name = name; }
-			public void Pressed() { if (!held) downFrame = Time.frameCount; held = true; }
-			public void Released() { if (held) upFrame = Time.frameCount; held = false; }
+			public void Pressed() { held = true; }
+			public void Released() { held = false; }
 		}
 
 		public static void RegisterVirtualAxis(VirtualAxis axis) { axes[axis.name] = axis; }
@@ -96,8 +96,6 @@ namespace UnityStandardAssets.CrossPlatformInput
 		public static VirtualButton Button(string name) { VirtualButton b; return buttons.TryGetValue(name, out b) ? b : null; }
 		public static float GetAxis(string name) { VirtualAxis a; return axes.TryGetValue(name, out a) ? a.GetValue : 0; }
 		public static bool GetButton(string name) { VirtualButton b = Button(name); return b != null && b.held; }
-		public static bool GetButtonDown(string name) { VirtualButton b = Button(name); return b != null && b.downFrame == Time.frameCount; }
-		public static bool GetButtonUp(string name) { VirtualButton b = Button(name); return b != null && b.upFrame == Time.frameCount; }
 	}
 }
 
@@ -140,10 +138,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Purchasing
 {
-	public enum ProductType { Consumable, NonConsumable, Subscription }
-	public enum FakeStoreUIMode { Default, StandardUser, DeveloperUser }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-	public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+	public enum ProductType { Consumable, NonConsumable }
+	public enum FakeStoreUIMode { Default, StandardUser }
+	public enum InitializationFailureReason { }
+	public enum PurchaseFailureReason { UserCancelled }
 	public enum PurchaseProcessingResult { Complete, Pending }
 
 	public class ProductDefinition { public string id; public ProductType type; public string storeSpecificId { get { return id; } } }

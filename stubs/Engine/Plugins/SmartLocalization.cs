@@ -1,5 +1,6 @@
 // Stand-in for the SmartLocalization package: a LanguageManager singleton GameObject reading the language files
-// src/Resources/Languages/<code>.json (flat key/text objects) for the languages there are.
+// src/Resources/Languages/<code>.json (flat key/text objects) for the languages there are; only the members the
+// game calls.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,12 +11,8 @@ namespace SmartLocalization
 {
 	public class SmartCultureInfo
 	{
-		public string languageCode, englishName, nativeName;
-		public bool isRightToLeft;
-		public SmartCultureInfo(string languageCode, string englishName, string nativeName, bool isRightToLeft)
-		{
-			this.languageCode = languageCode; this.englishName = englishName; this.nativeName = nativeName; this.isRightToLeft = isRightToLeft;
-		}
+		public string languageCode;
+		public SmartCultureInfo(string languageCode, string englishName, string nativeName, bool isRightToLeft) { this.languageCode = languageCode; }
 	}
 
 	public delegate void ChangeLanguageEventHandler(LanguageManager languageManager);
@@ -36,13 +33,8 @@ namespace SmartLocalization
 				return instance;
 			}
 		}
-		public static bool HasInstance { get { return instance != null; } }
 
 		static string Folder { get { return Path.Combine(Resources.folder, "Languages"); } }
-		public List<SmartCultureInfo> GetSupportedLanguages()
-		{
-			return Directory.GetFiles(Folder, "*.json").Select(f => Path.GetFileNameWithoutExtension(f)).Select(c => new SmartCultureInfo(c, c, c, false)).ToList();
-		}
 		public bool IsLanguageSupported(string code) { return File.Exists(Path.Combine(Folder, code + ".json")); }
 
 		/// <summary>The device's language when there is a file for it (the stand-in device speaks Application.systemLanguage).</summary>
@@ -62,10 +54,8 @@ namespace SmartLocalization
 			CurrentlyLoadedCulture = new SmartCultureInfo(code, code, code, false);
 			if (OnChangeLanguage != null) OnChangeLanguage(this);
 		}
-		public void ChangeLanguage(SmartCultureInfo culture) { ChangeLanguage(culture.languageCode); }
 
 		public string GetTextValue(string key) { string v; return texts.TryGetValue(key, out v) ? v : null; }
 		public bool HasKey(string key) { return texts.ContainsKey(key); }
-		public List<string> GetKeysWithinCategory(string category) { return texts.Keys.Where(k => k.StartsWith(category)).ToList(); }
 	}
 }

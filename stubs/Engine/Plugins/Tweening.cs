@@ -1,5 +1,5 @@
 // Stand-in for DOTween: a tween moves its value from the start to the end over game time, with its ease, loops and
-// completion callback, driven by the stand-in's frames.
+// completion callback, driven by the stand-in's frames; only the members the game calls.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -7,8 +7,8 @@ using UnityEngine.UI;
 
 namespace DG.Tweening
 {
-	public enum Ease { Linear, InOutQuint, OutSine, InOutSine, OutQuad, InQuad }
-	public enum LoopType { Restart, Yoyo, Incremental }
+	public enum Ease { InOutQuint, OutSine, InOutSine, OutQuad, InQuad }
+	public enum LoopType { Yoyo }
 
 	public class Tween
 	{
@@ -19,11 +19,8 @@ namespace DG.Tweening
 		internal Action<float> apply;
 		internal Action onComplete;
 		internal Func<bool> alive;
-		internal bool killed, playing = true;
-		public bool IsPlaying() { return playing && !killed; }
-		public void Kill(bool complete = false) { if (complete && apply != null) apply(1); killed = true; }
-		public void Play() { playing = true; }
-		public void Pause() { playing = false; }
+		/// <summary>Tweens start at once; playing one again changes nothing.</summary>
+		public void Play() { }
 
 		internal static float Eased(Ease ease, float t)
 		{
@@ -41,8 +38,7 @@ namespace DG.Tweening
 		// Returns false once finished.
 		internal bool Step(float dt)
 		{
-			if (killed || alive != null && !alive()) return false;
-			if (!playing) return true;
+			if (alive != null && !alive()) return false;
 			elapsed += dt;
 			float t = duration <= 0 ? 1 : Mathf.Clamp01(elapsed / duration);
 			bool back = loopType == LoopType.Yoyo && done % 2 == 1;
@@ -57,11 +53,6 @@ namespace DG.Tweening
 	}
 
 	public class Tweener : Tween { }
-
-	public class Sequence : Tween
-	{
-		internal readonly List<List<Tween>> steps = new List<List<Tween>>();
-	}
 
 	public static class DOTween
 	{
@@ -79,16 +70,13 @@ namespace DG.Tweening
 			running.Add(t);
 			return t;
 		}
-		public static int KillAll(bool complete = false) { int n = running.Count; running.Clear(); return n; }
 	}
 
 	public static class TweenSettingsExtensions
 	{
 		public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
-		public static T SetLoops<T>(this T t, int loops) where T : Tween { t.loops = loops; return t; }
 		public static T SetLoops<T>(this T t, int loops, LoopType type) where T : Tween { t.loops = loops; t.loopType = type; return t; }
 		public static T OnComplete<T>(this T t, Action action) where T : Tween { t.onComplete = action; return t; }
-		public static T SetDelay<T>(this T t, float delay) where T : Tween { return t; }
 	}
 
 	public static class ShortcutExtensions

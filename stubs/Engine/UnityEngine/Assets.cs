@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's assets and rendering components: Sprite, Texture2D, AudioClip, Material, Mesh,
-// TextAsset, AssetBundle (a plain ZIP archive of named assets), ScriptableObject, renderers, Camera, Animator and
-// audio. Nothing is drawn: art is a blank placeholder and the renderers only keep what the game sets on them.
+// TextAsset, AssetBundle (a plain ZIP archive of named assets), renderers, Camera, Animator and audio, with the
+// members the game calls. Nothing is drawn: art is a blank placeholder and the renderers only keep what the game
+// sets on them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,10 +11,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
-	}
 
 	public class TextAsset : Object
 	{
@@ -31,17 +28,13 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 	}
 
-	public enum TextureFormat { RGBA32 = 4, ARGB32 = 5, RGB24 = 3 }
-
 	public class Texture2D : Texture
 	{
-		byte[] encoded = new byte[0];
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
-		/// <summary>Keeps the image bytes; the size is read from a PNG header when there is one.</summary>
+		/// <summary>Takes the image's size from its PNG header when it has one.</summary>
 		public bool LoadImage(byte[] data)
 		{
-			encoded = data ?? new byte[0];
+			byte[] encoded = data ?? new byte[0];
 			if (encoded.Length > 24 && encoded[1] == 'P' && encoded[2] == 'N' && encoded[3] == 'G')
 			{
 				width = encoded[16] << 24 | encoded[17] << 16 | encoded[18] << 8 | encoded[19];
@@ -49,8 +42,6 @@ namespace UnityEngine
 			}
 			return true;
 		}
-		public byte[] EncodeToPNG() { return encoded; }
-		public void Apply() { }
 	}
 
 	public class Sprite : Object
@@ -76,14 +67,10 @@ namespace UnityEngine
 		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 		public Shader shader { get; set; }
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); color = source.color; }
 		public Color color { get; set; } = Color.white;
-		public Texture mainTexture { get; set; }
 		public void SetColor(string property, Color value) { properties[property] = value; }
-		public Color GetColor(string property) { object v; return properties.TryGetValue(property, out v) ? (Color)v : Color.white; }
 		public void SetFloat(string property, float value) { properties[property] = value; }
 		public float GetFloat(string property) { object v; return properties.TryGetValue(property, out v) ? (float)v : 0; }
-		public void SetTexture(string property, Texture value) { properties[property] = value; }
 	}
 
 	public class Mesh : Object
@@ -134,38 +121,24 @@ namespace UnityEngine
 			return data == null ? null : Resources.Placeholder(type, key);
 		}
 		public T[] LoadAllAssets<T>() where T : Object { return entries.Keys.Select(k => LoadAsset(k, typeof(T)) as T).Where(a => a != null).ToArray(); }
-		public string[] GetAllAssetNames() { return entries.Keys.ToArray(); }
-		public string[] GetAllScenePaths() { return new string[0]; }
 		public void Unload(bool unloadAllLoadedObjects) { loaded.Remove(file); destroyed = true; }
-		public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (AssetBundle b in loaded.Values.ToList()) b.Unload(unloadAllObjects); }
 	}
 
 	public class Renderer : Component
 	{
 		public bool enabled { get; set; } = true;
 		public Material material { get; set; } = new Material((Shader)null);
-		public Material sharedMaterial { get { return material; } set { material = value; } }
-		public Material[] materials { get { return new[] { material }; } set { material = value.FirstOrDefault(); } }
-		public Material[] sharedMaterials { get { return materials; } set { materials = value; } }
 		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
-		public Transform[] bones { get; set; } = new Transform[0];
-		public Transform rootBone { get; set; }
 	}
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
 		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
-	}
-	public class LineRenderer : Renderer
-	{
-		public int positionCount { get; set; }
-		public void SetPosition(int index, Vector3 position) { }
 	}
 	public class TrailRenderer : Renderer { public void Clear() { } }
 	public class SpriteRenderer : Renderer { public Sprite sprite { get; set; } public Color color { get; set; } = Color.white; }
@@ -182,21 +155,14 @@ namespace UnityEngine
 			return local.z == 0 ? new Vector3(Screen.width / 2f, Screen.height / 2f, 0)
 				: new Vector3(Screen.width / 2f + local.x * f / local.z, Screen.height / 2f + local.y * f / local.z, local.z);
 		}
-		public Vector3 WorldToViewportPoint(Vector3 p) { Vector3 s = WorldToScreenPoint(p); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
 	}
 
-	public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
-
-	public class RuntimeAnimatorController : Object { }
-	public class Avatar : Object { }
+	public enum AvatarIKGoal { LeftHand, RightHand }
 
 	/// <summary>Keeps the parameters the game sets; there are no animation clips to play.</summary>
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public Avatar avatar { get; set; }
-		public float speed { get; set; } = 1;
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
@@ -207,13 +173,8 @@ namespace UnityEngine
 			SetFloat(name, dampTime <= 0 ? value : current + (value - current) * Mathf.Clamp01(deltaTime / dampTime));
 		}
 		public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) ? (float)v : 0; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int)v : 0; }
 		public void SetTrigger(string name) { parameters[name] = true; }
 		public void ResetTrigger(string name) { parameters.Remove(name); }
-		public void Play(string state) { parameters["state"] = state; }
-		public void Play(string state, int layer, float time) { parameters["state"] = state; }
-		public void Rebind() { parameters.Clear(); }
 		public void SetIKPositionWeight(AvatarIKGoal goal, float w) { }
 		public void SetIKRotationWeight(AvatarIKGoal goal, float w) { }
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 p) { }
@@ -222,24 +183,14 @@ namespace UnityEngine
 
 	public class AudioListener : Behaviour
 	{
-		public static float volume = 1;
-		public static bool pause;
 	}
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1, pitch = 1;
-		public bool loop, mute, playOnAwake;
-		public Audio.AudioMixerGroup outputAudioMixerGroup;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
-		public void PlayDelayed(float delay) { Play(); }
-		public void PlayOneShot(AudioClip c) { }
-		public void PlayOneShot(AudioClip c, float volumeScale) { }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position) { }
 	}
 
 	public class ParticleSystem : Component
@@ -262,13 +213,11 @@ namespace UnityEngine
 
 namespace UnityEngine.Audio
 {
-	public class AudioMixerGroup : Object { }
 	/// <summary>Keeps the exposed parameters the game sets.</summary>
 	public class AudioMixer : Object
 	{
 		readonly Dictionary<string, float> values = new Dictionary<string, float>();
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
 		public bool GetFloat(string name, out float value) { return values.TryGetValue(name, out value); }
-		public AudioMixerGroup[] FindMatchingGroups(string path) { return new[] { new AudioMixerGroup { name = path } }; }
 	}
 }

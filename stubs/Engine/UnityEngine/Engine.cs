@@ -1,7 +1,8 @@
 // Stand-in for the Unity player loop: keeps the live objects, runs the life-cycle messages by reflection (Awake,
-// OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy), coroutines, Invoke, deferred Destroy,
+// OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy), coroutines, deferred Destroy,
 // Instantiate (copying serialized fields with references inside the copied hierarchy remapped) and scene loads
 // (a scene is built by the builder the host registers for its name). Game time advances one fixed step a frame.
+// Only the members the game calls are public.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,7 +18,6 @@ namespace UnityEngine
 		static readonly List<GameObject> all = new List<GameObject>();
 		static readonly List<Component> toStart = new List<Component>();
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
-		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Dictionary<MethodInfo, int> parameterCounts = new Dictionary<MethodInfo, int>();
@@ -27,15 +27,12 @@ namespace UnityEngine
 		/// <summary>Exceptions thrown by the game's messages, logged and kept as Unity would go on after them.</summary>
 		public static readonly List<Exception> errors = new List<Exception>();
 		internal static string pendingScene;
-		internal static AsyncOperation pendingSceneOperation;
 		public static int frameCount { get; private set; }
 		/// <summary>Called once a frame after LateUpdate (physics, network and input stand-ins hook in here).</summary>
 		public static event Action onFrame;
 		public static event Action onFixedUpdate;
 		/// <summary>Called by Reset (stand-ins that keep state between frames forget it here).</summary>
 		public static event Action onReset;
-
-		class InvokeEntry { public MonoBehaviour target; public string method; public float due, repeat; }
 
 		internal static void Register(GameObject go) { all.Add(go); roots.Add(go); }
 		internal static IEnumerable<GameObject> AllGameObjects() { return all.Where(g => !g.destroyed).ToList(); }
@@ -193,13 +190,6 @@ namespace UnityEngine
 			if (onFixedUpdate != null) onFixedUpdate();
 			Time.inFixedStep = false;
 			EachBehaviour("Update");
-			foreach (InvokeEntry e in invokes.ToList())
-			{
-				if (e.target.destroyed) { invokes.Remove(e); continue; }
-				if (Time.time < e.due) continue;
-				if (e.repeat < 0) invokes.Remove(e); else e.due += Math.Max(e.repeat, Time.deltaTime);
-				Call(e.target, e.method, null);
-			}
 			foreach (Coroutine co in coroutines.ToList()) co.Step(false);
 			coroutines.RemoveAll(co => co.done);
 			EachBehaviour("LateUpdate");
@@ -262,7 +252,6 @@ namespace UnityEngine
 		{
 			if (c.destroyed) return;
 			if (active) Sleep(c);
-			CancelInvoke(c as MonoBehaviour, null);
 			if (c.awoken) Call(c, "OnDestroy", null);
 			c.destroyed = true;
 		}
@@ -370,7 +359,7 @@ namespace UnityEngine
 			return value;
 		}
 
-		// ---- coroutines and invokes ----
+		// ---- coroutines ----
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (routine == null) return null;
@@ -391,19 +380,6 @@ namespace UnityEngine
 			foreach (Coroutine c in coroutines)
 				if (c.owner == (object)owner && (all || c == co || c.root == routine || method != null && c.root.GetType().Name.Contains("<" + method + ">")))
 					c.done = true;
-		}
-
-		internal static void Invoke(MonoBehaviour target, string method, float time, float repeat)
-		{
-			invokes.Add(new InvokeEntry { target = target, method = method, due = Time.time + time, repeat = repeat });
-		}
-		internal static void CancelInvoke(MonoBehaviour target, string method)
-		{
-			invokes.RemoveAll(e => e.target == (object)target && (method == null || e.method == method));
-		}
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Any(e => e.target == (object)target && e.method == method);
 		}
 
 		// ---- prefabs ----
@@ -434,7 +410,6 @@ namespace UnityEngine
 			Action builder;
 			if (!sceneBuilders.TryGetValue(name, out builder)) Debug.LogError("Scene '" + name + "' couldn't be loaded: no builder is registered.");
 			else Batch(builder);
-			if (pendingSceneOperation != null) { pendingSceneOperation.Finish(); pendingSceneOperation = null; }
 			SceneManager.RaiseLoaded();
 		}
 
@@ -442,9 +417,8 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in Roots()) DestroyNow(go);
-			all.Clear(); roots.Clear(); toStart.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear(); errors.Clear();
+			all.Clear(); roots.Clear(); toStart.Clear(); coroutines.Clear(); toDestroy.Clear(); errors.Clear();
 			pendingScene = null;
-			pendingSceneOperation = null;
 			Time.Reset();
 			if (onReset != null) onReset();
 		}
@@ -452,17 +426,10 @@ namespace UnityEngine
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction
 	{
 		internal float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		float until;
-		public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
 	}
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -471,25 +438,11 @@ namespace UnityEngine
 		public bool MoveNext() { return keepWaiting; }
 		public void Reset() { }
 	}
-	public class WaitUntil : CustomYieldInstruction
-	{
-		Func<bool> predicate;
-		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return !predicate(); } }
-	}
-	public class WaitWhile : CustomYieldInstruction
-	{
-		Func<bool> predicate;
-		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-		public override bool keepWaiting { get { return predicate(); } }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
 		bool finished;
-		public bool allowSceneActivation { get; set; } = true;
 		public virtual bool isDone { get { return finished; } }
-		public float progress { get { return isDone ? 1 : 0; } }
 		public event Action<AsyncOperation> completed;
 		internal void Finish() { finished = true; if (completed != null) completed(this); }
 	}

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequest, WWW and WWWForm over HttpClient: the request goes to the URL
-// the game builds and finishes in the background; the coroutine that yields it resumes once it is done.
+// the game builds and finishes in the background; the coroutine that yields it resumes once it is done. Only the
+// members the game calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +52,6 @@ namespace UnityEngine.Networking
 		public string url { get; set; }
 		public string method { get; set; }
 		public int timeout { get; set; }
-		public bool chunkedTransfer { get; set; }
 		public UploadHandler uploadHandler { get; set; }
 		public DownloadHandler downloadHandler { get; set; }
 		public long responseCode { get; private set; }
@@ -59,10 +59,8 @@ namespace UnityEngine.Networking
 		public bool isDone { get { return task != null && task.IsCompleted; } }
 		public bool isError { get { return isNetworkError; } }
 		public bool isNetworkError { get; private set; }
-		public bool isHttpError { get { return responseCode >= 400; } }
 
 		public UnityWebRequest() { }
-		public UnityWebRequest(string url) : this(url, "GET") { }
 		public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
 
 		public static UnityWebRequest Get(string url) { return new UnityWebRequest(url, "GET") { downloadHandler = new DownloadHandlerBuffer() }; }
@@ -85,8 +83,6 @@ namespace UnityEngine.Networking
 		}
 		public void SetRequestHeader(string name, string value) { headers[name] = value; }
 		public string GetRequestHeader(string name) { string v; return headers.TryGetValue(name, out v) ? v : null; }
-
-		public UnityWebRequestAsyncOperation SendWebRequest() { return Send(); }
 		public UnityWebRequestAsyncOperation Send()
 		{
 			Interlocked.Increment(ref active);
@@ -119,8 +115,6 @@ namespace UnityEngine.Networking
 				catch (Exception e) { isNetworkError = true; error = e is HttpRequestException ? "Cannot connect to destination host" : e.Message; }
 			}
 		}
-
-		public void Abort() { }
 		public void Dispose() { }
 	}
 }
@@ -131,7 +125,6 @@ namespace UnityEngine
 	{
 		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
 		public void AddField(string name, string value) { fields.Add(new KeyValuePair<string, string>(name, value)); }
-		public void AddField(string name, int value) { AddField(name, value.ToString()); }
 		public byte[] data { get { return Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value)))); } }
 		public Dictionary<string, string> headers { get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; } }
 	}
@@ -145,7 +138,6 @@ namespace UnityEngine
 		public string url { get; private set; }
 
 		public WWW(string url) : this(url, (byte[])null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;

@@ -3,17 +3,17 @@
 // colliders and trigger colliders; a rigidbody moves by its velocity with gravity and drag and rests on static solid
 // colliders (bodies do not stack; two that overlap are pushed apart sideways). As in Unity, a ray or cast does not
 // see a collider its start lies inside. NavMeshAgent walks straight to its destination at its speed while static
-// ground is under it.
+// ground is under it. Only the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-	public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+	public enum ForceMode { Acceleration, Impulse, VelocityChange }
 	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 	[Flags]
-	public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112 }
+	public enum RigidbodyConstraints { FreezeRotationX = 16, FreezeRotationZ = 64 }
 
 	public struct RaycastHit
 	{
@@ -21,7 +21,6 @@ namespace UnityEngine
 		public float distance;
 		public Collider collider { get; internal set; }
 		public Transform transform { get { return collider == null ? null : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
 	}
 
 	public class Collider : Component
@@ -68,19 +67,17 @@ namespace UnityEngine
 		}
 		protected override Vector3 LocalCenter { get { return center; } }
 	}
-	public class MeshCollider : Collider { }
 
 	public class Rigidbody : Component
 	{
 		internal static readonly List<Rigidbody> all = new List<Rigidbody>();
 		public Rigidbody() { all.Add(this); }
 		public Vector3 velocity, angularVelocity;
-		public bool isKinematic, useGravity = true, detectCollisions = true;
-		public float mass = 1, drag, angularDrag;
+		public bool isKinematic, useGravity = true;
+		public float mass = 1, drag;
 		public RigidbodyConstraints constraints;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
 			if (mode == ForceMode.VelocityChange) velocity += force;
@@ -88,7 +85,6 @@ namespace UnityEngine
 			else if (mode == ForceMode.Acceleration) velocity += force * Time.fixedDeltaTime;
 			else velocity += force / mass * Time.fixedDeltaTime;
 		}
-		public void MovePosition(Vector3 p) { transform.position = p; }
 		public void MoveRotation(Quaternion r) { transform.rotation = r; }
 	}
 
@@ -155,19 +151,9 @@ namespace UnityEngine
 			}
 			return hit.collider != null;
 		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			RaycastHit hit;
-			return Raycast(origin, direction, out hit, maxDistance, layerMask);
-		}
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction triggers = QueryTriggerInteraction.UseGlobal)
 		{
 			return Cast(origin, direction, 0, out hit, maxDistance, layerMask, triggers);
-		}
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(ray.origin, ray.direction, out hit, maxDistance, layerMask);
 		}
 		/// <summary>Sweeps the capsule's two end spheres as grown boxes and takes the nearer hit.</summary>
 		public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
@@ -281,8 +267,7 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
+		public Vector3 direction;
 	}
 }
 
@@ -290,25 +275,18 @@ namespace UnityEngine.AI
 {
 	public class NavMeshAgent : Behaviour
 	{
-		public float speed = 3.5f, angularSpeed = 120, acceleration = 8, stoppingDistance, radius = 0.5f, height = 2, baseOffset;
-		public bool updateRotation = true, updatePosition = true, autoBraking = true;
+		public float speed = 3.5f, angularSpeed = 120, stoppingDistance, radius = 0.5f, height = 2;
+		public bool updateRotation = true, updatePosition = true;
 		bool stopped, pathSet;
 		Vector3 target;
 		public Vector3 velocity { get; set; }
 		/// <summary>On the mesh while enabled with static ground at most half a unit under its feet.</summary>
 		public bool isOnNavMesh { get { return enabled && gameObject.activeInHierarchy && Physics.OnStaticGround(transform.position, 0.5f); } }
-		public bool isStopped { get { return stopped; } set { stopped = value; } }
-		public bool hasPath { get { return pathSet; } }
-		public bool pathPending { get { return false; } }
-		public Vector3 destination { get { return target; } set { SetDestination(value); } }
-		public float remainingDistance { get { return pathSet ? Vector3.Distance(Flat(transform.position), Flat(target)) : 0; } }
 		static Vector3 Flat(Vector3 v) { return new Vector3(v.x, 0, v.z); }
 		public bool SetDestination(Vector3 p) { if (!isOnNavMesh) return false; target = p; pathSet = true; return true; }
 		public void ResetPath() { pathSet = false; velocity = Vector3.zero; }
 		public bool Warp(Vector3 p) { transform.position = p; pathSet = false; return true; }
-		public void Move(Vector3 offset) { transform.position += offset; }
 		public void Stop() { stopped = true; }
-		public void Resume() { stopped = false; }
 
 		void Update()
 		{

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine's player services: Time (game time, a fixed step a frame), Application (platform from a
 // setting, Android by default), Screen, SystemInfo, Debug, PlayerPrefs (kept in a JSON file), Resources (data files
-// from the build's Resources folder, prefabs the host registers, blank placeholders for art), JsonUtility, Input.
+// from the build's Resources folder, prefabs the host registers, blank placeholders for art), JsonUtility, Input:
+// the members the game calls.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,12 +11,12 @@ using LitJson;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+	public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16 }
 	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-	public enum SystemLanguage { Chinese = 6, English = 10, Korean = 23, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
-	public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
+	public enum SystemLanguage { Chinese = 6, English = 10, Korean = 23, ChineseSimplified = 40, ChineseTraditional = 41 }
+	public enum OperatingSystemFamily { Other }
 	public enum LogType { Error, Assert, Warning, Log, Exception }
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
+	public static class SleepTimeout { public const int NeverSleep = -1; }
 
 	public static class Time
 	{
@@ -25,9 +26,7 @@ namespace UnityEngine
 		internal static bool inFixedStep;
 		public static float time { get; private set; }
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : fixedDeltaTime * timeScale; } }
-		public static float unscaledDeltaTime { get { return fixedDeltaTime; } }
 		public static float realtimeSinceStartup { get { return unscaled; } }
-		public static float unscaledTime { get { return unscaled; } }
 		public static int frameCount { get { return Engine.frameCount; } }
 		internal static void Advance() { time += fixedDeltaTime * timeScale; unscaled += fixedDeltaTime; }
 		internal static void Reset() { time = 0; unscaled = 0; timeScale = 1; }
@@ -50,7 +49,6 @@ namespace UnityEngine
 		/// <summary>The folder the player writes to (a setting of the host).</summary>
 		public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data");
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 		/// <summary>The URLs the game asked the device to open, newest last.</summary>
 		public static readonly List<string> openedUrls = new List<string>();
 		public static bool quitRequested;
@@ -72,14 +70,14 @@ namespace UnityEngine
 		}
 	}
 
-	public struct Resolution { public int width, height, refreshRate; }
+	public struct Resolution { public int width, height; }
 
 	public static class Screen
 	{
 		public static int width = 1280, height = 720;
 		public static int sleepTimeout;
 		public static bool fullScreen = true;
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 		public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
 	}
 
@@ -90,7 +88,6 @@ namespace UnityEngine
 		public static string deviceName = "stand-in";
 		public static string operatingSystem { get { return Application.platform == RuntimePlatform.IPhonePlayer ? "iOS 12.0" : "Android OS 9 / API-28"; } }
 		public static OperatingSystemFamily operatingSystemFamily { get { return OperatingSystemFamily.Other; } }
-		public static int systemMemorySize = 4096;
 	}
 
 	public static class Debug
@@ -104,17 +101,9 @@ namespace UnityEngine
 			Application.RaiseLog(text, "", type);
 		}
 		public static void Log(object message) { Write(message, LogType.Log); }
-		public static void Log(object message, Object context) { Write(message, LogType.Log); }
-		public static void LogFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Log); }
 		public static void LogWarning(object message) { Write(message, LogType.Warning); }
-		public static void LogWarning(object message, Object context) { Write(message, LogType.Warning); }
 		public static void LogError(object message) { Write(message, LogType.Error); }
-		public static void LogError(object message, Object context) { Write(message, LogType.Error); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(string.Format(format, args), LogType.Error); }
 		public static void LogException(Exception e) { Write(e, LogType.Exception); }
-		public static void DrawLine(Vector3 a, Vector3 b) { }
-		public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-		public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
 	}
 
 	public static class PlayerPrefs
@@ -211,7 +200,6 @@ namespace UnityEngine
 			Fill(target, JsonMapper.ToObject(json));
 			return target;
 		}
-		public static void FromJsonOverwrite(string json, object target) { Fill(target, JsonMapper.ToObject(json)); }
 
 		static IEnumerable<FieldInfo> Fields(Type type)
 		{
@@ -290,19 +278,15 @@ namespace UnityEngine
 		}
 	}
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9 }
+	public enum KeyCode { Escape = 27, Alpha1 = 49, Alpha2 }
 
 	/// <summary>Keys and pointer set by the host's input steps.</summary>
 	public static class Input
 	{
-		public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>(), keysHeld = new HashSet<KeyCode>();
+		public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
 		public static Vector3 mousePosition;
-		public static int touchCount { get { return 0; } }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-		public static bool GetKey(KeyCode key) { return keysHeld.Contains(key); }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
 		public static float GetAxis(string axis) { return 0; }
 	}
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement, UnityEngine.Events and UnityEngine.EventSystems: scenes load through the
-// builders the host registers (Engine.sceneBuilders); events hold their listeners and fire them when invoked.
+// builders the host registers (Engine.sceneBuilders); events hold their listeners and fire them when invoked. Only
+// the members the game calls.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -13,19 +14,14 @@ namespace UnityEngine.SceneManagement
 		readonly string sceneName;
 		internal Scene(string name) { sceneName = name; }
 		public string name { get { return sceneName; } }
-		public bool isLoaded { get { return sceneName != null; } }
-		public int buildIndex { get { return Array.IndexOf(SceneManager.buildOrder, sceneName); } }
 	}
 
 	public static class SceneManager
 	{
-		/// <summary>The scenes of the build, in build order (set by the host).</summary>
-		public static string[] buildOrder = new string[0];
 		internal static Scene activeScene;
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 		public static Scene GetActiveScene() { return activeScene; }
 		public static void LoadScene(string name) { LoadScene(name, LoadSceneMode.Single); }
-		public static void LoadScene(int index) { LoadScene(buildOrder[index]); }
 		/// <summary>Loads at the end of this frame, as Unity does; an additive load keeps the objects there are.</summary>
 		public static void LoadScene(string name, LoadSceneMode mode)
 		{
@@ -34,11 +30,6 @@ namespace UnityEngine.SceneManagement
 			if (Engine.sceneBuilders.TryGetValue(name, out builder)) Engine.Batch(builder);
 			else Debug.LogError("Scene '" + name + "' couldn't be loaded: no builder is registered.");
 			if (sceneLoaded != null) sceneLoaded(new Scene(name), mode);
-		}
-		public static AsyncOperation LoadSceneAsync(string name)
-		{
-			Engine.pendingScene = name;
-			return Engine.pendingSceneOperation = new AsyncOperation();
 		}
 		internal static void RaiseLoaded() { if (sceneLoaded != null) sceneLoaded(activeScene, LoadSceneMode.Single); }
 	}
@@ -55,7 +46,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction> listeners = new List<UnityAction>();
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke() { foreach (UnityAction l in listeners.ToArray()) l(); }
 	}
@@ -65,7 +55,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners.ToArray()) l(arg0); }
 	}
@@ -80,18 +69,13 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData { }
 	public class PointerEventData : BaseEventData
 	{
-		public Vector2 position, delta, pressPosition;
-		public GameObject pointerPress;
+		public Vector2 position, delta;
 	}
 	public interface IEventSystemHandler { }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-	public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick, Drag, Drop, Scroll, UpdateSelected, Select, Deselect, Move, InitializePotentialDrag, BeginDrag, EndDrag, Submit, Cancel }
+	public enum EventTriggerType { BeginDrag, EndDrag }
 
 	public class EventTrigger : MonoBehaviour
 	{
@@ -102,18 +86,5 @@ namespace UnityEngine.EventSystems
 			public TriggerEvent callback = new TriggerEvent();
 		}
 		public List<Entry> triggers = new List<Entry>();
-		/// <summary>Fires the entries for an event (what the input module does on a touch).</summary>
-		public void Raise(EventTriggerType type, BaseEventData data)
-		{
-			foreach (Entry e in triggers.ToArray()) if (e.eventID == type) e.callback.Invoke(data);
-		}
-	}
-
-	public class EventSystem : UIBehaviour
-	{
-		public static EventSystem current { get; set; }
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject go) { currentSelectedGameObject = go; }
-		public bool IsPointerOverGameObject() { return false; }
 	}
 }

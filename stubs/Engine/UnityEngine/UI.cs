@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI (uGUI) and IMGUI: the widgets keep their state and fire their events when the host's
-// input steps press, type or slide them; nothing is drawn, the screen is printed as text (see ScreenText).
+// input steps press, type or slide them; nothing is drawn, the host prints the screen as text. Only the members the
+// game calls.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,13 +12,8 @@ namespace UnityEngine
 {
 	public class RectTransform : Transform
 	{
-		public Vector2 anchoredPosition, sizeDelta = new Vector2(100, 100), anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
-		public Vector3 anchoredPosition3D { get { return new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z); } set { anchoredPosition = value; } }
+		public Vector2 anchoredPosition, sizeDelta = new Vector2(100, 100), pivot = new Vector2(0.5f, 0.5f);
 		public Rect rect { get { return new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y); } }
-		public Vector2 offsetMin { get; set; }
-		public Vector2 offsetMax { get; set; }
-		public enum Axis { Horizontal, Vertical }
-		public void SetSizeWithCurrentAnchors(Axis axis, float size) { if (axis == Axis.Horizontal) sizeDelta.x = size; else sizeDelta.y = size; }
 	}
 
 	public static class RectTransformUtility
@@ -31,20 +27,15 @@ namespace UnityEngine
 		}
 	}
 
-	public class Font : Object { }
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
 	public class Canvas : Behaviour
 	{
 		public int sortingOrder;
-		public Camera worldCamera;
-		public bool overrideSorting;
 	}
 
 	public class CanvasGroup : Behaviour
 	{
 		public float alpha = 1;
-		public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+		public bool interactable = true, blocksRaycasts = true;
 	}
 
 	[Serializable]
@@ -60,32 +51,28 @@ namespace UnityEngine
 		public string text;
 		public Texture image;
 		public GUIContent() { }
-		public GUIContent(string text) { this.text = text; }
-		public GUIContent(Texture image) { this.image = image; }
 		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 	}
 
-	public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
+	public enum ImagePosition { ImageAbove }
 
 	public class GUIStyleState { public Color textColor; public Texture2D background; }
 
 	public class GUIStyle
 	{
 		public int fontSize;
-		public bool wordWrap, stretchHeight, stretchWidth, richText;
+		public bool stretchHeight;
 		public float fixedHeight, fixedWidth;
-		public TextAnchor alignment;
 		public ImagePosition imagePosition;
-		public RectOffset margin = new RectOffset(), padding = new RectOffset();
-		public GUIStyleState normal = new GUIStyleState(), active = new GUIStyleState(), hover = new GUIStyleState(), onNormal = new GUIStyleState();
+		public RectOffset margin = new RectOffset();
+		public GUIStyleState normal = new GUIStyleState(), active = new GUIStyleState();
 		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { fontSize = other.fontSize; wordWrap = other.wordWrap; alignment = other.alignment; }
 	}
 
 	public class GUISkin : Object
 	{
 		readonly Dictionary<string, GUIStyle> styles = new Dictionary<string, GUIStyle>();
-		public GUIStyle horizontalSlider = new GUIStyle(), horizontalSliderThumb = new GUIStyle(), button = new GUIStyle(), label = new GUIStyle(), box = new GUIStyle();
+		public GUIStyle horizontalSlider = new GUIStyle(), horizontalSliderThumb = new GUIStyle(), box = new GUIStyle();
 		public GUIStyle GetStyle(string name) { GUIStyle s; if (!styles.TryGetValue(name, out s)) styles[name] = s = new GUIStyle(); return s; }
 	}
 
@@ -97,7 +84,7 @@ namespace UnityEngine
 	{
 		public delegate void WindowFunction(int id);
 		public static GUISkin skin = new GUISkin();
-		public static Color color = Color.white, backgroundColor = Color.white;
+		public static Color color = Color.white;
 		public static readonly StringBuilder drawn = new StringBuilder();
 		/// <summary>The label of the IMGUI button the host presses during the next OnGUI.</summary>
 		public static string press;
@@ -111,9 +98,7 @@ namespace UnityEngine
 			return true;
 		}
 		public static bool Button(Rect r, string text) { return Pressed(text); }
-		public static void Label(Rect r, string text) { drawn.Append(text + " "); }
 		public static Rect Window(int id, Rect r, WindowFunction f, string title) { drawn.AppendLine("== " + title + " =="); f(id); drawn.AppendLine(); return r; }
-		public static void DragWindow() { }
 	}
 
 	public static class GUILayout
@@ -155,7 +140,6 @@ namespace UnityEngine.UI
 	{
 		public Vector3 position;
 		public Color32 color;
-		public Vector2 uv0;
 		public static UIVertex simpleVert { get { return new UIVertex { color = new Color32(255, 255, 255, 255) }; } }
 	}
 
@@ -164,7 +148,6 @@ namespace UnityEngine.UI
 		internal readonly List<UIVertex> vertices = new List<UIVertex>();
 		public void Clear() { vertices.Clear(); }
 		public void AddUIVertexQuad(UIVertex[] quad) { vertices.AddRange(quad); }
-		public int currentVertCount { get { return vertices.Count; } }
 	}
 
 	public interface ICanvasRaycastFilter { bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera); }
@@ -174,64 +157,44 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] Color m_Color = Color.white;
 		public Material material;
-		public bool raycastTarget = true;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
 		/// <summary>Fades at once: the stand-in has no frames to fade over.</summary>
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = color; c.a = alpha; color = c; }
-		public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) { color = target; }
 		public virtual void SetAllDirty() { OnPopulateMesh(new VertexHelper()); }
-		public virtual void SetVerticesDirty() { SetAllDirty(); }
-		public virtual void SetNativeSize() { }
 		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
 	}
 
-	public abstract class MaskableGraphic : Graphic { public bool maskable = true; }
+	public abstract class MaskableGraphic : Graphic { }
 
 	public class Text : MaskableGraphic
 	{
 		[SerializeField] string m_Text = "";
-		public Font font;
 		public int fontSize = 14;
-		public TextAnchor alignment;
-		public bool supportRichText = true, resizeTextForBestFit;
-		public float lineSpacing = 1;
 		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 		/// <summary>Measured as lines of fontSize-high characters half as wide.</summary>
 		public float preferredWidth { get { return text.Split('\n').Max(l => l.Length) * fontSize * 0.5f; } }
-		public float preferredHeight { get { return text.Split('\n').Length * fontSize * lineSpacing; } }
 	}
 
 	public class Image : MaskableGraphic
 	{
-		public enum Type { Simple, Sliced, Tiled, Filled }
-		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+		public enum Type { Filled }
 		[SerializeField] Sprite m_Sprite;
 		public Sprite overrideSprite;
 		public Type type;
-		public FillMethod fillMethod;
 		public float fillAmount = 1;
-		public bool preserveAspect, fillCenter = true;
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture;
-		public Rect uvRect = new Rect(0, 0, 1, 1);
 	}
-
-	public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-	public class RectMask2D : UIBehaviour { }
-	public class Shadow : UIBehaviour { public Color effectColor; public Vector2 effectDistance; }
-	public class Outline : Shadow { }
 
 	public class Selectable : UIBehaviour
 	{
 		public bool interactable = true;
 		public Graphic targetGraphic;
-		public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
 		/// <summary>Whether a touch reaches it: active, enabled, interactable and in no group that blocks it.</summary>
 		public bool IsInteractable()
 		{
@@ -281,14 +244,11 @@ namespace UnityEngine.UI
 
 	public class ToggleGroup : UIBehaviour
 	{
-		public bool allowSwitchOff;
 		internal readonly List<Toggle> toggles = new List<Toggle>();
 		internal void Register(Toggle t) { if (!toggles.Contains(t)) toggles.Add(t); }
 		public void RegisterToggle(Toggle t) { Register(t); }
 		internal void NotifyOn(Toggle on) { foreach (Toggle t in toggles.ToArray()) if (t != on) t.isOn = false; }
 		public void SetAllTogglesOff() { foreach (Toggle t in toggles.ToArray()) t.isOn = false; }
-		public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
-		public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn); }
 	}
 
 	public class Slider : Selectable
@@ -298,7 +258,6 @@ namespace UnityEngine.UI
 		public float minValue, maxValue = 1;
 		public bool wholeNumbers;
 		[SerializeField] float m_Value;
-		public RectTransform fillRect, handleRect;
 		public float value
 		{
 			get { return m_Value; }
@@ -311,23 +270,17 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public float normalizedValue { get { return maxValue == minValue ? 0 : (value - minValue) / (maxValue - minValue); } set { this.value = minValue + value * (maxValue - minValue); } }
 	}
-
-	public class Scrollbar : Selectable { public float value, size; }
 
 	public class InputField : Selectable
 	{
-		public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
 		public class SubmitEvent : UnityEvent<string> { }
 		public class OnChangeEvent : UnityEvent<string> { }
 		public SubmitEvent onEndEdit = new SubmitEvent();
 		public OnChangeEvent onValueChanged = new OnChangeEvent();
 		[SerializeField] string m_Text = "";
 		public int characterLimit;
-		public ContentType contentType;
 		public Text textComponent;
-		public Graphic placeholder;
 		public bool isFocused { get; private set; }
 		public string text
 		{
@@ -342,8 +295,6 @@ namespace UnityEngine.UI
 				onValueChanged.Invoke(v);
 			}
 		}
-		public void ActivateInputField() { isFocused = true; }
-		public void DeactivateInputField() { isFocused = false; }
 		/// <summary>Typing on the touch keyboard, then closing it.</summary>
 		public void Type(string value) { isFocused = true; text = value; isFocused = false; onEndEdit.Invoke(m_Text); }
 	}
@@ -376,7 +327,6 @@ namespace UnityEngine.UI
 		}
 		public void ClearOptions() { options.Clear(); m_Value = 0; }
 		public void AddOptions(List<string> texts) { options.AddRange(texts.Select(t => new OptionData(t))); }
-		public void AddOptions(List<OptionData> data) { options.AddRange(data); }
 		public void RefreshShownValue() { if (captionText != null && m_Value < options.Count) captionText.text = options[m_Value].text; }
 	}
 
@@ -384,49 +334,35 @@ namespace UnityEngine.UI
 	{
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-		public RectTransform content, viewport;
-		public bool horizontal = true, vertical = true, inertia = true;
+		public RectTransform content;
+		public bool horizontal = true, vertical = true;
 		public Vector2 velocity;
-		public float scrollSensitivity = 1;
 		[SerializeField] Vector2 m_Normalized;
 		public Vector2 normalizedPosition { get { return m_Normalized; } set { m_Normalized = value; onValueChanged.Invoke(value); } }
 		public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
 		public float verticalNormalizedPosition { get { return m_Normalized.y; } set { normalizedPosition = new Vector2(m_Normalized.x, value); } }
-		public void StopMovement() { velocity = Vector2.zero; }
 	}
 
 	public abstract class LayoutGroup : UIBehaviour
 	{
 		public virtual void CalculateLayoutInputHorizontal() { }
 		public virtual void SetLayoutHorizontal() { }
-		public RectOffset padding = new RectOffset();
-		public TextAnchor childAlignment;
 	}
 	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
 	{
-		public float spacing;
-		public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth, childControlHeight;
 	}
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class GridLayoutGroup : LayoutGroup
 	{
-		public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-		public Vector2 cellSize = new Vector2(100, 100), spacing;
-		public Constraint constraint;
-		public int constraintCount = 2;
 	}
 	public class ContentSizeFitter : UIBehaviour
 	{
 		public void SetLayoutHorizontal() { }
 		public void SetLayoutVertical() { }
 	}
-	public class LayoutElement : UIBehaviour { public float preferredWidth = -1, preferredHeight = -1, minWidth = -1, minHeight = -1; public bool ignoreLayout; }
-	public class CanvasScaler : UIBehaviour { }
-	public class GraphicRaycaster : UIBehaviour { }
+	public class LayoutElement : UIBehaviour { public float preferredHeight = -1; }
 	public static class LayoutRebuilder
 	{
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
 	}
 }
