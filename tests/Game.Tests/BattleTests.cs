@@ -118,6 +118,8 @@ public class BattleTests : IDisposable
 		Host.Step("wait 74");
 		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
 		CharacterState me = Me;
+		// From the map's centre, so that three seconds of walking stay on the ground.
+		me.transform.position = new Vector3(0, me.transform.position.y, 0);
 		Vector3 start = me.transform.position;
 		Host.Step("joystick Left 0 1");
 		Host.Step("joystick Left 0 0");
@@ -138,10 +140,11 @@ public class BattleTests : IDisposable
 		string screen = Host.Screen().Replace("\r", "");
 		string name = enemy.GetComponent<CharacterName>().NickName;
 		Assert.Contains("Text Killer: Ann\n  Text Victim: " + name, screen);
+		// The second enemy may also fall off the map, an assist for the player.
 		int kills = Score(me).KillCount;
 		Assert.True(kills >= 1);
-		Assert.Contains("Text KDA: " + kills + "/0/0", screen);
-		Assert.Contains("Text My Team: " + kills * 100 + "\n  Text Enemy Team: 0", screen);
+		Assert.Contains("Text KDA: " + kills + "/0/" + Score(me).AssistCount, screen);
+		Assert.Contains("Text My Team: " + Score(me).Score + "\n  Text Enemy Team: 0", screen);
 		Assert.DoesNotContain("Text Weapon: Machine Gun 40/40", screen);
 		Assert.Equal(1, enemy.GetComponent<CharacterScore>().DieCount);
 		Assert.NotEqual(CharacterStateType.ALIVE, enemy.CurrentState);
