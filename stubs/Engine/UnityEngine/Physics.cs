@@ -243,11 +243,11 @@ namespace UnityEngine
 		static void Separate()
 		{
 			Rigidbody[] bodies = Rigidbody.all.Where(r => r.gameObject.activeInHierarchy && !r.isKinematic).ToArray();
+			Collider[] solids = bodies.Select(r => r.GetComponentsInChildren<Collider>().FirstOrDefault(c => c.Live && !c.isTrigger)).ToArray();
 			for (int i = 0; i < bodies.Length; i++)
 				for (int j = i + 1; j < bodies.Length; j++)
 				{
-					Collider a = bodies[i].GetComponentsInChildren<Collider>().FirstOrDefault(c => c.Live && !c.isTrigger);
-					Collider b = bodies[j].GetComponentsInChildren<Collider>().FirstOrDefault(c => c.Live && !c.isTrigger);
+					Collider a = solids[i], b = solids[j];
 					if (a == null || b == null || !Overlap(a.bounds, b.bounds)) continue;
 					Vector3 apart = b.bounds.center - a.bounds.center;
 					apart.y = 0;
