@@ -140,6 +140,7 @@ public class AccountTests : IDisposable
 		Application.logMessageReceived -= seen;
 		Assert.Contains("APPLICATION QUIT", Host.Screen());
 		// Quitting on Android posts the logout statistic.
+		Assert.NotNull(posted);
 		string others = (string)System.Text.Json.Nodes.JsonNode.Parse(posted.Substring(posted.IndexOf('{')))["others"];
 		Assert.Contains("\"ActionType\":\"cw_logout\"", Encoding.Default.GetString(Convert.FromBase64String(others)));
 	}
