@@ -61,8 +61,6 @@ public class PhotonPlayer
 	public Hashtable CustomProperties { get; private set; }
 	public PhotonPlayer(bool isLocal, int id, string name) { IsLocal = isLocal; ID = id; NickName = name; CustomProperties = new Hashtable(); }
 	internal PhotonPlayer(bool isLocal) : this(isLocal, nextId++, "") { }
-	public bool IsMasterClient { get { return PhotonNetwork.masterClient == this; } }
-	public bool isMasterClient { get { return IsMasterClient; } }
 	public void SetCustomProperties(Hashtable props, Hashtable expected = null, bool webForward = false)
 	{
 		if (props == null) return;
@@ -94,7 +92,6 @@ public class Room
 		IsVisible = options.IsVisible;
 	}
 	public int PlayerCount { get { return players.Count; } }
-	public string name { get { return Name; } }
 	public void SetCustomProperties(Hashtable props, Hashtable expected = null, bool webForward = false)
 	{
 		if (props == null) return;

@@ -139,7 +139,7 @@ namespace UnityEngine
 namespace UnityEngine.Purchasing
 {
 	public enum ProductType { Consumable, NonConsumable }
-	public enum FakeStoreUIMode { Default, StandardUser }
+	public enum FakeStoreUIMode { StandardUser }
 	public enum InitializationFailureReason { }
 	public enum PurchaseFailureReason { UserCancelled }
 	public enum PurchaseProcessingResult { Complete, Pending }

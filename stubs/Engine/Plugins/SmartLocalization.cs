@@ -56,6 +56,5 @@ namespace SmartLocalization
 		}
 
 		public string GetTextValue(string key) { string v; return texts.TryGetValue(key, out v) ? v : null; }
-		public bool HasKey(string key) { return texts.ContainsKey(key); }
 	}
 }

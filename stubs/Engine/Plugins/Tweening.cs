@@ -19,8 +19,6 @@ namespace DG.Tweening
 		internal Action<float> apply;
 		internal Action onComplete;
 		internal Func<bool> alive;
-		/// <summary>Tweens start at once; playing one again changes nothing.</summary>
-		public void Play() { }
 
 		internal static float Eased(Ease ease, float t)
 		{

@@ -11,7 +11,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-
 	public class TextAsset : Object
 	{
 		readonly byte[] data;
@@ -19,7 +18,6 @@ namespace UnityEngine
 		public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { data = bytes; }
 		public string text { get { return Encoding.UTF8.GetString(data); } }
-		public byte[] bytes { get { return data; } }
 	}
 
 	public class Texture : Object
@@ -59,23 +57,18 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
 	public class Material : Object
 	{
-		readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 		public Shader shader { get; set; }
 		public Material(Shader shader) { this.shader = shader; }
-		public Color color { get; set; } = Color.white;
-		public void SetColor(string property, Color value) { properties[property] = value; }
-		public void SetFloat(string property, float value) { properties[property] = value; }
-		public float GetFloat(string property) { object v; return properties.TryGetValue(property, out v) ? (float)v : 0; }
+		/// <summary>Nothing is drawn, so no colour is kept.</summary>
+		public void SetColor(string property, Color value) { }
 	}
 
 	public class Mesh : Object
 	{
-		public Bounds bounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
 	}
 
 	public class AssetBundle : Object
@@ -128,20 +121,13 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public Material material { get; set; } = new Material((Shader)null);
-		public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer
 	{
 		public Mesh sharedMesh { get; set; }
 	}
-	public class MeshFilter : Component
-	{
-		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
-	}
 	public class TrailRenderer : Renderer { public void Clear() { } }
-	public class SpriteRenderer : Renderer { public Sprite sprite { get; set; } public Color color { get; set; } = Color.white; }
 
 	public class Camera : Behaviour
 	{
@@ -191,14 +177,6 @@ namespace UnityEngine
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-	}
-
-	public class ParticleSystem : Component
-	{
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = true; }
-		public void Stop() { isPlaying = false; }
-		public void Clear() { }
 	}
 
 	public static class Gizmos

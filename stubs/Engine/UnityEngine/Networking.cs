@@ -24,7 +24,6 @@ namespace UnityEngine.Networking
 	public class UploadHandler : IDisposable
 	{
 		internal byte[] payload;
-		public byte[] data { get { return payload; } }
 		public string contentType { get; set; }
 		public void Dispose() { }
 	}

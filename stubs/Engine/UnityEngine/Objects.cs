@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's object model: Object, GameObject, Component, Transform, Behaviour, MonoBehaviour and the
-// attributes the scripts carry, and the editor's ComponentUtility ordering, with the members the game calls. Objects live in the stand-in's Engine
-// (Engine.cs), which runs their life cycle.
+// attributes the scripts carry, and the editor's ComponentUtility ordering, with the members the game calls. Objects
+// live in the stand-in's Engine (Engine.cs), which runs their life cycle.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,13 +76,10 @@ namespace UnityEngine
 			Engine.Register(this);
 			transformComponent = (Transform)Engine.Attach(this, transformType, false);
 		}
-
-		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return transformComponent; } }
 		public int layer { get { return layerIndex; } set { layerIndex = value; } }
 		public bool activeSelf { get { return activeSelfFlag; } }
 		public bool activeInHierarchy { get { return activeSelfFlag && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -154,14 +151,12 @@ namespace UnityEngine
 		public override string name { get { return owner.name; } set { owner.name = value; } }
 		public bool CompareTag(string t) { return owner.tag == t; }
 		public T GetComponent<T>() { return owner.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return owner.GetComponent(type); }
 		public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-		public void SendMessage(string method, object value, SendMessageOptions options) { owner.SendMessage(method, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -254,10 +249,8 @@ namespace UnityEngine
 			get { return parentTransform == null ? m_LocalPosition : parentTransform.TransformPoint(m_LocalPosition); }
 			set { m_LocalPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value); }
 		}
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 		public Vector3 InverseTransformPoint(Vector3 p)

@@ -77,7 +77,6 @@ namespace UnityEngine
 		public float mass = 1, drag;
 		public RigidbodyConstraints constraints;
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 		public void AddForce(Vector3 force, ForceMode mode)
 		{
 			if (mode == ForceMode.VelocityChange) velocity += force;
@@ -264,20 +263,15 @@ namespace UnityEngine
 				if (b.enabled && !b.destroyed) Engine.Call(b, message, other);
 		}
 	}
-
-	public struct Ray
-	{
-		public Vector3 direction;
-	}
 }
 
 namespace UnityEngine.AI
 {
 	public class NavMeshAgent : Behaviour
 	{
-		public float speed = 3.5f, angularSpeed = 120, stoppingDistance, radius = 0.5f, height = 2;
+		public float speed = 3.5f, stoppingDistance, radius = 0.5f;
 		public bool updateRotation = true, updatePosition = true;
-		bool stopped, pathSet;
+		bool pathSet;
 		Vector3 target;
 		public Vector3 velocity { get; set; }
 		/// <summary>On the mesh while enabled with static ground at most half a unit under its feet.</summary>
@@ -286,11 +280,10 @@ namespace UnityEngine.AI
 		public bool SetDestination(Vector3 p) { if (!isOnNavMesh) return false; target = p; pathSet = true; return true; }
 		public void ResetPath() { pathSet = false; velocity = Vector3.zero; }
 		public bool Warp(Vector3 p) { transform.position = p; pathSet = false; return true; }
-		public void Stop() { stopped = true; }
 
 		void Update()
 		{
-			if (!pathSet || stopped || !isOnNavMesh) { velocity = Vector3.zero; return; }
+			if (!pathSet || !isOnNavMesh) { velocity = Vector3.zero; return; }
 			Vector3 to = Flat(target) - Flat(transform.position);
 			if (to.magnitude <= Math.Max(stoppingDistance, 0.01f)) { velocity = Vector3.zero; return; }
 			Vector3 step = Vector3.ClampMagnitude(to, speed * Time.deltaTime);

@@ -27,7 +27,6 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : fixedDeltaTime * timeScale; } }
 		public static float realtimeSinceStartup { get { return unscaled; } }
-		public static int frameCount { get { return Engine.frameCount; } }
 		internal static void Advance() { time += fixedDeltaTime * timeScale; unscaled += fixedDeltaTime; }
 		internal static void Reset() { time = 0; unscaled = 0; timeScale = 1; }
 	}
@@ -133,12 +132,9 @@ namespace UnityEngine
 		static T Get<T>(string key, T fallback) { object v; return Values.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
 
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int fallback) { return Get(key, fallback); }
-		public static float GetFloat(string key) { return Get(key, 0f); }
-		public static float GetFloat(string key, float fallback) { return Get(key, fallback); }
 		public static string GetString(string key) { return Get(key, ""); }
 		public static string GetString(string key, string fallback) { return Get(key, fallback); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
@@ -287,7 +283,6 @@ namespace UnityEngine
 		public static Vector3 mousePosition;
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return keysUp.Contains(key); }
-		public static float GetAxis(string axis) { return 0; }
 	}
 
 	public static class Handheld

@@ -69,7 +69,7 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData { }
 	public class PointerEventData : BaseEventData
 	{
-		public Vector2 position, delta;
+		public Vector2 delta;
 	}
 	public interface IEventSystemHandler { }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }

@@ -56,7 +56,7 @@ namespace UnityEngine
 
 	public enum ImagePosition { ImageAbove }
 
-	public class GUIStyleState { public Color textColor; public Texture2D background; }
+	public class GUIStyleState { public Color textColor; }
 
 	public class GUIStyle
 	{
@@ -65,14 +65,14 @@ namespace UnityEngine
 		public float fixedHeight, fixedWidth;
 		public ImagePosition imagePosition;
 		public RectOffset margin = new RectOffset();
-		public GUIStyleState normal = new GUIStyleState(), active = new GUIStyleState();
+		public GUIStyleState normal = new GUIStyleState();
 		public GUIStyle() { }
 	}
 
 	public class GUISkin : Object
 	{
 		readonly Dictionary<string, GUIStyle> styles = new Dictionary<string, GUIStyle>();
-		public GUIStyle horizontalSlider = new GUIStyle(), horizontalSliderThumb = new GUIStyle(), box = new GUIStyle();
+		public GUIStyle horizontalSlider = new GUIStyle(), horizontalSliderThumb = new GUIStyle();
 		public GUIStyle GetStyle(string name) { GUIStyle s; if (!styles.TryGetValue(name, out s)) styles[name] = s = new GUIStyle(); return s; }
 	}
 
@@ -84,7 +84,6 @@ namespace UnityEngine
 	{
 		public delegate void WindowFunction(int id);
 		public static GUISkin skin = new GUISkin();
-		public static Color color = Color.white;
 		public static readonly StringBuilder drawn = new StringBuilder();
 		/// <summary>The label of the IMGUI button the host presses during the next OnGUI.</summary>
 		public static string press;
@@ -156,7 +155,6 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
-		public Material material;
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 		/// <summary>Fades at once: the stand-in has no frames to fade over.</summary>
@@ -304,7 +302,6 @@ namespace UnityEngine.UI
 		public class OptionData
 		{
 			public string text;
-			public Sprite image;
 			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
@@ -336,7 +333,6 @@ namespace UnityEngine.UI
 		public ScrollRectEvent onValueChanged = new ScrollRectEvent();
 		public RectTransform content;
 		public bool horizontal = true, vertical = true;
-		public Vector2 velocity;
 		[SerializeField] Vector2 m_Normalized;
 		public Vector2 normalizedPosition { get { return m_Normalized; } set { m_Normalized = value; onValueChanged.Invoke(value); } }
 		public float horizontalNormalizedPosition { get { return m_Normalized.x; } set { normalizedPosition = new Vector2(value, m_Normalized.y); } }
