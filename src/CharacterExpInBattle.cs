@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -174,7 +175,11 @@ public class CharacterExpInBattle : Photon.PunBehaviour
         {
             // 自動獲得經驗
             DecentralizedAddExpInBattle(ReceiveExpType.FROM_AUTO, ServerNetworkManager.Instance.gameConstantConfig.add_x_exp_every_time);
-            PopupExpHUD(ReceiveExpType.FROM_AUTO, ServerNetworkManager.Instance.gameConstantConfig.add_x_exp_every_time);
+            // The notice shows only when the tick was granted: no exp is added while not ALIVE.
+            if (characterState.CurrentState == CharacterStateType.ALIVE)
+            {
+                PopupExpHUD(ReceiveExpType.FROM_AUTO, ServerNetworkManager.Instance.gameConstantConfig.add_x_exp_every_time);
+            }
             timer = 0f;
         }
     }
@@ -219,6 +224,10 @@ public class CharacterExpInBattle : Photon.PunBehaviour
                     // The effect goes back into the pool only when its move finishes, so at most
                     // 10 notices can be on screen at once.
                     expHUD.transform.DOMove(showPos, 1.2f).SetEase(Ease.OutSine).OnComplete( () => ExpEffectEnqueue(expHUD));
+                }
+                else
+                {
+                    ExpEffectEnqueue(expHUD);
                 }
             }
         }
@@ -356,8 +365,8 @@ public class CharacterExpInBattle : Photon.PunBehaviour
 
     private void ExpInBattleLevelUp(int level)
     {
-        // Receives the level before the jump. A choice is offered only if the first unfilled slot
-        // unlocks exactly at that level.
+        // Receives a level just left. A choice is offered only if the first unfilled slot unlocks
+        // exactly at that level.
         maxLevel = level;
         currentInfo = FindCurrentNode();
         if(currentInfo == null)
@@ -471,6 +480,7 @@ public class CharacterExpInBattle : Photon.PunBehaviour
         if(box.Count < 3)
         {
             Debug.LogError("Skills seed is not enough");
+            return;
         }
 
         randomResult = new List<string>();
@@ -659,9 +669,12 @@ public class CharacterExpInBattle : Photon.PunBehaviour
 
         if(level > prevLevel)
         {
-            // prevLevel is passed, not the new level, so the skill slot tied to the level just
-            // left is offered first. Later slots follow through SelectedSkill.
-            ExpInBattleLevelUp(prevLevel);
+            // Each level left is passed in turn, so the skill slot tied to it is offered; a slot
+            // still waiting for a pick holds the later ones, which follow through SelectedSkill.
+            for (int passed = prevLevel; passed < level; passed++)
+            {
+                ExpInBattleLevelUp(passed);
+            }
             prevLevel = level;
         }
     }
@@ -691,22 +704,22 @@ public class CharacterExpInBattle : Photon.PunBehaviour
             if (e.skill.SkillActiveTypeKey == (int)PassiveSkillType.ENHANCE_TREATMENT)
             {
                 //治療時間縮短為【】B%
-                enhanceTreatment += float.Parse(e.skill.SkillActiveTypeValue);
+                enhanceTreatment += float.Parse(e.skill.SkillActiveTypeValue, CultureInfo.InvariantCulture);
             }
             else if (e.skill.SkillActiveTypeKey == (int)PassiveSkillType.ENHANCE_ATTACK)
             {
                 //攻擊力提升【】C%
-                enhanceAttack += float.Parse(e.skill.SkillActiveTypeValue);
+                enhanceAttack += float.Parse(e.skill.SkillActiveTypeValue, CultureInfo.InvariantCulture);
             }
             else if (e.skill.SkillActiveTypeKey == (int)PassiveSkillType.ENHANCE_HP)
             {
                 //血量提升【】D%
-                enhanceHp += float.Parse(e.skill.SkillActiveTypeValue);
+                enhanceHp += float.Parse(e.skill.SkillActiveTypeValue, CultureInfo.InvariantCulture);
             }
             else if (e.skill.SkillActiveTypeKey == (int)PassiveSkillType.ENHANCE_SPEED)
             {
                 //移動速度提升【】E%
-                enhanceSpeed += float.Parse(e.skill.SkillActiveTypeValue);
+                enhanceSpeed += float.Parse(e.skill.SkillActiveTypeValue, CultureInfo.InvariantCulture);
             }
             else if (e.skill.SkillActiveTypeKey == (int)PassiveSkillType.ENHANCE_WEAPON_POWER)
             {
@@ -720,7 +733,7 @@ public class CharacterExpInBattle : Photon.PunBehaviour
                 }
 
                 int weaponID = int.Parse(parseType[0]);
-                float value = float.Parse(parseType[1]);
+                float value = float.Parse(parseType[1], CultureInfo.InvariantCulture);
                 string weaponType = this.weaponType[weaponID];
 
                 if (enhanceWeaponPower.ContainsKey(weaponType))

@@ -151,11 +151,11 @@ public class CharacterHealth : Photon.PunBehaviour {
 	}
 
 	public void ApplyBonusHP (int bonusAmount) {
-		maxHP = 100 + bonusAmount;
+		maxHP = ServerNetworkManager.Instance.gameConstantConfig.max_hp + bonusAmount;
 		if (!photonView.isMine) {
 			return;
 		}
-		photonView.owner.SetHP(characterState.characterID, Mathf.Max (photonView.owner.GetHP(characterState.characterID) + bonusAmount, MaxHP));
+		photonView.owner.SetHP(characterState.characterID, Mathf.Min (photonView.owner.GetHP(characterState.characterID) + bonusAmount, MaxHP));
 	}
 	public void ApplyBonusHeal (int bonusAmount) {
 		bonusHeal = bonusAmount;
@@ -253,7 +253,7 @@ public class CharacterHealth : Photon.PunBehaviour {
 		}
 
 		if (!ServerNetworkManager.Instance.inTutorial || attackerCharacterID == 0) {
-			FloatingHUDItemExpInBattle expInBattle = uiViewFloatingHUD.GetHUDExpInBattle(photonView.owner, attackerCharacterID);
+			FloatingHUDItemExpInBattle expInBattle = uiViewFloatingHUD.GetHUDExpInBattle(attackerPlayer, attackerCharacterID);
 			if (expInBattle != null) {
 				damage = damage + (int) (damage * expInBattle.Target.enhanceAttack);
 			}

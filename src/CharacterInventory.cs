@@ -16,7 +16,7 @@ public class CharacterInventory : Photon.PunBehaviour {
 	public int CurrentWeaponId {
 		get {
 			if (currentWeaponId == -1) {
-				currentWeaponId = PhotonNetwork.player.GetCurrentWeapon(characterState.characterID);
+				currentWeaponId = photonView.owner.GetCurrentWeapon(characterState.characterID);
 			}
 			return currentWeaponId;
 		}
@@ -51,7 +51,7 @@ public class CharacterInventory : Photon.PunBehaviour {
 
 		if (photonView.owner == player) {
 			if (props.ContainsKey("inventory" + characterState.characterID.ToString())) {
-				currentWeaponId = PhotonNetwork.player.GetCurrentWeapon(characterState.characterID);
+				currentWeaponId = photonView.owner.GetCurrentWeapon(characterState.characterID);
 				StartCoroutine(RefreshWeaponVisualAndAnimationAfter(weaponList[currentWeaponId].PreDelayByPreviousWeapon));
 			}
 		}

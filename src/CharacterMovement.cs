@@ -254,9 +254,12 @@ public class CharacterMovement : PunBehaviour
 		{
 			rigidbodyToUse.isKinematic = true;
 			
-			rigidbodyToUse.velocity = Vector3.zero;
-			
-			rigidbodyToUse.angularVelocity = Vector3.zero;
+			if (shouldResetVelocity)
+			{
+				rigidbodyToUse.velocity = Vector3.zero;
+				
+				rigidbodyToUse.angularVelocity = Vector3.zero;
+			}
 		}
 	}
 

@@ -60,7 +60,7 @@ public class FloatingHUDItemHP : MonoBehaviour {
 	void Awake(){
 
 		cameraToUse = Camera.main;
-
+		pingLocalization = LanguageManager.Instance.GetTextValue("UI.Ingame.pingnum");
 
 		if (!isAdditional) {
 			// Only the additional bar keeps the ping label.

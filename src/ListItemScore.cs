@@ -28,7 +28,9 @@ public class ListItemScore : MonoBehaviour {
     public void HideValues()
     {
         // Zero alpha makes the name and score invisible while the text stays in place;
-        // UpdateEntity restores a colour.
+        // UpdateEntity restores a colour. A running highlight would undo it, so it stops here.
+        nameText.DOKill();
+        scoreText.DOKill();
         nameText.color = new Color(0, 0, 0, 0);
         scoreText.color = new Color(0, 0, 0, 0);
     }
@@ -37,6 +39,10 @@ public class ListItemScore : MonoBehaviour {
     {
         nameText.text = name;
         scoreText.text = score.ToString();
+        // A reused row's highlight stops first, so loops never pile up or override another colour.
+        numText.DOKill();
+        nameText.DOKill();
+        scoreText.DOKill();
 
         if (isMine)
         {
@@ -44,7 +50,7 @@ public class ListItemScore : MonoBehaviour {
             scoreText.color = myColor;
 
             // Loops of -1 repeat forever in Yoyo mode, so the colour swings between myColor and
-            // tweenColor every 0.8 s until the tween is killed; no call shown here stops them.
+            // tweenColor every 0.8 s until the next UpdateEntity or HideValues kills the tween.
             numText.DOColor(tweenColor, 0.8f).SetLoops(-1, LoopType.Yoyo);
             nameText.DOColor(tweenColor, 0.8f).SetLoops(-1, LoopType.Yoyo);
             scoreText.DOColor(tweenColor, 0.8f).SetLoops(-1, LoopType.Yoyo);

@@ -160,7 +160,7 @@ public class Mine : Photon.PunBehaviour
     public override void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
     {
         PhotonPlayer targetPlayer = playerAndUpdatedProps[0] as PhotonPlayer;
-        System.Collections.Hashtable updatedProps = playerAndUpdatedProps[1] as System.Collections.Hashtable;
+        ExitGames.Client.Photon.Hashtable updatedProps = playerAndUpdatedProps[1] as ExitGames.Client.Photon.Hashtable;
 
         if (targetPlayer == null || updatedProps == null)
         {

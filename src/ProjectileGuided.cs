@@ -12,16 +12,13 @@ public class ProjectileGuided : Projectile
     private float autoExplosionDistance = 3f;
 
     /// <summary>
-    /// Null is ignored, so a target once set cannot be cleared through this setter.
+    /// Null clears the target, so a reused projectile without one flies straight.
     /// </summary>
     public Transform TargetTransform
     {
         set
         {
-            if (value != null)
-            {
-                targetTransform = value;
-            }
+            targetTransform = value;
         }
     }
 

@@ -424,8 +424,8 @@ public class PropController : Photon.PunBehaviour {
       }
       CharacterHealth characterHealth = collider.GetComponent<CharacterHealth> ();
       if (characterHealth != null) {
-        Vector3 knockbackDirection = Vector3.Normalize (collider.transform.position - obj.transform.position) * knockbackVerticalPower;
-        knockbackDirection = new Vector3 (knockbackDirection.x, knockbackHorizontalPower, knockbackDirection.z);
+        Vector3 knockbackDirection = Vector3.Normalize (collider.transform.position - obj.transform.position) * knockbackHorizontalPower;
+        knockbackDirection = new Vector3 (knockbackDirection.x, knockbackVerticalPower, knockbackDirection.z);
         characterHealth.ReceiveAttack (attacker, attackerCharacterID, obj.damage, AttackMethod.EXPLOSION, knockbackDirection);
       }
     }

@@ -192,9 +192,8 @@ public class RealtimeNetworkManager : Photon.PunBehaviour {
         if (PhotonNetwork.inRoom && PhotonNetwork.isMasterClient && currentRoomName == null && PhotonNetwork.room.CustomProperties.ContainsKey("C0"))
         {
             Debug.Log("RealtimeNetworkManager.LooseRoomFilter");
-            // Sets the tier filter to 2. This only changes the local copy of the properties and
-            // does not send the change to the server.
-            PhotonNetwork.room.CustomProperties["C0"] = 2;
+            // Sets the tier filter to 2 through the server, so joining players see it.
+            PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable() { { "C0", 2 } });
         }
     }
 

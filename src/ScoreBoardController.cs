@@ -84,8 +84,8 @@ public class ScoreBoardController : Photon.PunBehaviour {
     foreach (CharacterScore sc in currentScoreList) {
       BattleResult newBr = new BattleResult ();
       newBr.playerName = sc.GetComponent<CharacterName>().NickName;
-      newBr.isMine = (sc == ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterScore>());
-      CharacterTeamType myTeam = ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team;
+      newBr.isMine = (PhotonNetwork.player.TagObject != null && sc == ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterScore>());
+      CharacterTeamType myTeam = PhotonNetwork.player.TagObject == null ? CharacterTeamType.NONE : ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>().Team;
       if (myTeam != CharacterTeamType.NONE && myTeam == sc.GetComponent<CharacterTeam>().Team) {
         newBr.belongsToWinnerTeam = (DoesMyTeamWin);
         newBr.belongsToLoserTeam = (DoesMyTeamLose);

@@ -3,6 +3,7 @@
  * Callers must run ParseData after the text fields are filled and before they read either Parse
  * array.
  */
+using System.Globalization;
 using UnityEngine;
 
 public class SkillModel {
@@ -52,7 +53,7 @@ public class SkillModel {
             {
                 float tmpValue = 0;
                 // Entries that fail to parse become 0, so "1.5,x" yields [1.5, 0].
-                float.TryParse(tmpStringArray[i], out tmpValue);
+                float.TryParse(tmpStringArray[i], NumberStyles.Float, CultureInfo.InvariantCulture, out tmpValue);
                 ParseSkillActiveTypeValue[i] = tmpValue;
             }
         }

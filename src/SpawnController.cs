@@ -254,7 +254,7 @@ public class SpawnController : MonoBehaviour
 
                 if (isAlreadyExisting) continue;
 
-                string targetItemType = itemTypesForRandomItemBox[itemTypesForRandomItemBox.Count - 1];
+                string targetItemType = itemTypesForRandomItemBox[UnityEngine.Random.Range(0, itemTypesForRandomItemBox.Count)];
 
                 PhotonNetwork.room.SetCustomProperties(new Hashtable { { key, - 1d } }, null, false);
                 PhotonNetwork.InstantiateSceneObject(randomItemBoxPrefabName, randomItemBoxesPositions[i].position, Quaternion.Euler(0, 0, 0), 0, new object[] { i, targetItemType });

@@ -157,6 +157,7 @@ public class TurretState : Photon.PunBehaviour
             // The cache is overwritten before OnStateChange so the CurrentOwner getter does not
             // fall back to the room lookup.
             currentOwner = (int)propertiesThatChanged[OwnerKey];
+            isRetry = false;
             OnStateChange(CurrentOwner);
         }
     }
@@ -191,7 +192,7 @@ public class TurretState : Photon.PunBehaviour
                 turretAttackMovement.SetNewOwner(null);
                 guideRenderer.material.SetColor("_Color", new Color(1, 1, 1, 0.25f));
 
-                // isRetry is never reset, so across the turret's life only one retry ever happens.
+                // isRetry is reset on each owner change, so each new owner gets one retry.
                 if(!isRetry)
                     StartCoroutine(RetryOnStateChangeAfter1Tick(newOwner));
             }

@@ -179,9 +179,8 @@ public class TutorialBattleController : MonoBehaviour {
 
 
 	private void SpawnWave(List<PositionAndUsage> _spawnPoints) {
-		// Counts every spawn point even when some are skipped for the player limit, so KilledAI
-		// must reach this full count.
-		waveAIAmount = _spawnPoints.Count;
+		// Counts only the enemies spawned: points past the player limit are skipped below.
+		waveAIAmount = Mathf.Min (_spawnPoints.Count, RealtimeNetworkManager.NumberOfPlayers - 1);
 
 		if (enemyPool != null && enemyPool.Count > 0) {
 			// Kills all pooled enemies first so reused ones go through a clean respawn.

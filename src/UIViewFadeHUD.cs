@@ -47,6 +47,8 @@ public class UIViewFadeHUD : MonoBehaviour
     /// </summary>
     public void FadeOut()
     {
+        // A pending HideFade from FadeIn would hide the canvas again.
+        StopAllCoroutines();
         UIManager.Instance.ShowCanvas("Fade Canvas");
         fadeImage.CrossFadeAlpha(0, 0f, true);
         fadeImage.CrossFadeAlpha(1, 0.75f, true);

@@ -52,27 +52,30 @@ public class UIViewFeedHUD : MonoBehaviour
     void PutFeed(Transform transformToAdd)
     {
         // Caps the feed at 4 rows by dropping the oldest. The timer started for the dropped row
-        // still fires later and removes the next-oldest row early.
+        // finds it gone and leaves the others.
         if (feedQueue.Count >= 4)
         {
             RemoveRecentFeed();
         }
         feedQueue.Enqueue(transformToAdd);
         transformToAdd.SetParent(feedHUD, false);
-        // Each timer removes whatever row is oldest when it fires, not necessarily this row; with
-        // a fixed show time, rows still leave in order.
-        StartCoroutine(RemoveRecentFeedAfter(this.feedShowTime));
+        // Each timer removes its own row, and only while that row is still the oldest; with a
+        // fixed show time, rows leave in order.
+        StartCoroutine(RemoveRecentFeedAfter(this.feedShowTime, transformToAdd));
     }
 
-    System.Collections.IEnumerator RemoveRecentFeedAfter(float after)
+    System.Collections.IEnumerator RemoveRecentFeedAfter(float after, Transform row)
     {
         yield return new WaitForSeconds(after);
-        RemoveRecentFeed();
+        if (feedQueue.Count > 0 && feedQueue.Peek() == row)
+        {
+            RemoveRecentFeed();
+        }
     }
 
     void RemoveRecentFeed()
     {
-        // Guards against timers firing after their rows were already dropped by the cap.
+        // Guards against an empty feed.
         if (feedQueue.Count < 1)
         {
             return;

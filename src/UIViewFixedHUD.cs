@@ -73,6 +73,7 @@ public class UIViewFixedHUD : PunBehaviour
         {
             teamScoreHUD.gameObject.SetActive(false);
         }
+        UpdateKDAHUD();
     }
 
     void Update()

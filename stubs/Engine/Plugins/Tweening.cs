@@ -19,6 +19,7 @@ namespace DG.Tweening
 		internal Action<float> apply;
 		internal Action onComplete;
 		internal Func<bool> alive;
+		internal UnityEngine.Object target;
 
 		internal static float Eased(Ease ease, float t)
 		{
@@ -63,11 +64,13 @@ namespace DG.Tweening
 		internal static Tweener To<T>(UnityEngine.Object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp)
 		{
 			T start = get();
-			Tweener t = new Tweener { duration = duration, alive = () => target != null };
+			Tweener t = new Tweener { duration = duration, alive = () => target != null, target = target };
 			t.apply = k => set(lerp(start, end, k));
 			running.Add(t);
 			return t;
 		}
+
+		internal static int Kill(UnityEngine.Object target) { return running.RemoveAll(t => t.target == target); }
 	}
 
 	public static class TweenSettingsExtensions
@@ -83,6 +86,7 @@ namespace DG.Tweening
 		static Vector3 Lerp(Vector3 a, Vector3 b, float k) { return a + (b - a) * k; }
 		static float Lerp(float a, float b, float k) { return a + (b - a) * k; }
 
+		public static int DOKill(this Component target) { return DOTween.Kill(target); }
 		public static Tweener DOFade(this Graphic g, float end, float duration)
 		{
 			return DOTween.To(g, () => g.color.a, a => { Color c = g.color; c.a = a; g.color = c; }, end, duration, Lerp);
