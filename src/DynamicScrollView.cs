@@ -126,8 +126,8 @@ public class DynamicScrollView : MonoBehaviour
     void AdjustItems(int _startIndex)
     {
         // Window of rows to show, e.g. start 3 with viewCount 5 covers rows 3 to 7, then clamped
-        // to the data range.
-        int _endIndex = _startIndex + (viewCount - 1);
+        // to the data range; an overscrolled start counts from row 0.
+        int _endIndex = Mathf.Max(_startIndex, 0) + (viewCount - 1);
 
         if (_startIndex < 0)
         {

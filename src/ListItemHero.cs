@@ -127,14 +127,16 @@ public class ListItemHero : MonoBehaviour {
 
         rootHero = heroModel;
 
-        bool hasSkin = heroModel.AllSkinId != null && heroModel.AllSkinId.Length > 0;
+        // Skin IDs missing from HeroList are left out.
+        string[] skinIds = heroModel.AllSkinId == null ? new string[0] : Array.FindAll(heroModel.AllSkinId, id => ServerNetworkManager.Instance.HeroList.Exists(h => h.heroID == id));
+        bool hasSkin = skinIds.Length > 0;
         
         skinToggleGroup.GetComponent<CanvasGroup>().alpha = hasSkin ? 1 : 0;
         arrowGroup.gameObject.SetActive(hasSkin);
 
-        // One slot for the root hero plus one per skin, for example 3 skins give 4 slots. Slots
-        // past the toggle count never get a toggle.
-        allHeros = new HeroModel[(hasSkin ? heroModel.AllSkinId.Length : 0) + 1];
+        // One slot for the root hero plus one per skin, for example 3 skins give 4 slots. Skins
+        // past the toggle count are left out.
+        allHeros = new HeroModel[Mathf.Min(skinIds.Length + 1, skinToggles.Length)];
         allHeros[0] = rootHero;
 
         for (int i = 0; i < skinToggles.Length; ++i) {
@@ -142,9 +144,7 @@ public class ListItemHero : MonoBehaviour {
 
             if (i < allHeros.Length) {
                 if (i > 0) {
-                    // A skin ID missing from HeroList leaves a null slot here, which the later
-                    // loops over allHeros then read.
-                    allHeros[i] = ServerNetworkManager.Instance.HeroList.Find(h => h.heroID == heroModel.AllSkinId[i - 1]);
+                    allHeros[i] = ServerNetworkManager.Instance.HeroList.Find(h => h.heroID == skinIds[i - 1]);
                 }
                 skinToggles[i].gameObject.SetActive(true);
             } else {
@@ -187,6 +187,7 @@ public class ListItemHero : MonoBehaviour {
         if (_isSelect) {
             for (int i = 0; i < skinToggles.Length; ++i) {
                 if (skinToggles[i].isOn) {
+                    currentSkinIndex = i;
                     UpdateEntity(allHeros[i], true);
                     break;
                 }

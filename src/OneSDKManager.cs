@@ -122,6 +122,8 @@ public class OneSDKManager : MonoBehaviour
 	/// <param name="_roleInfo">_role info.</param>
 	public void Pay(string _price, AndroidJavaObject _productInfo, AndroidJavaObject _roleInfo)
 	{
+		if(!CheckMethod("pay"))
+			return;
 		OutLog.LogNormal("====>>OneSDK request payment.");
 		
 		AndroidJavaObject _hashMap = new AndroidJavaObject("java.util.HashMap");
@@ -243,12 +245,12 @@ public class OneSDKManager : MonoBehaviour
 	/// <summary>
 	/// 用户是否已经登录
 	/// </summary>
-	public void IsLogined()
+	public bool IsLogined()
 	{
 		if(!CheckMethod("isLogined"))
-			return;
+			return false;
 		OutLog.LogNormal("====>>OneSDK isLogined");
-		oneSDKJO.Call("callBooleanFunction", "isLogined");
+		return oneSDKJO.Call<bool>("callBooleanFunction", "isLogined");
 	}
 	
 	/// <summary>

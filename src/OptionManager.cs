@@ -191,9 +191,8 @@ public class OptionManager : MonoBehaviour
 
 		if (PlayerPrefs.HasKey("option_login_mode"))
 		{
-			// The stored login mode is read but never assigned, so LoginMode stays UNSET after a
-			// restart until it is set again.
 			int mode = PlayerPrefs.GetInt("option_login_mode");
+			loginMode = (LoginModeType)mode;
 		}
 		if (PlayerPrefs.HasKey("option_is_bgm_on"))
 		{

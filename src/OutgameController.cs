@@ -831,7 +831,7 @@ public class OutgameController : MonoBehaviour
                                                                   each.assists,
                                                                   each.equippedSkills);
                 }
-                else if (each.belongsToLocalPlayerCharacterTeam)
+                else if (!each.belongsToLocalPlayerCharacterTeam)
                 {
                     previousEloOfEnemyTeam += each.elo;
                     targetCount++;

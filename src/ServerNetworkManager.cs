@@ -1445,9 +1445,9 @@ public class ServerNetworkManager : MonoBehaviour
 			www = new WWW(url);
 			yield return www;
 			newsTexture = www.texture;
-			// A failed download still assigns a texture and may write whatever bytes it returned
-			// to the cache. onSuccess is called in every case.
-			if(www.bytes != null)
+			// Only a successful download is written to the cache. onSuccess is called in every
+			// case.
+			if(string.IsNullOrEmpty(www.error) && www.bytes != null)
 			{
 				File.WriteAllBytes(Application.persistentDataPath + "/news_" + newsVersion.ToString() + ".png", www.bytes);
 			}

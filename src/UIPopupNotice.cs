@@ -29,6 +29,8 @@ public class UIPopupNotice : UIPopup
     [HideInInspector]
     public int selectIndex;
 
+    private Coroutine loadImgCoroutine;
+
     protected override void OnOpen()
     {
         scrollView.scrollRect.verticalNormalizedPosition = 1;
@@ -64,12 +66,12 @@ public class UIPopupNotice : UIPopup
     {
         Open();
         int count = ServerNetworkManager.Instance.GetNoticeDataCount();
-        // The scroll view is set up only once, with its first count; later openings don't set it
-        // up again with a new count.
+        // The scroll view is set up only once; later openings just update the count.
         if (!scrollView.isInit)
         {
             scrollView.Init(GenItems(), count);
         }
+        scrollView.ManualUpdateItems(count);
         if (count == 0)
         {
             textContentTitle.text = LanguageManager.Instance.GetTextValue("UI.Message.no_notice");
@@ -175,7 +177,12 @@ public class UIPopupNotice : UIPopup
 
     void LoadImg(string url)
     {
-        StartCoroutine(LoadImgAction(url));
+        // Only the picture of the notice shown last may land: an earlier download still running stops.
+        if (loadImgCoroutine != null)
+        {
+            StopCoroutine(loadImgCoroutine);
+        }
+        loadImgCoroutine = StartCoroutine(LoadImgAction(url));
     }
 
     /// <summary>
@@ -188,12 +195,15 @@ public class UIPopupNotice : UIPopup
         yield return www;
         if (string.IsNullOrEmpty(www.error))
         {
-            img.texture = www.texture;
+            // Each read of www.texture makes a new texture, so it is read once.
+            Texture2D texture = www.texture;
+            img.texture = texture;
             RectTransform rt = img.GetComponent<RectTransform>();
-            float realHeight = (float)www.texture.height / (float)www.texture.width;
+            float realHeight = (float)texture.height / (float)texture.width;
             float setHeight = rt.sizeDelta.x * realHeight;
             img.GetComponent<LayoutElement>().preferredHeight = setHeight;
         }
+        www.Dispose();
     }
 }
 

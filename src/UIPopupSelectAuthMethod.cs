@@ -37,7 +37,7 @@ public class UIPopupSelectAuthMethod : UIPopup
     }
     public void OnGuestButton()
     {
-        OptionManager.Instance.LoginMode = OptionManager.LoginModeType.PLATFORM_DEFAULT;
+        OptionManager.Instance.LoginMode = OptionManager.LoginModeType.GUEST;
         SceneChangeManager.Instance.LoadOutGame(true);
     }
 }

@@ -39,7 +39,7 @@ namespace UnityEngine.UI
         {
             // Raycasts hit the mask outside the arrow, blocking input there; inside the arrow they
             // pass to what lies beneath.
-            return !RectTransformUtility.RectangleContainsScreenPoint (arrow, sp);
+            return !RectTransformUtility.RectangleContainsScreenPoint (arrow, sp, eventCamera);
         }
 
         protected override void OnPopulateMesh (VertexHelper vh)

@@ -19,10 +19,10 @@ namespace UnityEngine
 	public static class RectTransformUtility
 	{
 		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 world) { return cam == null ? (Vector2)world : (Vector2)cam.WorldToScreenPoint(world); }
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 point)
+		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 point, Camera cam)
 		{
 			Rect r = rect.rect;
-			Vector3 p = rect.position;
+			Vector2 p = WorldToScreenPoint(cam, rect.position);
 			return point.x >= p.x + r.x && point.x <= p.x + r.x + r.width && point.y >= p.y + r.y && point.y <= p.y + r.y + r.height;
 		}
 	}
