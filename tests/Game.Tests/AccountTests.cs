@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
@@ -183,6 +184,33 @@ public class AccountTests : IDisposable
 		Assert.Contains("Text Empty: There is no mail.", screen);
 		Host.Stop();
 		Assert.DoesNotContain("Welcome, recruit!", File.ReadAllText(Path.Combine(data, "server", "players.json")));
+	}
+
+	[Fact]
+	public void MailScrolledBackPastItsTopFillsEveryRowInView()
+	{
+		StartNamed(data);
+		Host.Stop();
+		string players = Path.Combine(data, "server", "players.json");
+		JsonNode state = JsonNode.Parse(File.ReadAllText(players));
+		JsonArray mails = state["players"].AsObject().Single().Value["mails"].AsArray();
+		for (int i = 0; i < 5; i++)
+		{
+			JsonNode mail = mails[0].DeepClone();
+			mail["id"] = 100 + i;
+			mails.Add(mail);
+		}
+		File.WriteAllText(players, state.ToJsonString());
+		Host.Start(RuntimePlatform.Android, null, data, false);
+		Host.Step("UIPopupMail.OpenMailPopup");
+
+		// Eight mails, five rows in view: scrolled down three rows, then quickly back past the top.
+		DynamicScrollView list = Find<UIPopupMail>().scrollView;
+		list.content.anchoredPosition = new Vector2(0, 3 * list.cellHeight);
+		list.scrollRect.verticalNormalizedPosition = 0.5f;
+		list.content.anchoredPosition = new Vector2(0, -50);
+		list.scrollRect.verticalNormalizedPosition = 1;
+		Assert.All(Enumerable.Range(0, 5), row => Assert.NotNull(list.GetItemByDataIndex(row)));
 	}
 
 	[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -101,6 +102,13 @@ public class BattlePropsTests : IDisposable
 		Assert.Equal(80, Hp(me));
 		health.DecentralizedAddHP(50);
 		Assert.Equal(100, Hp(me));
+
+		// A hero's HP bonus raises the configured max HP and adds its amount to a hurt character, up to the max.
+		ServerNetworkManager.Instance.gameConstantConfig.max_hp = 150;
+		health.ReceiveAttack(PhotonNetwork.player, 1, 70, AttackMethod.DEFAULT, Vector3.zero);
+		health.ApplyBonusHP(20);
+		Assert.Equal(170, health.MaxHP);
+		Assert.Equal(50, Hp(me));
 	}
 
 	[Fact]
@@ -157,6 +165,19 @@ public class BattlePropsTests : IDisposable
 		Assert.False(fallback.TryShoot(), "the empty weapon's post-delay holds the next one");
 		Host.Wait(3);
 		Assert.NotNull(Object.FindObjectsOfType<RandomItem>().FirstOrDefault(r => r.Identifier == box.Identifier));
+
+		// Each box is spawned holding one of the configured item types, drawn at random.
+		HashSet<string> spawnedTypes = new HashSet<string>();
+		int id = box.Identifier;
+		for (int i = 0; i < 8; i++)
+		{
+			for (int t = 0; t < 100 && (box = Object.FindObjectsOfType<RandomItem>().FirstOrDefault(r => r.Identifier == id)) == null; t++) Host.Wait(0.1f);
+			spawnedTypes.Add(box.itemType);
+			Put(me, box.transform.position.x, box.transform.position.z);
+			Host.Wait(0.1f);
+			Put(me, 0, 0);
+		}
+		Assert.True(spawnedTypes.Count > 1, "always " + string.Join(",", spawnedTypes));
 	}
 
 	[Fact]
@@ -219,6 +240,16 @@ public class BattlePropsTests : IDisposable
 		Hold(me, 0.2f);
 		Host.Wait(1.5f);
 		Assert.Equal(70, Hp(enemy));
+
+		// With no enemy left to home on, the next guided rocket flies straight ahead (-z here) instead of after the last target.
+		foreach (CharacterState bot in Object.FindObjectsOfType<CharacterState>())
+			PhotonNetwork.player.SetTeam(bot.characterID, me.GetComponent<CharacterTeam>().Team);
+		Put(me, -10, 0, 180);
+		Host.Wait(0.1f);
+		inventory.DecentralizedAddAmmo("Rocket_Guided");
+		Hold(me, 0.2f);
+		Host.Wait(0.5f);
+		Assert.True(Object.FindObjectOfType<ProjectileGuided>().transform.position.z < -3, "flew straight");
 	}
 
 	[Fact]
@@ -255,6 +286,17 @@ public class BattlePropsTests : IDisposable
 		Assert.Equal(50, Hp(enemy));
 		Assert.Equal(50, Hp(bystander));
 		Assert.Equal(100, Hp(ally));
+
+		// An enemy's mine shows its guide to its team: the player sees it once moved to that team.
+		enemy.GetComponent<CharacterInventory>().DecentralizedAddAmmo("Mine_Normal");
+		Put(enemy, -10, -10);
+		Hold(enemy, 0.1f);
+		Host.Wait(0.5f);
+		Transform guide = Object.FindObjectsOfType<Mine>().Single(m => m.OwnerCharacterID == enemy.characterID).transform.Find("Guide");
+		Assert.False(guide.gameObject.activeSelf);
+		PhotonNetwork.player.SetTeam(0, enemy.GetComponent<CharacterTeam>().Team);
+		Host.Wait(0.1f);
+		Assert.True(guide.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -463,10 +505,23 @@ public class BattlePropsTests : IDisposable
 		Assert.True(bot.equippedSkills.First.Value.isDone);
 		Assert.NotNull(bot.equippedSkills.First.Value.skill);
 
+		// Two levels at once offer both levels' slots in turn; a level whose box holds fewer than three skills offers none.
+		bot.DecentralizedAddExpInBattle(CharacterExpInBattle.ReceiveExpType.FROM_KILL, 150 + 200);
+		Assert.Equal(4, bot.level);
+		Assert.Equal(new[] { true, true, true, false }, bot.equippedSkills.Select(s => s.isDone));
+		Dictionary<string, int> lastBox = ServerNetworkManager.Instance.SkillRandomBoxBundleList.Find(b => b.level == 4).randomBox;
+		foreach (string id in lastBox.Keys.Skip(2).ToList()) lastBox.Remove(id);
+		bot.DecentralizedAddExpInBattle(CharacterExpInBattle.ReceiveExpType.FROM_KILL, 250);
+		Assert.Equal(5, bot.level);
+		Assert.False(bot.equippedSkills.Last.Value.isDone);
+
 		// The passives of held skills: heal, attack, HP, speed, weapon power, item weight and ammo.
 		exp.equippedSkills = new LinkedList<CharacterExpInBattle.equippedSkillInfo>(new[] { 201, 202, 212, 203, 204, 205, 208, 209 }
 			.Select(id => new CharacterExpInBattle.equippedSkillInfo { skill = ServerNetworkManager.Instance.SkillBundleList.Find(k => k.SkillId == id), isDone = true }));
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");	// a comma decimal mark reads the values the same
 		exp.ComputePassiveSkill();
+		CultureInfo.CurrentCulture = culture;
 		CharacterHealth health = me.GetComponent<CharacterHealth>();
 		Assert.Equal(115, health.MaxHP);
 		PhotonNetwork.player.SetHP(0, 10);

@@ -111,6 +111,18 @@ public class BattleTests : IDisposable
 	}
 
 	[Fact]
+	public void TheResultsAreKeptWhenThePlayerHasNoCharacterAtTheEnd()
+	{
+		StartMatch(data, "OnTeamDeathmatchButton", 30);
+		Host.Step("wait 80");
+		Assert.Equal(TimeController.TimerModeType.FIGHTING, Timer.timerMode);
+		PhotonNetwork.player.TagObject = null;
+		Host.Step("wait 30");
+		Assert.Equal(TimeController.TimerModeType.ENDING, Timer.timerMode);
+		Assert.Equal(6, PlayerInfoManager.Instance.lastBattleResult.Count(r => !r.isMine));
+	}
+
+	[Fact]
 	public void ThePlayerMovesAndFiresBotsFightAndTheHUDCountsIt()
 	{
 		StartMatch(data, "OnTeamDeathmatchButton", 60);

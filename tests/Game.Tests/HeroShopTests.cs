@@ -80,6 +80,36 @@ public class HeroShopTests : IDisposable
 	}
 
 	[Fact]
+	public void SkinsMissingFromTheListOrPastTheTogglesAreLeftOutAndATappedSkinMovesTheArrowsOn()
+	{
+		StartNamed(data);
+		List<HeroModel> heroes = ServerNetworkManager.Instance.HeroList;
+		HeroModel soldier = heroes.Find(h => h.heroID == "hero_001_soldier");
+		List<string> skins = soldier.AllSkinId.ToList();
+		skins.Add("hero_999_soldier_unknown");
+		for (int i = 4; i <= 6; i++)
+		{
+			heroes.Add(new HeroModel { heroID = "hero_90" + i + "_soldier_extra", rank = "hero_normal", skinID = 900 + i, HeroIsSkin = true, BuyTypeKey = 2, BuyTypeValue = "500" });
+			skins.Add("hero_90" + i + "_soldier_extra");
+		}
+		soldier.AllSkinId = skins.ToArray();
+
+		// Five toggles: the soldier, its two skins and the first two extra skins; the unknown skin is left out.
+		Host.Step("UIViewOutgameMain.OnClickInventoryButton");
+		ListItemHero card = UnityEngine.Object.FindObjectOfType<ListItemHero>();
+		Assert.Contains("Text Name: Soldier\n", Screen());
+		Assert.False(UIManager.Instance.IsCanvasShowing("Loading Canvas"));
+		for (int i = 0; i < 5; i++) Host.Step("ListItemHero.OnClickRightArrow");
+		Assert.Equal("hero_905_soldier_extra", Private<HeroModel>(card, "referencedHero").heroID);
+
+		// A tapped toggle shows its skin, and the arrows go on from it.
+		Private<Toggle[]>(card, "skinToggles")[1].isOn = true;
+		Assert.Contains("Text Name: Soldier (Arctic)", Screen());
+		Host.Step("ListItemHero.OnClickRightArrow");
+		Assert.Contains("Text Name: Soldier (Desert)", Screen());
+	}
+
+	[Fact]
 	public void BoxesAreBoughtWithCoinsAndOpenedOneOrSeveral()
 	{
 		StartNamed(data);

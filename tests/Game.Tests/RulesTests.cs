@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,10 +27,14 @@ public class RulesTests
 	[Fact]
 	public void SkillValuesParseWithBadEntriesAsZeroAndEmptyAsNull()
 	{
+		// A device whose decimal mark is a comma reads the data's dots the same.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		SkillModel skill = new SkillModel { OtherForbidedSkillsWhenHolding = "3,,5", SkillActiveTypeValue = "2,0.2,x" };
 		skill.ParseData();
 		Assert.Equal(new[] { "3", "", "5" }, skill.ParseOtherForbidedSkillsWhenHolding);
 		Assert.Equal(new[] { 2f, 0.2f, 0f }, skill.ParseSkillActiveTypeValue);
+		CultureInfo.CurrentCulture = culture;
 
 		SkillModel empty = new SkillModel { OtherForbidedSkillsWhenHolding = "", SkillActiveTypeValue = null };
 		empty.ParseData();

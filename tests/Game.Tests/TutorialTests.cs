@@ -112,6 +112,39 @@ public class TutorialTests : IDisposable
 	}
 
 	[Fact]
+	public void AWaveWithMorePointsThanTheRoomHoldsEndsWhenTheEnemiesSpawnedFall()
+	{
+		Host.Start(RuntimePlatform.Android, null, data);
+		Action build = Engine.sceneBuilders["Map_00"];
+		Engine.sceneBuilders["Map_00"] = () =>
+		{
+			build();
+			TutorialBattleHelper helper = UnityEngine.Object.FindObjectOfType<TutorialBattleHelper>();
+			for (int i = 0; i < 5; i++)
+			{
+				SpawnPoint point = new GameObject("Extra Point " + i).AddComponent<SpawnPoint>();
+				point.transform.position = new Vector3(i * 3 - 6, 0, 12);
+				helper.enemySpawnPointWave1.Add(point);
+			}
+		};
+		Host.Step("input UIPopupNickname.textField Ann");
+		Host.Step("UIPopupNickname.OnChangeButton");
+		Host.Step("TutorialBattleController.CloseWelcome");
+		Host.Step("joystick Left 0 1");
+		Host.Step("joystick Left 0 0");
+		Host.Step("joystick Left 0 1");
+		Host.Step("joystick Left 0 0");
+
+		// Seven points, but the room holds the player and five enemies: the wave ends when those five fall.
+		CharacterState[] enemies = Characters().Where(c => c.characterID != 0).ToArray();
+		Assert.Equal(5, enemies.Length);
+		foreach (CharacterState enemy in enemies)
+			enemy.GetComponent<CharacterHealth>().ReceiveAttack(PhotonNetwork.player, 0, 100, AttackMethod.DEFAULT, Vector3.zero);
+		Host.Wait(3);
+		Assert.Contains("Text Tips: Well done! Step on the springboard to jump up.", Host.Screen());
+	}
+
+	[Fact]
 	public void OutOfBattleStepsOpenTheTutorialBoxSelectItsHeroAndEndOnTheMainScreen()
 	{
 		NewPlayerInTheTutorialBattle();
