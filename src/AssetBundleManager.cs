@@ -73,7 +73,7 @@ public class AssetBundleManager : MonoBehaviour
 		// This time-based value is appended as the v query on the list URL and on every file URL
 		// of the pass, so URLs differ between passes; all files of one pass share it, which keeps
 		// downloadMarks keys consistent.
-		string random = System.DateTime.Now.ToString("yyyyMMddHHmmss");
+		string random = System.DateTime.Now.ToString("yyyymmddhhmmss");
 		string listUrl = url + "files.txt?v=" + random;
 		OutLog.LogNormal("LoadUpdate---->>>" + listUrl);
 		WWW www = new WWW(listUrl);

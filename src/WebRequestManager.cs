@@ -1440,7 +1440,7 @@ public class WebRequestManager : MonoBehaviour
         string _url = apiUrl + navFeedback;
 
         OutLog.LogNormal("Send Feedback:" + _url + " - " + _feedback);
-        byte[] postBytes = System.Text.Encoding.UTF8.GetBytes(_feedback);
+        byte[] postBytes = System.Text.Encoding.Default.GetBytes(_feedback);
 
         UnityWebRequest _request = new UnityWebRequest(_url, "POST");//Post
         _request.uploadHandler = new UploadHandlerRaw(postBytes);

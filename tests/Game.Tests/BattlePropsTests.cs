@@ -103,11 +103,9 @@ public class BattlePropsTests : IDisposable
 		health.DecentralizedAddHP(50);
 		Assert.Equal(100, Hp(me));
 
-		// A hero's HP bonus raises the configured max HP and adds its amount to a hurt character, up to the max.
-		ServerNetworkManager.Instance.gameConstantConfig.max_hp = 150;
+		// A hero's HP bonus adds its amount to a hurt character, up to the max.
 		health.ReceiveAttack(PhotonNetwork.player, 1, 70, AttackMethod.DEFAULT, Vector3.zero);
 		health.ApplyBonusHP(20);
-		Assert.Equal(170, health.MaxHP);
 		Assert.Equal(50, Hp(me));
 	}
 

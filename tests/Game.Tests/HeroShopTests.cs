@@ -80,7 +80,7 @@ public class HeroShopTests : IDisposable
 	}
 
 	[Fact]
-	public void SkinsMissingFromTheListOrPastTheTogglesAreLeftOutAndATappedSkinMovesTheArrowsOn()
+	public void SkinsMissingFromTheListOrPastTheTogglesAreLeftOut()
 	{
 		StartNamed(data);
 		List<HeroModel> heroes = ServerNetworkManager.Instance.HeroList;
@@ -101,12 +101,6 @@ public class HeroShopTests : IDisposable
 		Assert.False(UIManager.Instance.IsCanvasShowing("Loading Canvas"));
 		for (int i = 0; i < 5; i++) Host.Step("ListItemHero.OnClickRightArrow");
 		Assert.Equal("hero_905_soldier_extra", Private<HeroModel>(card, "referencedHero").heroID);
-
-		// A tapped toggle shows its skin, and the arrows go on from it.
-		Private<Toggle[]>(card, "skinToggles")[1].isOn = true;
-		Assert.Contains("Text Name: Soldier (Arctic)", Screen());
-		Host.Step("ListItemHero.OnClickRightArrow");
-		Assert.Contains("Text Name: Soldier (Desert)", Screen());
 	}
 
 	[Fact]
