@@ -18,7 +18,6 @@ namespace DG.Tweening
 		internal Ease ease = Ease.OutQuad;
 		internal Action<float> apply;
 		internal Action onComplete;
-		internal Func<bool> alive;
 		internal UnityEngine.Object target;
 
 		internal static float Eased(Ease ease, float t)
@@ -37,7 +36,7 @@ namespace DG.Tweening
 		// Returns false once finished.
 		internal bool Step(float dt)
 		{
-			if (alive != null && !alive()) return false;
+			if (target == null) return false;
 			elapsed += dt;
 			float t = duration <= 0 ? 1 : Mathf.Clamp01(elapsed / duration);
 			bool back = loopType == LoopType.Yoyo && done % 2 == 1;
@@ -64,7 +63,7 @@ namespace DG.Tweening
 		internal static Tweener To<T>(UnityEngine.Object target, Func<T> get, Action<T> set, T end, float duration, Func<T, T, float, T> lerp)
 		{
 			T start = get();
-			Tweener t = new Tweener { duration = duration, alive = () => target != null, target = target };
+			Tweener t = new Tweener { duration = duration, target = target };
 			t.apply = k => set(lerp(start, end, k));
 			running.Add(t);
 			return t;
