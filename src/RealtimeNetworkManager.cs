@@ -120,7 +120,7 @@ public class RealtimeNetworkManager : Photon.PunBehaviour {
         // setting besides the default also skips the connect call here.
         if (ServerNetworkManager.Instance.IsInReview || ServerNetworkManager.Instance.inTutorial) {
             PhotonNetwork.offlineMode = true;
-        } else if (OptionManager.Instance.Server == default(OptionManager.ServerModeType)) {
+        } else if (OptionManager.Instance.Server == OptionManager.ServerModeType.AUTO) {
             PhotonNetwork.ConnectUsingSettings(version.ToString());
         }
     }

@@ -69,7 +69,7 @@ public class UIPopupBoxOpen : UIPopup
         // closes the tutorial, this pop-up and the inventory, and selects the new hero.
         if (ServerNetworkManager.Instance.inTutorial)
         {
-            ServerNetworkManager.Instance.SaveLocalTutorialStep(7);
+            ServerNetworkManager.Instance.SaveLocalTutorialStep(ServerNetworkManager.maxTutorialStep);
             RealtimeNetworkManager.selectMap = 6;
             WebRequestManager.Instance.ReportTutorialStep(ServerNetworkManager.Instance.LocalTutorialStep, null, null);
             FindObjectOfType<UIPopupTutorial>().Close();
