@@ -91,8 +91,7 @@ public class CharacterInventory : Photon.PunBehaviour {
 	}
 
 	void UseAmmo (Weapon weaponToUse) {
-		int ammoToUse = weaponToUse.Ammo;
-		if (ammoToUse <= 0) {
+		if (weaponToUse.Ammo <= 0) {
 			return;
 		}
 

@@ -156,13 +156,10 @@ public class FloatingHUDItemExpInBattle : MonoBehaviour {
 
 
 
-            float val = 0;
-
             textLevel.text = target.level.ToString();
-            val = target.process;
 
 
-            slider.value = val;
+            slider.value = target.process;
 		}
 	}
 

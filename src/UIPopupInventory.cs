@@ -145,8 +145,7 @@ public class UIPopupInventory : UIPopup
             return 3;
         }).OrderBy(n =>
         {
-            bool active = true;
-            return n.isPossessed != active;
+            return !n.isPossessed;
         }).ToList();
 
         int index = 0;
@@ -226,8 +225,7 @@ public class UIPopupInventory : UIPopup
             return 3;
         }).OrderBy(n =>
         {
-            bool active = true;
-            return n.isPossessed != active;
+            return !n.isPossessed;
         }).ToList();
 
         foreach (HeroModel tempHero in orderedList)

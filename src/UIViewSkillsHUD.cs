@@ -90,7 +90,7 @@ public class UIViewSkillsHUD : MonoBehaviour
             // slot with no sprite and an empty name. The icon comes from Resources at SkillIcon/
             // plus SkillIconId, so icon id 12 loads SkillIcon/12.
             SkillModel skill = ServerNetworkManager.Instance.SkillBundleList.Find(s => s.SkillId.ToString() == _skills[i]);
-            Sprite img = skill == null ? null : ((Sprite)Resources.Load<Sprite>(string.Format("SkillIcon/{0}", skill.SkillIconId.ToString())));
+            Sprite img = skill == null ? null : Resources.Load<Sprite>(string.Format("SkillIcon/{0}", skill.SkillIconId.ToString()));
             selectingSkills[i].sprite = img;
             selectingSkillsName[i].text = skill == null ? string.Empty : skill.SkillName;
         }
