@@ -406,26 +406,26 @@ public class CharacterExpInBattle : Photon.PunBehaviour
 
         // 如果已經有主動技能，就不能出主動技能了
         var skillIDs = new List<string>(box.Keys);
-        foreach (var pair in skillIDs)
+        foreach (var skillID in skillIDs)
         {
-            var skill = ServerNetworkManager.Instance.SkillBundleList.Find(s => s.SkillId.ToString() == pair);
+            var skill = ServerNetworkManager.Instance.SkillBundleList.Find(s => s.SkillId.ToString() == skillID);
             if (skill == null)
             {
-                Debug.LogError("invalid skill id:" + pair);
+                Debug.LogError("invalid skill id:" + skillID);
                 continue;
             }
 
             if (CheckActiveSkill() && skill.SkillType == (int)SkillModel.SkillGroupType.ACTIVE)
             {
                 // A character may hold at most one active skill.
-                box.Remove(pair);
+                box.Remove(skillID);
                 continue;
             }
 
             // 先決條件 前置技能
             if ((skill.PreSkillId != -1 && !CheckPrevSkill(skill.PreSkillId.ToString())))
             {
-                box.Remove(pair);
+                box.Remove(skillID);
                 continue;
             }
         }

@@ -222,10 +222,10 @@ public class CharacterMovement : PunBehaviour
 		
 		Vector3 point2 = rigidbodyToUse.position + new Vector3(0f, capsuleRadius, 0f) + new Vector3(0f, groundCheckDistance, 0f);
 		
-		bool dd = Physics.CapsuleCast(point1, point2, capsuleRadius, Vector3.down, out hitInfo, groundCheckDistance + groundCheckDistance);
+		bool isGroundHit = Physics.CapsuleCast(point1, point2, capsuleRadius, Vector3.down, out hitInfo, groundCheckDistance + groundCheckDistance);
 		
 		
-		if (dd) 
+		if (isGroundHit) 
 		{
 			isOnGround = true;
 			

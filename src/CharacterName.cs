@@ -56,19 +56,19 @@ public class CharacterName : PunBehaviour
 	{
 		identifier = info.sender.ID.ToString();
 
-		int aiLevel = (int)photonView.instantiationData[2];
+		int characterID = (int)photonView.instantiationData[2];
 		
 		spawnTimestamp = info.timestamp;
 		
 		if (info.sender != PhotonNetwork.player) 
 		{
-			if (aiLevel != 0) 
+			if (characterID != 0) 
 			{
-				gameObject.name = string.Format("Character (Remote AI, {0} (Of player {1}))", aiLevel, identifier);
+				gameObject.name = string.Format("Character (Remote AI, {0} (Of player {1}))", characterID, identifier);
 
 				if (photonView.instantiationData.Length < 4 || photonView.instantiationData[3] == null) 
 				{
-					nickname = ServerNetworkManager.Instance.GetRandomName(aiLevel);
+					nickname = ServerNetworkManager.Instance.GetRandomName(characterID);
 				} 
 				else 
 				{
@@ -86,13 +86,13 @@ public class CharacterName : PunBehaviour
 		} 
 		else 
 		{
-			if (aiLevel != 0) 
+			if (characterID != 0) 
 			{
-				gameObject.name = string.Format("Character (Local AI, {0} (Of player {1}))", aiLevel, identifier);
+				gameObject.name = string.Format("Character (Local AI, {0} (Of player {1}))", characterID, identifier);
 
 				if (photonView.instantiationData.Length < 4 || photonView.instantiationData[3] == null) 
 				{
-					nickname = ServerNetworkManager.Instance.GetRandomName(aiLevel);
+					nickname = ServerNetworkManager.Instance.GetRandomName(characterID);
 				} 
 				else 
 				{

@@ -120,7 +120,7 @@ public class Mine : Photon.PunBehaviour
             {
                 CharacterState state = other.transform.GetComponent<CharacterState>();
                 CharacterTeam team = other.transform.GetComponent<CharacterTeam>();
-                PhotonView other_photonView = other.transform.GetComponent<PhotonView>();
+                PhotonView otherPhotonView = other.transform.GetComponent<PhotonView>();
                 // Teammates never trigger it; with team NONE, every character but the placing one
                 // does.
                 if (ownerTeam != CharacterTeamType.NONE)
@@ -131,7 +131,7 @@ public class Mine : Photon.PunBehaviour
                     }
                 }
 
-                if (other_photonView.owner != ownerPlayer || state.characterID != ownerCharacterID)
+                if (otherPhotonView.owner != ownerPlayer || state.characterID != ownerCharacterID)
                 {
                     isTouched = true;
                 }
@@ -197,8 +197,8 @@ public class Mine : Photon.PunBehaviour
         ownerTeam = (CharacterTeamType)photonView.instantiationData[1];
 
         // Expects the local player's TagObject to be its character GameObject.
-        CharacterTeam ownerCharacterTeam = ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>();
-        if (ownerPlayer == PhotonNetwork.player && ownerCharacterID == 0 || (ownerCharacterTeam.Team != CharacterTeamType.NONE && ownerTeam == ownerCharacterTeam.Team))
+        CharacterTeam localCharacterTeam = ((GameObject)PhotonNetwork.player.TagObject).GetComponent<CharacterTeam>();
+        if (ownerPlayer == PhotonNetwork.player && ownerCharacterID == 0 || (localCharacterTeam.Team != CharacterTeamType.NONE && ownerTeam == localCharacterTeam.Team))
         {
             guide.gameObject.SetActive(true);
         }

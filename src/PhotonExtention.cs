@@ -119,10 +119,10 @@ public static class TeamExtension
 
     public static CharacterTeamType GetTeam(this PhotonPlayer player, int characterID)
     {
-        object tm;
-        if (player.CustomProperties.TryGetValue(teamKey + characterID.ToString(), out tm))
+        object team;
+        if (player.CustomProperties.TryGetValue(teamKey + characterID.ToString(), out team))
         {
-            return (CharacterTeamType)tm;
+            return (CharacterTeamType)team;
         }
 
         // A character with no team entry reads as NONE.
@@ -268,10 +268,10 @@ public static class StateExtensions
 
     public static int GetPingValue(this PhotonPlayer player, int characterID)
     {
-        object state;
-        if (player.CustomProperties.TryGetValue(pingValueKey + characterID.ToString(), out state))
+        object ping;
+        if (player.CustomProperties.TryGetValue(pingValueKey + characterID.ToString(), out ping))
         {
-            return ((int)state);
+            return ((int)ping);
         }
 
         // A missing ping reads as 0.

@@ -61,11 +61,11 @@ public class ProjectileGuided : Projectile
             // the target rather than snapping.
             _translation = (_direction + transform.forward.normalized).normalized * speed * Time.deltaTime;
 
-            Quaternion BToRotation = Quaternion.LookRotation(_direction, Vector3.up);
+            Quaternion targetRotation = Quaternion.LookRotation(_direction, Vector3.up);
             // Slerp factor of deltaTime × 2.5; at 60 fps about 4% of the remaining turn each
             // frame.
-            float BRotationSpeed = Time.deltaTime * 2.5f;   //facing rate v.s. time
-            transform.rotation = Quaternion.Slerp(transform.rotation, BToRotation, BRotationSpeed);
+            float rotationSpeed = Time.deltaTime * 2.5f;   //facing rate v.s. time
+            transform.rotation = Quaternion.Slerp(transform.rotation, targetRotation, rotationSpeed);
         }
         else
         {

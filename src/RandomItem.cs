@@ -81,39 +81,39 @@ public class RandomItem : Photon.PunBehaviour
     /// </summary>
     private string GetRandomWeaponWithExtraWeight(CharacterExpInBattle characterExpInBattle)
     {
-        Dictionary<string, int> dic_tmp = new Dictionary<string, int>();
+        Dictionary<string, int> weightTable = new Dictionary<string, int>();
         totalWeaponWeight = 0;
 
         foreach (KeyValuePair<string, int> weight in ServerNetworkManager.Instance.weaponWeightConfig)
         {
             if(characterExpInBattle.enhanceWeaponWeight.ContainsKey(weight.Key))
             {
-                dic_tmp.Add(weight.Key, weight.Value + characterExpInBattle.enhanceWeaponWeight[weight.Key]);
+                weightTable.Add(weight.Key, weight.Value + characterExpInBattle.enhanceWeaponWeight[weight.Key]);
                 totalWeaponWeight += (weight.Value + characterExpInBattle.enhanceWeaponWeight[weight.Key]);
             }
             else
             {
-                dic_tmp.Add(weight.Key, weight.Value);
+                weightTable.Add(weight.Key, weight.Value);
                 totalWeaponWeight += weight.Value;
             }
         }
 
-        return GetRandomWeapon(dic_tmp);
+        return GetRandomWeapon(weightTable);
     }
 
     /// <summary>
     /// Roll in 1..total, then walk running sums. With weights A=3, B=1, rolls 1-3 pick A and 4
     /// picks B. An empty or all-zero table returns null.
     /// </summary>
-    private string GetRandomWeapon(Dictionary<string, int> _seed)
+    private string GetRandomWeapon(Dictionary<string, int> _weights)
     {
         int rngValue = Random.Range(1, (totalWeaponWeight + 1));
-        int temp = 0;
+        int runningTotal = 0;
 
-        foreach (KeyValuePair<string, int> weight in _seed)
+        foreach (KeyValuePair<string, int> weight in _weights)
         {
-            temp += weight.Value;
-            if(temp >= rngValue)
+            runningTotal += weight.Value;
+            if(runningTotal >= rngValue)
             {
                 return weight.Key;
             }

@@ -38,38 +38,38 @@ public class SkinApplier : MonoBehaviour {
         }
 
         //頭のパーツ
-        foreach (Transform childChild in headPosition.GetComponentsInChildren<Transform>()) {
+        foreach (Transform child in headPosition.GetComponentsInChildren<Transform>()) {
             // The list also holds headPosition itself and deeper transforms. The parent test keeps
             // removal to direct "_parts" children.
-            if (childChild.parent == headPosition && childChild.name.Contains("_parts")) {
-                Destroy(childChild.gameObject);
+            if (child.parent == headPosition && child.name.Contains("_parts")) {
+                Destroy(child.gameObject);
             }
         }
         foreach (Transform headPart in skin.headParts) {
-            Transform bkup = (Transform)Instantiate(headPart);
-            bkup.SetParent(headPosition);
-            bkup.transform.localPosition = Vector3.zero;
-            bkup.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
-            bkup.transform.localScale = new Vector3(1f, 1f, 1f);
+            Transform partCopy = Instantiate(headPart);
+            partCopy.SetParent(headPosition);
+            partCopy.transform.localPosition = Vector3.zero;
+            partCopy.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
+            partCopy.transform.localScale = new Vector3(1f, 1f, 1f);
             // Instantiate adds "(Clone)", seven characters, to the copy's name. Cutting them and
             // adding "_parts" lets the next call find and remove this part: "Horn(Clone)" becomes
             // "Horn_parts".
-            bkup.name = string.Format("{0}_parts", bkup.name.Substring(0, bkup.name.Length - 7));
+            partCopy.name = string.Format("{0}_parts", partCopy.name.Substring(0, partCopy.name.Length - 7));
         }
 
         //背部パーツ
-        foreach (Transform childChild in backPosition.GetComponentsInChildren<Transform>()) {
-            if (childChild.parent == backPosition && childChild.name.Contains("_parts")) {
-                Destroy(childChild.gameObject);
+        foreach (Transform child in backPosition.GetComponentsInChildren<Transform>()) {
+            if (child.parent == backPosition && child.name.Contains("_parts")) {
+                Destroy(child.gameObject);
             }
         }
         foreach (Transform backPart in skin.backParts) {
-            Transform bkup = (Transform)Instantiate(backPart);
-            bkup.SetParent(backPosition);
-            bkup.transform.localPosition = Vector3.zero;
-            bkup.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
-            bkup.transform.localScale = new Vector3(1f, 1f, 1f);
-            bkup.name = string.Format("{0}_parts", bkup.name.Substring(0, bkup.name.Length - 7));
+            Transform partCopy = Instantiate(backPart);
+            partCopy.SetParent(backPosition);
+            partCopy.transform.localPosition = Vector3.zero;
+            partCopy.transform.localRotation = Quaternion.Euler(0.0f, 0.0f, 0.0f);
+            partCopy.transform.localScale = new Vector3(1f, 1f, 1f);
+            partCopy.name = string.Format("{0}_parts", partCopy.name.Substring(0, partCopy.name.Length - 7));
         }
 
         // Destroyed once its mesh, material and parts have been used.

@@ -72,8 +72,8 @@ public class TeamController : Photon.PunBehaviour
 
         Queue<CharacterTeam> unAssignedTeamChars = new Queue<CharacterTeam>();
 
-        int Team1Limited = 0;
-        int Team2Limited = 0;
+        int team1Count = 0;
+        int team2Count = 0;
 
         foreach (CharacterTeam ct in FindObjectsOfType<CharacterTeam>())
         {
@@ -82,38 +82,38 @@ public class TeamController : Photon.PunBehaviour
             if (ct.Team == CharacterTeamType.NONE)
                 unAssignedTeamChars.Enqueue(ct);
             else if (ct.Team == CharacterTeamType.TEAM_1)
-                Team1Limited++;
+                team1Count++;
             else if (ct.Team == CharacterTeamType.TEAM_2)
-                Team2Limited++;
+                team2Count++;
         }
 
         while (unAssignedTeamChars.Count > 0)
         {
             CharacterTeam ct = unAssignedTeamChars.Dequeue();
-            if (Team1Limited <= Team2Limited)
+            if (team1Count <= team2Count)
             {
                 ct.Team = CharacterTeamType.TEAM_1;
-                Team1Limited++;
+                team1Count++;
             }
             else
             {
                 ct.Team = CharacterTeamType.TEAM_2;
-                Team2Limited++;
+                team2Count++;
             }
         }
 
-        Debug.Log("TeamController.AssignTeam: " + Team1Limited + " vs " + Team2Limited);
+        Debug.Log("TeamController.AssignTeam: " + team1Count + " vs " + team2Count);
 
-        if (Team1Limited + Team2Limited == RealtimeNetworkManager.NumberOfPlayers && Team1Limited != Team2Limited)
+        if (team1Count + team2Count == RealtimeNetworkManager.NumberOfPlayers && team1Count != team2Count)
         {
             Debug.Log("TeamController.AssignTeam: The balance is broken!");
 
             List<CharacterTeam> priorityNeedToReFix = new List<CharacterTeam>();
             foreach (CharacterTeam ct in FindObjectsOfType<CharacterTeam>())
             {
-                if ((Team1Limited < Team2Limited) && (ct.Team == CharacterTeamType.TEAM_2))
+                if ((team1Count < team2Count) && (ct.Team == CharacterTeamType.TEAM_2))
                     priorityNeedToReFix.Add(ct);
-                else if ((Team1Limited > Team2Limited) && (ct.Team == CharacterTeamType.TEAM_1))
+                else if ((team1Count > team2Count) && (ct.Team == CharacterTeamType.TEAM_1))
                     priorityNeedToReFix.Add(ct);
             }
 

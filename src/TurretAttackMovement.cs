@@ -81,7 +81,7 @@ public class TurretAttackMovement : Photon.PunBehaviour
 
         CharacterState target = null;
         // Nearest living non-owner within sight; allies are skipped only when teams are used.
-        float lastestDistance = sight;
+        float nearestDistance = sight;
         if (turretState.CurrentOwner != 0)
         {
             CharacterTeam ownerTeam = weapon.OwnerState.GetComponent<CharacterTeam>();
@@ -97,10 +97,10 @@ public class TurretAttackMovement : Photon.PunBehaviour
                     }
 
                     float distance = Vector3.Distance(transform.position, characterState.transform.position);
-                    if (distance <= lastestDistance)
+                    if (distance <= nearestDistance)
                     {
                         target = characterState;
-                        lastestDistance = distance;
+                        nearestDistance = distance;
                     }
                 }
             }

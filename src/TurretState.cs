@@ -105,16 +105,16 @@ public class TurretState : Photon.PunBehaviour
 
             // Owner code is player ID * 100 + characterID, e.g. player 3 with character 7 gives
             // 307. It only stays unique while characterID is below 100.
-            int newOwnerPhotonViewNumber = other.GetComponent<PhotonView>().owner.ID * 100 + other.GetComponent<CharacterState>().characterID;
+            int newOwnerCode = other.GetComponent<PhotonView>().owner.ID * 100 + other.GetComponent<CharacterState>().characterID;
             // Only an unowned turret is claimed; a second character on an owned turret is ignored
             // until the owner leaves.
             if (CurrentOwner == 0)
             {
-                CurrentOwner = newOwnerPhotonViewNumber;
+                CurrentOwner = newOwnerCode;
             }
             else
             {
-                if (CurrentOwner == newOwnerPhotonViewNumber)
+                if (CurrentOwner == newOwnerCode)
                 {
                     isOwnerStaying = true;
                 }

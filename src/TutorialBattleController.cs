@@ -214,19 +214,19 @@ public class TutorialBattleController : MonoBehaviour {
 		Dictionary<string, string> skin = new Dictionary<string, string>();
 		skin.Add("skinName", aiCharacterHeroIDs[index]);
 
-		var e = PhotonNetwork.Instantiate(characterPrefabName, pos, Quaternion.identity, 0, new object[] { 
+		var enemy = PhotonNetwork.Instantiate(characterPrefabName, pos, Quaternion.identity, 0, new object[] { 
 			skin,
 			new Dictionary<string, int>(),
 			id
 		});
-		enemyPool.Add (e);
+		enemyPool.Add (enemy);
 
 		ScoreExtensions.SetKillCount(PhotonNetwork.player, id, 0);
 		ScoreExtensions.SetDieCount(PhotonNetwork.player, id, 0);
 		ScoreExtensions.SetAssistCount(PhotonNetwork.player, id, 0);
 		ScoreExtensions.SetScore(PhotonNetwork.player, id, 0);
 
-		ResetCharacter (e.transform, pos);
+		ResetCharacter (enemy.transform, pos);
 	}
 	private void RespawnCharacter(Transform characterTransform, PositionAndUsage _spawnPoint) {
 		_spawnPoint.usedTime++;

@@ -55,25 +55,25 @@ public class UIViewFeedHUD : MonoBehaviour
         // finds it gone and leaves the others.
         if (feedQueue.Count >= 4)
         {
-            RemoveRecentFeed();
+            RemoveOldestFeed();
         }
         feedQueue.Enqueue(transformToAdd);
         transformToAdd.SetParent(feedHUD, false);
         // Each timer removes its own row, and only while that row is still the oldest; with a
         // fixed show time, rows leave in order.
-        StartCoroutine(RemoveRecentFeedAfter(this.feedShowTime, transformToAdd));
+        StartCoroutine(RemoveOldestFeedAfter(this.feedShowTime, transformToAdd));
     }
 
-    System.Collections.IEnumerator RemoveRecentFeedAfter(float after, Transform row)
+    System.Collections.IEnumerator RemoveOldestFeedAfter(float after, Transform row)
     {
         yield return new WaitForSeconds(after);
         if (feedQueue.Count > 0 && feedQueue.Peek() == row)
         {
-            RemoveRecentFeed();
+            RemoveOldestFeed();
         }
     }
 
-    void RemoveRecentFeed()
+    void RemoveOldestFeed()
     {
         // Guards against an empty feed.
         if (feedQueue.Count < 1)

@@ -282,18 +282,18 @@ public class UIViewFixedHUD : PunBehaviour
     
     public override void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
     {
-        PhotonPlayer otherPlayer = playerAndUpdatedProps[0] as PhotonPlayer;
+        PhotonPlayer changedPlayer = playerAndUpdatedProps[0] as PhotonPlayer;
         // Index 0 holds the player and index 1 holds the changed properties; either may fail the
         // cast and come out null, which the next check rejects.
         Hashtable changedProps = playerAndUpdatedProps[1] as ExitGames.Client.Photon.Hashtable;
 
-        if (otherPlayer == null || changedProps == null)
+        if (changedPlayer == null || changedProps == null)
         {
             return;
         }
         
         // Only the local player's own score changes update the K/D/A text.
-        if (PhotonNetwork.player == otherPlayer)
+        if (PhotonNetwork.player == changedPlayer)
         {
             if (changedProps.ContainsKey("score_kill0") ||
                 changedProps.ContainsKey("score_die0") ||

@@ -374,10 +374,10 @@ public class Weapon : MonoBehaviour
         {
             // The ray runs from the owner's centre, at muzzle height, out to the muzzle. Stopping
             // at 99% of the length avoids hitting the muzzle's own surface.
-            Vector3 directionForward = new Vector3(ownerInventory.transform.position.x, muzzle.transform.position.y, ownerInventory.transform.position.z);
+            Vector3 rayOrigin = new Vector3(ownerInventory.transform.position.x, muzzle.transform.position.y, ownerInventory.transform.position.z);
             RaycastHit hit;
-            Vector3 direction = muzzle.transform.position - directionForward;
-            Physics.Raycast(directionForward, direction, out hit, direction.magnitude * 0.99f, layerMask);
+            Vector3 direction = muzzle.transform.position - rayOrigin;
+            Physics.Raycast(rayOrigin, direction, out hit, direction.magnitude * 0.99f, layerMask);
             if (hit.transform != null)
             {
                 return true;

@@ -17,15 +17,15 @@ public class WeaponGuided : Weapon
 
     protected override IEnumerator GenerateProjectileCoroutine(bool isLocal)
     {
-        foreach (Transform tmp in weaponVisualMuzzles)
+        foreach (Transform muzzle in weaponVisualMuzzles)
         {
             Transform projectileTransformToUse = QuickPool.PoolsManager.Spawn(ProjectilePrefab.gameObject, Vector3.zero, Quaternion.identity).transform;
             ProjectileGuided projectileToUse = projectileTransformToUse.GetComponent<ProjectileGuided>();
 
             // The projectile is placed half its size ahead on the flat forward axis so it spawns
             // clear of the muzzle.
-            projectileTransformToUse.position = Weapon.RemoveYAxis(tmp.forward) * projectileToUse.projectileSize / 2.0f + tmp.position;
-            projectileTransformToUse.rotation = Weapon.RemoveXAngle(tmp.rotation);
+            projectileTransformToUse.position = Weapon.RemoveYAxis(muzzle.forward) * projectileToUse.projectileSize / 2.0f + muzzle.position;
+            projectileTransformToUse.rotation = Weapon.RemoveXAngle(muzzle.rotation);
 
             projectileToUse.life = 1.5f;
             projectileToUse.FiringCharacter = ownerInventory;
@@ -44,7 +44,7 @@ public class WeaponGuided : Weapon
                         if (ownerTeam.Team != CharacterTeamType.NONE && ownerTeam.Team == tmpChar.GetComponent<CharacterTeam>().Team)
                             continue;
 
-                        float currentDistance = Vector3.Distance(tmp.position, tmpChar.transform.position);
+                        float currentDistance = Vector3.Distance(muzzle.position, tmpChar.transform.position);
                         // Using <= means that, of equally near characters, the last one found
                         // wins.
                         if (currentDistance <= minDistance)

@@ -9,7 +9,7 @@ public class WeaponPhysics : Weapon
 
     protected override IEnumerator GenerateProjectileCoroutine(bool isLocal)
     {
-        foreach (Transform tmp in weaponVisualMuzzles)
+        foreach (Transform muzzle in weaponVisualMuzzles)
         {
             Transform projectileTransformToUse = QuickPool.PoolsManager.Spawn(ProjectilePrefab.gameObject, Vector3.zero, Quaternion.identity).transform;
             ProjectilePhysics projectileToUse = projectileTransformToUse.GetComponent<ProjectilePhysics>();
@@ -17,10 +17,10 @@ public class WeaponPhysics : Weapon
 
             // Unlike the guided spawn, keeps the vertical part of forward, so muzzle pitch sets
             // the launch angle.
-            Vector3 shootDirection = tmp.forward.normalized;
+            Vector3 shootDirection = muzzle.forward.normalized;
 
-            projectileTransformToUse.position = tmp.forward * projectileToUse.projectileSize / 2.0f + tmp.position;
-            projectileTransformToUse.rotation = Weapon.RemoveXAngle(tmp.rotation);
+            projectileTransformToUse.position = muzzle.forward * projectileToUse.projectileSize / 2.0f + muzzle.position;
+            projectileTransformToUse.rotation = Weapon.RemoveXAngle(muzzle.rotation);
             projectileRigidBody.velocity = projectileToUse.Speed * shootDirection;
             // Spin about world X at AngularSpeed.
             projectileRigidBody.angularVelocity = projectileToUse.AngularSpeed * Vector3.right;

@@ -37,20 +37,20 @@ public class WeaponRay : Weapon{
     }
 
 	protected override IEnumerator GenerateProjectileCoroutine(bool isLocal){
-		foreach (Transform tmp in weaponVisualMuzzles) {
+		foreach (Transform muzzle in weaponVisualMuzzles) {
 			RaycastHit hitInfo;
- 			Physics.Raycast (tmp.position, tmp.forward, out hitInfo, 100f);
+ 			Physics.Raycast (muzzle.position, muzzle.forward, out hitInfo, 100f);
 
 			Transform projectileTransformToUse = QuickPool.PoolsManager.Spawn (ProjectilePrefab.gameObject, Vector3.zero, Quaternion.identity).transform;
 			ProjectileRay projectileToUse = projectileTransformToUse.GetComponent<ProjectileRay> ();
 
-			projectileTransformToUse.position = (tmp.forward * projectileToUse.projectileSize / 2) + tmp.position;		
-			projectileTransformToUse.rotation = tmp.rotation;
+			projectileTransformToUse.position = (muzzle.forward * projectileToUse.projectileSize / 2) + muzzle.position;		
+			projectileTransformToUse.rotation = muzzle.rotation;
 
 			if (hitInfo.transform != null){
 				// Distance is measured from the beam's front end, since the beam is spawned
 				// centred half its size ahead of the muzzle.
-				float rayLength = Vector3.Distance (projectileTransformToUse.position + (tmp.forward * (projectileToUse.projectileSize / 2)), hitInfo.point);			
+				float rayLength = Vector3.Distance (projectileTransformToUse.position + (muzzle.forward * (projectileToUse.projectileSize / 2)), hitInfo.point);			
 				float tolerance = 4f;
 				// Beams shorter than a quarter of half the projectile length get zero life, so a
 				// muzzle pressed against a surface shows only the hit effect. Example: size 2
