@@ -176,7 +176,7 @@ public class OutLog : MonoBehaviour {
 			return;
 		
 		string logContent = string.Empty;
-		for(int i = 0, libsSize = objs.Length; i < libsSize; i++){
+		for(int i = 0, count = objs.Length; i < count; i++){
 			if(i == 0){
 				logContent += objs[i].ToString ();
 			}else{
@@ -358,8 +358,8 @@ public class OutLog : MonoBehaviour {
 						for(int i = 0; i < ServerNetworkManager.Instance.HeroList.Count; i++){
 							// Preview icon names pad the skin ID to three digits; skinID 7 gives
 							// "thumb_007_01".
-							Sprite lippSprite = AssetBundleManager.Instance.GetPreviewIcon("thumb_" + ServerNetworkManager.Instance.HeroList[i].skinID.ToString ("D3") + "_01");
-							selectHeroGrid[i] = new GUIContent(SmartLocalization.LanguageManager.Instance.GetTextValue ("Hero." + ServerNetworkManager.Instance.HeroList[i].heroID), lippSprite.texture);
+							Sprite heroIcon = AssetBundleManager.Instance.GetPreviewIcon("thumb_" + ServerNetworkManager.Instance.HeroList[i].skinID.ToString ("D3") + "_01");
+							selectHeroGrid[i] = new GUIContent(SmartLocalization.LanguageManager.Instance.GetTextValue ("Hero." + ServerNetworkManager.Instance.HeroList[i].heroID), heroIcon.texture);
 						}
 
 						// Starts the grid on the hero that is currently selected.

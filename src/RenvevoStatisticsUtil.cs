@@ -164,11 +164,11 @@ public class RenvevoStatisticsUtil
     {
         OutLog.LogNormal("====>RenvevoStatistics action:" + JsonUtility.ToJson(renvevoStatistics));
         // Encode the http data.
-        byte[] strings = Encoding.Default.GetBytes(JsonMapper.ToJson(renvevoStatistics));
+        byte[] recordBytes = Encoding.Default.GetBytes(JsonMapper.ToJson(renvevoStatistics));
         WWWForm wForm = new WWWForm();
         // The form's action field repeats the record's own action value.
         wForm.AddField("action", "citywatch_statistics");
-        wForm.AddField("data", Convert.ToBase64String(strings));
+        wForm.AddField("data", Convert.ToBase64String(recordBytes));
         
         // Send http post request.
         WebRequestManager.Instance.SendRenvevoStatistics(url, wForm);

@@ -501,7 +501,7 @@ public class ServerNetworkManager : MonoBehaviour
 
 	void GetCoinStore (Action onSuccess, Action onFailure)
 	{
-		string _channel = OneSDKDataUtils.getInstance ().GetSKUID ();
+		string skuChannel = OneSDKDataUtils.getInstance ().GetSKUID ();
 
 		WebRequestManager.Instance.RequestCoinStoreData ((JsonData coindata) => {
 			coinBundleList = new List<CoinBundleModel> ();
@@ -511,7 +511,7 @@ public class ServerNetworkManager : MonoBehaviour
 				// Only offers whose channel matches this build's SKU ID are kept. If none match,
 				// coinBundleList ends up empty, and a later Login call then takes the re-run
 				// branch.
-				if (_channel != channel)
+				if (skuChannel != channel)
 					continue;
 
 				CoinBundleModel temp = new CoinBundleModel ();
@@ -1200,7 +1200,7 @@ public class ServerNetworkManager : MonoBehaviour
 		WebRequestManager.Instance.RequestBoxOpen ((JsonData result) => {
 			// A type of 0 means the hero was already owned, and in that case the coins field is
 			// the compensation. The callback receives "is new" as the inverse.
-			isPossessed = (int)result ["type"] == 0 ? true : false;
+			isPossessed = (int)result ["type"] == 0;
 			if (isPossessed)
 				compensationAmount = (int)result ["coins"];
 

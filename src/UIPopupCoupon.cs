@@ -12,15 +12,15 @@ public class UIPopupCoupon : UIPopup
 
     public void OnAcceptButton()
     {
-        bool flag = false;
+        bool isTooShort = false;
 
         // Codes shorter than 15 characters are rejected locally, before any request.
         if (textField.text.Length < 15)
         {
-            flag = true;
+            isTooShort = true;
         }
 
-        if (flag)
+        if (isTooShort)
         {
             UIManager.Instance.ShowAlertLocalized("UI.Message.coupon_failed");
         }

@@ -14,7 +14,7 @@ public class UIPopupFeedback : UIPopup
 
     public void OnAcceptButton()
     {
-        bool flag = false;
+        bool isInvalid = false;
 
         // Whitespace is trimmed for the empty check and for the sent values.
         string contact = contactField.text.Trim();
@@ -22,15 +22,15 @@ public class UIPopupFeedback : UIPopup
 
         // The length limits are checked on the untrimmed text, so surrounding spaces count toward
         // 100 and 200.
-        int field1Length = contactField.text.Length;
-        int field2Length = contentField.text.Length;
+        int contactLength = contactField.text.Length;
+        int contentLength = contentField.text.Length;
 
-        if (field1Length > 100 || field2Length > 200 || string.IsNullOrEmpty(contact) || string.IsNullOrEmpty(content))
+        if (contactLength > 100 || contentLength > 200 || string.IsNullOrEmpty(contact) || string.IsNullOrEmpty(content))
         {
-            flag = true;
+            isInvalid = true;
         }
 
-        if (flag)
+        if (isInvalid)
         {
             UIManager.Instance.ShowAlertLocalized("UI.Message.feedback_failed");
         }

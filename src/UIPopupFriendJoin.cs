@@ -13,20 +13,19 @@ public class UIPopupFriendJoin : UIPopup
     public override void Open()
     {
         base.Open();
-        string defaultNickname = string.Empty;
-        nicknameField.text = defaultNickname;
+        nicknameField.text = string.Empty;
     }
 
     public void OnJoinButton()
     {
-        bool flag = false;
+        bool isInvalid = false;
         // Only letters, digits and whitespace are allowed; any other character makes the input
         // invalid.
         foreach (char c in nicknameField.text)
         {
             if (!Char.IsLetterOrDigit(c) && !Char.IsWhiteSpace(c))
             {
-                flag = true;
+                isInvalid = true;
                 break;
             }
         }
@@ -34,15 +33,15 @@ public class UIPopupFriendJoin : UIPopup
         // At least two characters are needed; this also covers the empty-string check below.
         if (nicknameField.text.Length < 2)
         {
-            flag = true;
+            isInvalid = true;
         }
 
         if (nicknameField.text == string.Empty)
         {
-            flag = true;
+            isInvalid = true;
         }
 
-        if (flag)
+        if (isInvalid)
         {
             UIManager.Instance.ShowAlertLocalized("UI.Join.Invalid");
         }

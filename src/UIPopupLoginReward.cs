@@ -120,9 +120,9 @@ public class UIPopupLoginReward : UIPopup
     {
         DateTime dt = DateTime.Now;
         System.DateTime orgDt = new System.DateTime(1970, 1, 1);
-        long currentTicks = orgDt.Ticks;
-        long dt2_ticks = currentTicks + _mills * 10000;
-        dt = new System.DateTime(dt2_ticks);
+        long epochTicks = orgDt.Ticks;
+        long utcTicks = epochTicks + _mills * 10000;
+        dt = new System.DateTime(utcTicks);
         return dt.ToLocalTime();
     }
 

@@ -202,19 +202,19 @@ public class UIPopupMail : UIPopup
                 IDictionary rewardData = JsonMapper.ToObject(data);
                 if (rewardData.Contains("coins"))
                 {
-                    int _temp = int.Parse(rewardData["coins"].ToString());
-                    if (_temp > 0)
+                    int _amount = int.Parse(rewardData["coins"].ToString());
+                    if (_amount > 0)
                     {
-                        string _content = LanguageManager.Instance.GetTextValue("Economy.Coin") + string.Format(" x{0}", _temp);
+                        string _content = LanguageManager.Instance.GetTextValue("Economy.Coin") + string.Format(" x{0}", _amount);
                         _rewardMsg.Add(_content);
                     }
                 }
                 if (rewardData.Contains("boxes"))
                 {
-                    int _temp = int.Parse(rewardData["boxes"].ToString());
-                    if (_temp > 0)
+                    int _amount = int.Parse(rewardData["boxes"].ToString());
+                    if (_amount > 0)
                     {
-                        string _content = LanguageManager.Instance.GetTextValue("Economy.Box") + string.Format(" x{0}", _temp);
+                        string _content = LanguageManager.Instance.GetTextValue("Economy.Box") + string.Format(" x{0}", _amount);
                         _rewardMsg.Add(_content);
                     }
                 }
@@ -226,8 +226,8 @@ public class UIPopupMail : UIPopup
                     {
                         for (int i = 0; i < avatarData.Count; i++)
                         {
-                            JsonData avatarTemp = avatarData[i];
-                            string _content = LanguageManager.Instance.GetTextValue(string.Format("Hero.{0}", avatarTemp["name"].ToString()));
+                            JsonData avatar = avatarData[i];
+                            string _content = LanguageManager.Instance.GetTextValue(string.Format("Hero.{0}", avatar["name"].ToString()));
                             _rewardMsg.Add(_content);
                         }
                     }
@@ -237,8 +237,8 @@ public class UIPopupMail : UIPopup
                 {
                     // Items are joined with a full-width comma, and the last one ends with a
                     // full-width exclamation mark. For example: "Coin x5，Box x2！".
-                    string tempContent = i == _rewardMsg.Count - 1 ? "！" : "，";
-                    _rewardsCombine = _rewardsCombine + _rewardMsg[i] + tempContent;
+                    string separator = i == _rewardMsg.Count - 1 ? "！" : "，";
+                    _rewardsCombine = _rewardsCombine + _rewardMsg[i] + separator;
                 }
                 // The reward alert appears only after the inventory reload succeeds. If the reload
                 // fails, only the loading screen is hidden.

@@ -97,14 +97,14 @@ public class UIPopupNotice : UIPopup
 
     public void OpenNotice(int _index)
     {
-        NoticeStruct temp = ServerNetworkManager.Instance.GetNoticeByIndex(_index);
-        if (temp == null)
+        NoticeStruct notice = ServerNetworkManager.Instance.GetNoticeByIndex(_index);
+        if (notice == null)
         {
             Debug.LogError("Notice data is null.");
             return;
         }
         UIManager.Instance.ShowCanvas("Loading Canvas");
-        WebRequestManager.Instance.RequestSpecificNotice(temp.id, delegate (string str)
+        WebRequestManager.Instance.RequestSpecificNotice(notice.id, delegate (string str)
         {
             if (string.IsNullOrEmpty(str))
             {
@@ -199,8 +199,8 @@ public class UIPopupNotice : UIPopup
             Texture2D texture = www.texture;
             img.texture = texture;
             RectTransform rt = img.GetComponent<RectTransform>();
-            float realHeight = (float)texture.height / (float)texture.width;
-            float setHeight = rt.sizeDelta.x * realHeight;
+            float aspectRatio = (float)texture.height / (float)texture.width;
+            float setHeight = rt.sizeDelta.x * aspectRatio;
             img.GetComponent<LayoutElement>().preferredHeight = setHeight;
         }
         www.Dispose();

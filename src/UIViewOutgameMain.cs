@@ -109,15 +109,15 @@ public class UIViewOutgameMain : MonoBehaviour
     {
         nickNameText.text = ServerNetworkManager.Instance.NickNameWithoutTail;
         levelText.text = ServerNetworkManager.Instance.Level.ToString();
-        int ns = ServerNetworkManager.Instance.MaxExp;
-        int es = ServerNetworkManager.Instance.Exp;
+        int maxExp = ServerNetworkManager.Instance.MaxExp;
+        int exp = ServerNetworkManager.Instance.Exp;
         // Clamped to 0..1, e.g. 150/100 still fills the bar; a MaxExp of 0 gives infinity or NaN
         // before clamping.
-        expSlider.value = Mathf.Clamp01((float)es / (float)ns);
+        expSlider.value = Mathf.Clamp01((float)exp / (float)maxExp);
 
         if (ServerNetworkManager.Instance.Level < ServerNetworkManager.Instance.MaxLevel)
         {
-            expText.text = string.Format("({0}/{1})", es, ns);
+            expText.text = string.Format("({0}/{1})", exp, maxExp);
         }
         else
         {

@@ -43,9 +43,9 @@ public class UIWidgetForHero : MonoBehaviour
         string descStr = string.Empty;
         // Each bonus key K selects the localized format string Bonus.K, which receives the bonus
         // value as {0}; every line starts with a bullet and ends with a newline.
-        foreach (var i in heroModel.bonusList)
+        foreach (var bonus in heroModel.bonusList)
         {
-            descStr += ("◎ " + string.Format(LanguageManager.Instance.GetTextValue("Bonus." + i.Key), i.Value) + "\n");
+            descStr += ("◎ " + string.Format(LanguageManager.Instance.GetTextValue("Bonus." + bonus.Key), bonus.Value) + "\n");
         }
         // An empty bonus list gives a single Bonus.None line with no trailing newline.
         if (heroModel.bonusList.Count == 0)
